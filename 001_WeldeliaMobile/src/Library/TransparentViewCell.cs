@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace Weldelia.Mobile.Library
+{
+	/// <summary>
+	/// Adds no behaviour to ViewCell; only the type differs.
+	/// </summary>
+	public class TransparentViewCell : ViewCell
+	{
+		public TransparentViewCell()
+		{
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Web;
+using Weldelia.Mobile.DependencyServices;
+
+namespace Weldelia.Mobile.Droid.Services
+{
+    public class YouTubeService : IYouTubeService
+    {
+        public bool CheckUrl(string url)
+        {
+            return new Regex(@"^(https?\:\/\/)?(www\.)?((youtu\.be)|(youtube\.com))\/[^ ]+$", RegexOptions.IgnoreCase).IsMatch(url);
+        }
+
+        public string GetTitle(string url)
+        {
+            string path = string.Format("http://youtube.com/get_video_info?video_id={0}", GetIdVideo(url));
+            return GetArgs(new WebClient().DownloadString(path), "title", '&');
+        }
+
+        /// <summary>
+        /// Reads the "v" query value, so short youtu.be links without a query give an empty string.
+        /// </summary>
+        public string GetIdVideo(string url)
+        {
+            return GetArgs(url, "v", '?');
+        }
+
+        public string GetThumbnailUrl(string url)
+        {
+            return string.Format("http://img.youtube.com/vi/{0}/0.jpg", GetIdVideo(url));
+        }
+
+        /// <summary>
+        /// Parses everything after the first separator char as a query string. With no separator it
+        /// returns an empty string; a key that is absent gives null.
+        /// </summary>
+        string GetArgs(string args, string key, char query)
+        {
+            var iqs = args.IndexOf(query);
+            return iqs == -1 ? string.Empty : HttpUtility.ParseQueryString(iqs < args.Length - 1 ? args.Substring(iqs + 1) : string.Empty)[key];
+        }
+    }
+}
