@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Plugin.Geolocator;
 using Xamarin.Forms;
 using Weldelia.Mobile.Views;
 using Weldelia.Mobile.Views.Pages;
@@ -19,7 +18,6 @@ using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices.Base;
 using Weldelia.Models.Notificacao;
 using Weldelia.Models;
-using XLabs.Enums;
 using DLToolkit.PageFactory;
 
 namespace Weldelia.Mobile

@@ -3,7 +3,6 @@ using SQLite.Net.Attributes;
 using Xamarin.Forms;
 using Weldelia.Models;
 using Weldelia.Models.Atendimento;
-using Weldelia.Models.Helpers;
 using Weldelia.Mobile.Helpers;
 
 namespace Weldelia.Mobile.MobileModels

@@ -3,7 +3,6 @@ using SQLite.Net.Attributes;
 using Xamarin.Forms;
 using Weldelia.Models;
 using Weldelia.Models.Agenda;
-using Weldelia.Models.Helpers;
 using Weldelia.Mobile.MobileServices;
 
 namespace Weldelia.Mobile.MobileModels

@@ -6,9 +6,7 @@ using Weldelia.Mobile.MobileServices.Base;
 using Weldelia.Mobile.MobileServices.Interfaces;
 using Weldelia.Models;
 using Weldelia.Models.Base;
-using Weldelia.Models.Base.Interfaces;
 using Weldelia.Models.Grupo;
-using Weldelia.Models.Solicitacao;
 
 namespace Weldelia.Mobile.MobileServices
 {

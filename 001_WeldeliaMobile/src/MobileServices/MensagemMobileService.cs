@@ -11,10 +11,8 @@ using Weldelia.Mobile.MobileServices.Interfaces;
 using System.Linq;
 using Weldelia.Models.Usuario;
 using Weldelia.Models.Empresa;
-using Weldelia.Mobile.Helpers.Events;
 using Weldelia.Models.Atendimento;
 using Weldelia.Mobile.MobileModels.Interfaces;
-using Weldelia.Mobile.Pages.FuturePages;
 
 namespace Weldelia.Mobile.MobileServices
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Weldelia.Mobile.Helpers;
-using Weldelia.Mobile.Helpers.Interfaces;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Weldelia.Models.Usuario;
-using Weldelia.Mobile.Cells;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.Library;
 using Weldelia.Mobile.MobileServices;

@@ -218,7 +218,7 @@ namespace Weldelia.Mobile.Views.Pages
 				var indexes = CamposIndex.FirstOrDefault(x => x.Key == objKeyValuePair.Key);
 				CamposIndex.Remove(indexes);
 
-				CamposIndex.Add(new KeyValuePair<long, int>(objKeyValuePair.Key, (objKeyValuePair.Value as BindablePicker).SelectedIndex));
+				CamposIndex.Add(new KeyValuePair<long, int>(objKeyValuePair.Key, (objKeyValuePair.Value as WeldeliaPicker).SelectedIndex));
 			}
 			catch { }
 
@@ -314,10 +314,10 @@ namespace Weldelia.Mobile.Views.Pages
 							// Index 0 is the "Selecione" placeholder added when the picker was
 							// built, so a required list counts as unanswered while it is still
 							// selected.
-							if ((objetoView as BindablePicker).SelectedIndex == 0)
+							if ((objetoView as WeldeliaPicker).SelectedIndex == 0)
 							{
 								msg = FormatHelper.GetString("CampoObrigatorio", campo.Label);
-								(objetoView as BindablePicker).Focus();
+								(objetoView as WeldeliaPicker).Focus();
 							}
 							break;
 					}
@@ -514,7 +514,7 @@ namespace Weldelia.Mobile.Views.Pages
 
 					// Lista
 					case TipoCampo.Lista:
-						var picker = new BindablePicker()
+						var picker = new WeldeliaPicker()
 						{
 							HeightRequest = 35
 						};

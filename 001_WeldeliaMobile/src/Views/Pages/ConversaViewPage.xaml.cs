@@ -7,8 +7,6 @@ using Acr.UserDialogs;
 using DLToolkit.PageFactory;
 using ImageCircle.Forms.Plugin.Abstractions;
 using Plugin.Media.Abstractions;
-using Plugin.Permissions.Abstractions;
-using Syncfusion.Data.Extensions;
 using Xamarin.Forms;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.Library;

@@ -7,11 +7,8 @@ using Xamarin.Forms;
 using Weldelia.Mobile.MobileServices.Interfaces;
 using Weldelia.Models.Evento;
 using Weldelia.Mobile.MobileServices;
-using Weldelia.Models.Profissional;
 using Weldelia.Mobile.Library;
-using Weldelia.Models.Perfil;
 using Weldelia.Mobile.Views.Base;
-using Weldelia.Mobile.Services;
 using Weldelia.Mobile.Views.ViewContent;
 using Weldelia.Mobile.Helpers;
 

@@ -14,7 +14,6 @@ using Weldelia.Mobile.Views.Base;
 using Weldelia.Mobile.Views.ViewContent;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using Weldelia.Mobile.Resx;
 
 namespace Weldelia.Mobile.Views.Pages
 {

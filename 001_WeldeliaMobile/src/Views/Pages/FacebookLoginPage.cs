@@ -2,14 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Weldelia.Models.Account;
-using Weldelia.Mobile.Models.Facebook;
-using Weldelia.Mobile.Models.Login;
-using Weldelia.Mobile.Navigation;
-using Weldelia.Mobile.Services;
-using Weldelia.Mobile.Services.Login;
-using Weldelia.Mobile.ViewModels;
-using static Weldelia.Mobile.Models.Enums;
 
 namespace Weldelia.Mobile.Views.Pages
 {

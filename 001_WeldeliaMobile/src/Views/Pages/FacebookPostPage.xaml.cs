@@ -3,7 +3,6 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.Library;
-using Weldelia.Mobile.MobileServices.Sociais;
 
 namespace Weldelia.Mobile.Views.Pages
 {

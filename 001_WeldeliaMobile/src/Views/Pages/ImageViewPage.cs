@@ -1,11 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using Plugin.Geolocator.Abstractions;
 using Weldelia.Mobile.DependencyServices;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.Library;
 using Weldelia.Mobile.MobileServices;
-using Weldelia.Mobile.ViewModels;
 using Weldelia.Mobile.Views.Base;
 using Weldelia.Models;
 using Xamarin.Forms;

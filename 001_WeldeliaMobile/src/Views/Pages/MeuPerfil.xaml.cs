@@ -172,7 +172,7 @@ namespace Weldelia.Mobile.Views.Pages
                 CamposIndex.Remove(itemRemovido);
 
                 //  Incluir o novo valor
-                CamposIndex.Add(new KeyValuePair<long, int>(objKeyValuePair.Key, ((BindablePicker)objKeyValuePair.Value).SelectedIndex));
+                CamposIndex.Add(new KeyValuePair<long, int>(objKeyValuePair.Key, ((WeldeliaPicker)objKeyValuePair.Value).SelectedIndex));
             }
             catch { }
         }
@@ -363,7 +363,7 @@ namespace Weldelia.Mobile.Views.Pages
                                             // not from the picker.
                                             var indexValorValido = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId).Itens.FindIndex(x => x.Valor == campoAdicionalUsuario.Valor);
 
-                                            ((BindablePicker)objCampo).SelectedIndex = indexValorValido;
+                                            ((WeldeliaPicker)objCampo).SelectedIndex = indexValorValido;
 
                                             var itemRemovido = CamposIndex.FirstOrDefault(x => x.Key == campo.Id);
                                             CamposIndex.Remove(itemRemovido);
@@ -375,7 +375,7 @@ namespace Weldelia.Mobile.Views.Pages
                                 else
                                 {
                                     if (campo.TipoCampoAdicional == TipoCampo.Cadastro)
-                                        ((BindablePicker)objCampo).SelectedIndex = CamposIndex.FirstOrDefault(x => x.Key == campo.Id).Value;
+                                        ((WeldeliaPicker)objCampo).SelectedIndex = CamposIndex.FirstOrDefault(x => x.Key == campo.Id).Value;
                                 }
                             }
                         }
@@ -453,10 +453,10 @@ namespace Weldelia.Mobile.Views.Pages
 
                     case TipoCampo.Cadastro:
                         // Index 0 is the "Selecione" placeholder, so it counts as empty.
-                        if (((BindablePicker)objCampo).SelectedIndex == 0)
+                        if (((WeldeliaPicker)objCampo).SelectedIndex == 0)
                         {
                             UserDialogs.Instance.ShowError(FormatHelper.GetString("CampoObrigatorio", campo.Label), 2000);
-                            ((BindablePicker)objCampo).Focus();
+                            ((WeldeliaPicker)objCampo).Focus();
                             return false;
                         }
                         break;
@@ -728,7 +728,7 @@ namespace Weldelia.Mobile.Views.Pages
                         break;
 
                     case TipoCampo.Cadastro:
-                        var picker = new BindablePicker
+                        var picker = new WeldeliaPicker
                         {
                             HeightRequest = 35,
                         };

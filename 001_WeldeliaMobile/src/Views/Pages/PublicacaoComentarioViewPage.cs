@@ -13,11 +13,8 @@ using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices;
 using Weldelia.Mobile.Resources;
 using Weldelia.Mobile.Views.Base;
-using Weldelia.Mobile.Views.ModalPages;
 using Weldelia.Mobile.Views.ViewContent;
-using Weldelia.Models.Negocio;
 using Weldelia.Models.Publicacao;
-using Weldelia.Models.ViewContent;
 
 namespace Weldelia.Mobile.Views.Pages
 {

@@ -6,7 +6,6 @@ using Plugin.LocalNotifications;
 using Xamarin.Forms;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.MobileModels;
-using Weldelia.Mobile.Resx;
 using Weldelia.Mobile.Views.Base;
 
 namespace Weldelia.Mobile.Views.Pages

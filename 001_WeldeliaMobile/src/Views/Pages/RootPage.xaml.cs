@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Acr.UserDialogs;
 using Xamarin.Forms;
-using Weldelia.Mobile.Controls;
 using Weldelia.Mobile.DependencyServices;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.MobileServices;

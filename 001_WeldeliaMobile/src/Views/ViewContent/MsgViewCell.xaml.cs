@@ -9,7 +9,6 @@ using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.Views.Base;
 using Weldelia.Mobile.Views.Pages;
 using Weldelia.Models;
-using Weldelia.Services;
 using Xamarin.Forms;
 
 

@@ -15,9 +15,7 @@ using Plugin.Media;
 using Weldelia.Mobile.DependencyServices;
 using Weldelia.Mobile.Views.Pages;
 using Weldelia.Mobile.Views.Base;
-using Plugin.Permissions.Abstractions;
 using Plugin.Media.Abstractions;
-using Syncfusion.Data.Extensions;
 
 namespace Weldelia.Mobile.Views.ViewModels
 {

@@ -17,7 +17,6 @@ using Weldelia.Models.Grupo;
 using Weldelia.Models.Base;
 using System.Collections.ObjectModel;
 using DLToolkit.PageFactory;
-using Syncfusion.Data.Extensions;
 
 namespace Weldelia.Mobile.Views.ViewModels
 {

@@ -6,7 +6,6 @@ using DLToolkit.PageFactory;
 using Xamarin.Forms;
 using System.Windows.Input;
 using Weldelia.Mobile.Helpers;
-using Weldelia.Mobile.Services;
 using Weldelia.Mobile.MobileModels;
 using Acr.UserDialogs;
 using Weldelia.Mobile.MobileServices;

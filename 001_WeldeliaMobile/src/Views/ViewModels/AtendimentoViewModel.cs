@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Weldelia.Mobile.Config;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.Library;
 using Weldelia.Mobile.MobileModels;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using DLToolkit.PageFactory;
 using System;
-using Weldelia.Mobile.Config;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.Library;
 using Weldelia.Mobile.MobileModels;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Weldelia.Models;
 using Weldelia.Models.Configuracao;
 using Weldelia.Mobile.Helpers;
-using Weldelia.Mobile.Languages;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices;
 using Weldelia.Mobile.MobileServices.Interfaces;

@@ -13,7 +13,6 @@ using Weldelia.Mobile.Views.Base;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.MobileServices;
 using Weldelia.Mobile.MobileServices.Base;
-using Weldelia.Mobile.MobileServices.Classes;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices.Interfaces;
 #endregion

@@ -11,7 +11,6 @@ using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileModels.Interfaces;
 using Weldelia.Mobile.MobileServices;
-using static Weldelia.Models.GlobalEnum;
 using Weldelia.Models.Base;
 using Weldelia.Mobile.Library;
 using Weldelia.Models.Usuario;

@@ -6,7 +6,6 @@ using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.Views.ViewContent;
 using Weldelia.Mobile.Views;
 
-using static Weldelia.Models.GlobalEnum;
 using Weldelia.Models.Base;
 using Weldelia.Models.Notificacao;
 
