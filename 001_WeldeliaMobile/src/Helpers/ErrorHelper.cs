@@ -12,7 +12,7 @@ namespace Weldelia.Mobile.Helpers
         /// <summary>
         /// async void: callers cannot await it, and an exception after an await never reaches them.
         /// </summary>
-        public static async void TratarErro(object classe, string metodo, Exception ex, bool mostrarErro = false)
+        public static async void TratarErro(object classe, string metodo, Exception ex, bool showMessageError = false)
         {
 
             string mensagemTraduzida = ex.Message;
@@ -43,8 +43,8 @@ namespace Weldelia.Mobile.Helpers
                 baseMobileService.GravaErro(classe, metodo, ex);
             }
 
-            // Untranslated errors are always logged, and shown only when mostrarErro is true.
-            if (mostrarErro)
+            // Untranslated errors are always logged, and shown only when showMessageError is true.
+            if (showMessageError)
             {
                 await Task.Delay(500);
                 await UserDialogs.Instance.AlertAsync(mensagemTraduzida, metodo);

@@ -415,7 +415,7 @@ namespace Weldelia.Mobile.MobileServices
                     {
                         SincronizacaoStatus = FormatHelper.GetString("SincAtendimento");
                         await servico.Sincronizar();
-                        await new MensagemMobileService(unitOfWork).SincronizarMensagems();
+                        await new MensagemMobileService(unitOfWork).SincronizarMensagems(0);
                     }
                 }
 
@@ -586,7 +586,7 @@ namespace Weldelia.Mobile.MobileServices
                                 {
                                     SincronizacaoStatus = FormatHelper.GetString("SincAtendimento");
                                     await servico.Sincronizar();
-                                    await new MensagemMobileService(unitOfWork).SincronizarMensagems();
+                                    await new MensagemMobileService(unitOfWork).SincronizarMensagems(0);
                                 }
                             }
 

@@ -104,7 +104,7 @@ namespace Weldelia.Models.Base
 
     public class ParameterIdDateModel
     {
-        public ParameterIdDateModel(long id, DateTime? date)
+        public ParameterIdDateModel(long id, DateTime? date = null)
         {
             Id = id;
             Date = date;

@@ -161,7 +161,7 @@ namespace Weldelia.Mobile.MobileServices.Base
                     {
                         // Only the rows read above are removed; errors saved during the upload
                         // stay for the next send.
-                        var errosEnviados = erros.Select(erro => erro.Id).ToList();
+                        var errosEnviados = erros.Select(erro => (long)erro.Id).ToList();
                         DbConnection.RemoverLista<ErroMobileModel>(errosEnviados);
                     }
                 }

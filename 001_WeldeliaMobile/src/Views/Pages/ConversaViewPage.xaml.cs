@@ -101,7 +101,7 @@ namespace Weldelia.Mobile.Views.Pages
                                        ObservableCollection<Grouping<string, MensagemMobileModel>>;
                         if (!listagem.Any()) return;
                         var grupo = listagem.IndexOf(listagem.FirstOrDefault(p => p.Contains(e.Item)));
-                        var item = listagem[indexGrupo].IndexOf(e.Item);
+                        var item = listagem[grupo].IndexOf(e.Item as MensagemMobileModel);
                         #region Atualizar Histórico
 
                         // While carregando is set (initial load, a history reload or a pending

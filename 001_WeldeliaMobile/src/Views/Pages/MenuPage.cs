@@ -37,6 +37,10 @@ namespace Weldelia.Mobile.Views.Pages
 
 		public WeldeliaMenuItem ItemSelected { get; set; }
 
+		private readonly Image _foto = new Image { HeightRequest = 80 };
+
+		private readonly Label _nome = new Label();
+
 		public MenuPage()
 		{
 			Title = FormatHelper.GetString("Menu");
@@ -75,14 +79,32 @@ namespace Weldelia.Mobile.Views.Pages
 					return cell;
 				})
 			};
-			Content = Menu;
+			Content = new StackLayout { Children = { _foto, _nome, Menu } };
 
 			SelectItem(typeof(TabbedHome));
+			CarregarFoto(true);
 		}
 
 		private static WeldeliaMenuItem Item(string titulo, string icone, Type destino)
 		{
 			return new WeldeliaMenuItem { Title = FormatHelper.GetString(titulo), IconSource = icone, Target = destino };
+		}
+
+		/// <summary>
+		/// Shows the signed-in user's photo and name at the top of the menu.
+		/// </summary>
+		public async void CarregarFoto(bool sincronizar)
+		{
+			try
+			{
+				var perfil = await new UsuarioMobileService(App.UnitOfWork).ObterPerfil(sincronizar);
+				_nome.Text = perfil?.Nome;
+				_foto.Source = string.IsNullOrEmpty(perfil?.FotoMobile) ? "SemFoto_original" : perfil.FotoMobile;
+			}
+			catch (Exception ex)
+			{
+				ErrorHelper.TratarErro(this, "CarregarFoto", ex, false);
+			}
 		}
 
 		/// <summary>

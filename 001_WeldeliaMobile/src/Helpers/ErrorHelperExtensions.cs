@@ -1,0 +1,15 @@
+using System;
+
+namespace Weldelia.Mobile.Helpers
+{
+    public static class ErrorHelperExtensions
+    {
+        /// <summary>
+        /// ErrorHelper.TratarErro called on the object where the error happened.
+        /// </summary>
+        public static void TratarErro(this object classe, string metodo, Exception ex)
+        {
+            ErrorHelper.TratarErro(classe, metodo, ex);
+        }
+    }
+}
