@@ -54,7 +54,8 @@ namespace Weldelia.Mobile.Helpers
 
         public static string GetString(string key, CultureInfo culture, params object[] args)
         {
-            return string.Format(Resources.String.ResourceManager.GetString(key, culture) ?? key, args);
+            var texto = Resources.String.ResourceManager.GetString(key, culture) ?? key;
+            return args.Length == 0 ? texto : string.Format(texto, args);
         }
 
         /// <summary>A message that is a resource key (an error code, say) becomes its text.</summary>

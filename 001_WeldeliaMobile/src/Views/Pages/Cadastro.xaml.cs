@@ -200,7 +200,7 @@ namespace Weldelia.Mobile.Views.Pages
 				   {
 					   UserDialogs.Instance.HideLoading();
 					   // ex.Message is shown directly to the user.
-					   DisplayAlert("", ex.Message, FormatHelper.GetString("OK'"), FormatHelper.GetString("Cancelar'"));
+					   DisplayAlert("", ex.Message, FormatHelper.GetString("OK"), FormatHelper.GetString("Cancelar"));
 				   }
 				   catch { }
 			   });
