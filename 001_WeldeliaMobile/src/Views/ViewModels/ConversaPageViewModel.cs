@@ -1042,9 +1042,9 @@ namespace Weldelia.Mobile.Views.ViewModels
                 {
                     List<MensagemMobileModel> lista;
                     if (Atendimento != null)
-                        lista = await servico.ListarMensagensAtendimentoHistorico(Atendimento.Id);
+                        lista = await servico.ListarMensagensAtendimentoHistorico(Atendimento.Id, 0);
                     else
-                        lista = await servico.ListarMensagensHistorico(conversa.Tipo, conversa.Id);
+                        lista = await servico.ListarMensagensHistorico(conversa.Tipo, conversa.Id, 0);
 
                     foreach (var item in lista)
                     {

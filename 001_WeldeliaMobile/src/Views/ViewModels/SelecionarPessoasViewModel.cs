@@ -215,7 +215,7 @@ namespace Weldelia.Mobile.Views.ViewModels
                 #region Conversas Recentes
                 using (var servico = new MensagemMobileService(App.UnitOfWork))
                 {
-                    var ConversaReponse = await servico.ListarConversas(onlyKnowns: true);
+                    var ConversaReponse = await servico.ListarConversas(offline: true);
                     var Conversas = ConversaReponse.
                                     Where(c => !UsuariosJaConvidados.Any(x => x.UsuarioId == c.Id)).
                                     ToList();
@@ -244,7 +244,7 @@ namespace Weldelia.Mobile.Views.ViewModels
                 {
                     // Unlike favourites and recent chats, group members are not filtered against
                     // people already invited.
-                    var ConversaGrupoReponse = await servico.ListarConversasGrupo(onlyKnowns: true);
+                    var ConversaGrupoReponse = await servico.ListarConversasGrupo(offline: true);
                     var ConversaGrupo = ConversaGrupoReponse.ToList();
                     if (ConversaGrupo.Any())
                     {
