@@ -11,7 +11,6 @@ using Weldelia.Mobile.Helpers;
 using Math = System.Math;
 using Uri = System.Uri;
 using Weldelia.Mobile.DependencyServices;
-using Weldelia.Mobile.Droid.Base;
 using Android.Content.PM;
 using Android.Runtime;
 namespace Weldelia.Mobile.Droid
@@ -203,7 +202,7 @@ namespace Weldelia.Mobile.Droid
                     });
                     return;
                 }
-                IDownloadBytesProgressReporter progressReporterHandle = download.ProgressReporter;
+                var progressReporterHandle = download.ProgressReporter;
                 var progressCallbackHandler = progressReporterHandle as Progress<DownloadBytesProgress>;
                 // Progress is shown only when the reporter is a Progress<T>. Otherwise no
                 // percentage appears, but playback still starts through IsFinished.

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Util;
-using PCLCrypto;
 using Newtonsoft.Json;
 using Syncfusion.SfNumericUpDown.XForms.Droid;
 using Syncfusion.SfSchedule.Android;
@@ -15,7 +14,6 @@ using Syncfusion.SfSchedule.XForms;
 using XLabs.Ioc;
 using XLabs.Platform.Mvvm;
 using Amazon.S3.Model;
-using PCLStorage;
 using System.IO;
 using Amazon;
 using Gcm.Client;
@@ -23,22 +21,17 @@ using Weldelia.Mobile.Droid.Services;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.DependencyServices;
 using Weldelia.Mobile.Droid.Push;
-using Weldelia.Mobile.Services;
 using Java.Lang.Reflect;
 using Weldelia.Mobile.MobileServices;
-using Java.Interop;
 using Android.Support.V4.View;
 using Android.Support.V7.App;
 using Plugin.CurrentActivity;
-using Plugin.Connectivity;
 using Settings = Plugin.Settings.CrossSettings;
 using Weldelia.Models.Notificacao;
 using Acr.UserDialogs;
 using Android;
-using Weldelia.Mobile.Droid.Services.Notification;
 using Android.Support.V7.View;
 using Android.Support.V7.Widget;
-using Weldelia.Mobile.ScreenMessages;
 
 namespace Weldelia.Mobile.Droid
 {

@@ -153,27 +153,6 @@ namespace Weldelia.Models
         Canceled = Cancelado
     }
 
-    public enum TipoNotificacao
-    {
-        Nenhum = 0,
-        Aplicativo = 1,
-        OpenURL = 2,
-        Interna = 3,
-        Externa = 4,
-        Agendado = 5,
-        Alerta = 6,
-        Gen = 7
-    }
-
-    public enum TipoSom
-    {
-        notificacao = 0,
-        Chat = 1,
-        Atendimento = 2,
-        Alarme = 3,
-        Campainha = 4
-    }
-
     public enum TipoAcao
     {
         Nenhuma = 0,
@@ -220,12 +199,6 @@ namespace Weldelia.Models
         Unknown = 0
     }
 
-    public enum TipoPost
-    {
-        Foto = 1,
-        Link = 2
-    }
-
     public enum ExibicaoTexto { }
 
     public enum TipoGrupo { }
@@ -241,4 +214,37 @@ namespace Weldelia.Models
     public enum PublicoAlvoQuizz { }
 
     public enum TipoUsuarioContato { }
+}
+
+namespace Weldelia.Models.Notificacao
+{
+    public enum TipoNotificacao
+    {
+        Nenhum = 0,
+        Aplicativo = 1,
+        OpenURL = 2,
+        Interna = 3,
+        Externa = 4,
+        Agendado = 5,
+        Alerta = 6,
+        Genérica = 7
+    }
+
+    public enum TipoSom
+    {
+        notificacao = 0,
+        Chat = 1,
+        Atendimento = 2,
+        Alarme = 3,
+        Campainha = 4
+    }
+}
+
+namespace Weldelia.Models.Facebook
+{
+    public enum TipoPost
+    {
+        Foto = 1,
+        Link = 2
+    }
 }

@@ -20,6 +20,8 @@ namespace Android.Content
 
         public const string NotificationService = "notification";
 
+        public const string ConnectivityService = "connectivity";
+
         private static readonly AlarmManager Alarms = new AlarmManager();
         private static readonly ClipboardManager Clipboard = new ClipboardManager();
         private static readonly NotificationManager Notifications = new NotificationManager();
@@ -64,6 +66,8 @@ namespace Android.Content
                     return Clipboard;
                 case NotificationService:
                     return Notifications;
+                case ConnectivityService:
+                    return new Android.Net.ConnectivityManager();
                 default:
                     return null;
             }

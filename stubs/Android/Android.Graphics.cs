@@ -10,6 +10,25 @@ using Android.Views;
 
 namespace Android.Graphics
 {
+    public class Rect : Java.Lang.Object
+    {
+        public int Left { get; set; }
+
+        public int Top { get; set; }
+
+        public int Right { get; set; }
+
+        public int Bottom { get; set; }
+
+        public void Set(int left, int top, int right, int bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+    }
+
     /// <summary>An ARGB colour; converts to the int that the framework takes.</summary>
     public struct Color : IEquatable<Color>
     {

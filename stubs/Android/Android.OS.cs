@@ -361,3 +361,26 @@ namespace Android.Util
         }
     }
 }
+
+namespace Android.Net
+{
+    public enum ConnectivityType
+    {
+        Mobile = 0,
+        Wifi = 1
+    }
+
+    public class NetworkInfo : Java.Lang.Object
+    {
+        public bool IsConnected { get; internal set; }
+
+        public ConnectivityType Type { get; internal set; }
+    }
+
+    /// <summary>The phone's network, as StandIn.Phone.Network says.</summary>
+    public class ConnectivityManager : Java.Lang.Object
+    {
+        public NetworkInfo ActiveNetworkInfo => StandIn.Phone.Network == "none" ? null
+            : new NetworkInfo { IsConnected = true, Type = StandIn.Phone.Network == "mobile" ? ConnectivityType.Mobile : ConnectivityType.Wifi };
+    }
+}

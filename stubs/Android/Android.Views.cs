@@ -78,6 +78,12 @@ namespace Android.Views
         TranslucentNavigation = 134217728
     }
 
+    public class ViewTreeObserver : Java.Lang.Object
+    {
+        /// <summary>Raised after a layout pass; the phone lays nothing out, so it never is.</summary>
+        public event EventHandler GlobalLayout;
+    }
+
     public class View : Java.Lang.Object
     {
         public const int NoId = -1;
@@ -96,6 +102,14 @@ namespace Android.Views
         public ViewStates Visibility { get; set; }
 
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
+
+        public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+
+        /// <summary>The whole 720x1280 screen: the phone shows no keyboard or bars over the app.</summary>
+        public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect)
+        {
+            outRect.Set(0, 0, 720, 1280);
+        }
 
         public StatusBarVisibility SystemUiVisibility { get; set; }
 

@@ -157,6 +157,11 @@ namespace Acr.UserDialogs
     public static class UserDialogs
     {
         public static IUserDialogs Instance { get; set; } = new PhoneUserDialogs();
+
+        /// <summary>Binds the dialogs to the app's activity; the phone's screen needs nothing from it.</summary>
+        public static void Init(object activity)
+        {
+        }
     }
 
     /// <summary>Shows each dialog on the phone's screen.</summary>

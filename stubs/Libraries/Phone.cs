@@ -63,6 +63,9 @@ namespace StandIn
 
         public static string Toast => DateTime.UtcNow < _toastUntil ? _toast : null;
 
+        /// <summary>The phone's network: "wifi", "mobile" or "none".</summary>
+        public static string Network { get; set; } = "wifi";
+
         public static string DataDir { get; set; } = Path.Combine(Path.GetTempPath(), "weldelia-phone");
 
         public static Dialog Show(string title, string message, params string[] options)

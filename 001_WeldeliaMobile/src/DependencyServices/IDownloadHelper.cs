@@ -10,7 +10,15 @@ namespace Weldelia.Mobile.DependencyServices
         NaoIniciado,
         EmAndamento,
         Finalizado,
-        Cancelado
+        Cancelado,
+        Erro,
+        Default = NaoIniciado,
+        Aguardando = NaoIniciado,
+        EmDownload = EmAndamento,
+        InProgress = EmAndamento,
+        Completo = Finalizado,
+        Concluido = Finalizado,
+        Finished = Finalizado
     }
 
     #region Download

@@ -12,7 +12,14 @@ namespace Weldelia.Mobile.DependencyServices
         Imagem,
         Video,
         Audio,
-        Documento
+        Documento,
+        Anexo,
+        Jpg,
+        JpgThumb,
+        JpgThumbToken,
+        JpgThumbVideo,
+        Image = Imagem,
+        Foto = Imagem
     }
 
     /// <summary>

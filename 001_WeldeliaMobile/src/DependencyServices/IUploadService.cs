@@ -14,7 +14,15 @@ namespace Weldelia.Mobile.DependencyServices
         Large,
         Videos,
         Audio,
-        Doc
+        Doc,
+        Avatar,
+        AvatarGrupo,
+        LogoEmpresa,
+        Thumb,
+        ThumbToken,
+        ThumbVideo,
+        Foto = Large,
+        Video = Videos
     }
 
     /// <summary>

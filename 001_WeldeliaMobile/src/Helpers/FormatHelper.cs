@@ -59,7 +59,7 @@ namespace Weldelia.Mobile.Helpers
         }
 
         /// <summary>A message that is a resource key (an error code, say) becomes its text.</summary>
-        public static string TraduzirMensagem(string mensagem)
+        public static string TraduzirMensagem(this string mensagem)
         {
             return string.IsNullOrEmpty(mensagem) ? mensagem : Resources.String.ResourceManager.GetString(mensagem) ?? mensagem;
         }

@@ -12,12 +12,10 @@ using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices;
 using Weldelia.Models.Publicacao;
-using WELDELIA.Droid;
 using Weldelia.Mobile.DependencyServices;
 using Weldelia.Models.Agenda;
 using Weldelia.Models.Mensagem;
 using Weldelia.Models.Notificacao;
-using WELDELIA.Droid.Activities;
 
 namespace Weldelia.Mobile.Droid.Helpers
 {

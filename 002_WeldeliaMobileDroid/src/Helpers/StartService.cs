@@ -7,7 +7,6 @@ using Acr.UserDialogs;
 using Weldelia.Mobile.Droid.Services;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Models.Notificacao;
-using WELDELIA.Droid.Activities;
 
 namespace Weldelia.Mobile.Droid.Helpers
 {

@@ -17,7 +17,7 @@ namespace Weldelia.Mobile.Droid.Library
 {
     using global::Android.Runtime;
 
-    public class YouTubeViewRenderer : ViewRenderer<YoutubeView, RelativeLayout>, IYouTubePlayerOnInitializedListener
+    public class YouTubeViewRenderer : ViewRenderer<YoutubeView, Android.Widget.RelativeLayout>, IYouTubePlayerOnInitializedListener
     {
         protected override void OnElementPropertyChanged(object sender,
             PropertyChangedEventArgs e)

@@ -2,10 +2,9 @@ using Android.App;
 using Android.Content;
 using Android.Media;
 using Android.Support.V4.App;
-using Android.Support.V4.Media;
-using Android.Support.V4.Media.Session;
 using Android.Views;
 using Android.Widget;
+using DLToolkit.PageFactory;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Weldelia.Mobile.Helpers;
@@ -17,13 +16,11 @@ using System.Threading.Tasks;
 using Android.Graphics;
 using Android.Net;
 using Weldelia.Models.Agenda;
-using Weldelia.Mobile.AppConfig;
 using Weldelia.Mobile.Droid.DroidService;
 using Weldelia.Mobile.Droid.Helpers;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices;
 using Weldelia.Mobile.MobileServices.Base;
-using Weldelia.Mobile.ViewCells;
 using Weldelia.Mobile.Views.Pages;
 using Weldelia.Mobile.Views.ViewModels;
 using Weldelia.Models;
@@ -159,7 +156,7 @@ namespace Weldelia.Mobile.Droid.Services
                                         
                                         if (!String.IsNullOrEmpty(conversa?.Foto))
                                         {
-                                            var download = new DependencyServices.DownloadHelper().GetDownload($"http://s3.amazonaws.com/yatapp/small/{conversa.Foto}");
+                                            var download = new DownloadHelper().GetDownload($"http://s3.amazonaws.com/yatapp/small/{conversa.Foto}");
 
                                             if (download.Status == DependencyServices.StatusDownload.Concluido)
                                             {
@@ -211,7 +208,7 @@ namespace Weldelia.Mobile.Droid.Services
                                 }
                                 catch (Exception e)
                                 {
-                                    ErrorHelper.TratarErro(this, "Show - ModuloSistema.Chat", e, showMessage: false);
+                                    ErrorHelper.TratarErro(this, "Show - ModuloSistema.Chat", e, showMessageError: false);
                                 }
 
                                 // A private chat uses its negated conversation id as the tap
@@ -278,7 +275,7 @@ namespace Weldelia.Mobile.Droid.Services
 
                                 if (!String.IsNullOrEmpty(conversaGrupo?.Foto))
                                 {
-                                    var download = new DependencyServices.DownloadHelper().GetDownload($"http://s3.amazonaws.com/yatapp/small/{conversaGrupo.Foto}");
+                                    var download = new DownloadHelper().GetDownload($"http://s3.amazonaws.com/yatapp/small/{conversaGrupo.Foto}");
 
                                     if (download.Status == DependencyServices.StatusDownload.Concluido)
                                     {
@@ -348,11 +345,11 @@ namespace Weldelia.Mobile.Droid.Services
                                             // resolved against the medium-size image path.
                                             if (publicacao.Anexo.Foto.StartsWith("http"))
                                             {
-                                                download = new DependencyServices.DownloadHelper().GetDownload(publicacao.Anexo.Foto);
+                                                download = new DownloadHelper().GetDownload(publicacao.Anexo.Foto);
                                             }
                                             else
                                             {
-                                                download = new DependencyServices.DownloadHelper().GetDownload($"http://s3.amazonaws.com/yatapp/medium/{publicacao.Anexo.Foto}");
+                                                download = new DownloadHelper().GetDownload($"http://s3.amazonaws.com/yatapp/medium/{publicacao.Anexo.Foto}");
                                             }
 
                                             if (download.Status == DependencyServices.StatusDownload.Concluido)
@@ -436,7 +433,7 @@ namespace Weldelia.Mobile.Droid.Services
                                         }
                                         catch (Exception e)
                                         {
-                                            ErrorHelper.TratarErro(this, "Show - ModuloSistema.Agenda", e, showMessage: false);
+                                            ErrorHelper.TratarErro(this, "Show - ModuloSistema.Agenda", e, showMessageError: false);
                                         }
                                     });
 
@@ -448,7 +445,7 @@ namespace Weldelia.Mobile.Droid.Services
                                 }
                                 catch (Exception e)
                                 {
-                                    ErrorHelper.TratarErro(this, "Show - ModuloSistema.Agenda", e, showMessage: false);
+                                    ErrorHelper.TratarErro(this, "Show - ModuloSistema.Agenda", e, showMessageError: false);
                                     return;
                                 }
 
@@ -534,7 +531,7 @@ namespace Weldelia.Mobile.Droid.Services
             }
             catch (Exception e)
             {
-                ErrorHelper.TratarErro(this, "Show", e, showMessage: false);
+                ErrorHelper.TratarErro(this, "Show", e, showMessageError: false);
             }
         }
 
@@ -568,7 +565,7 @@ namespace Weldelia.Mobile.Droid.Services
 				 }
 				 catch (Exception e)
 				 {
-					 ErrorHelper.TratarErro(this, "Cancel", e, showMessage: false);
+					 ErrorHelper.TratarErro(this, "Cancel", e, showMessageError: false);
 				 }
 			 });
 		}
@@ -816,7 +813,7 @@ namespace Weldelia.Mobile.Droid.Services
 					}
 					catch (Exception e)
 					{
-						ErrorHelper.TratarErro(this, "OpenNotication", e, showMessage: false);
+						ErrorHelper.TratarErro(this, "OpenNotication", e, showMessageError: false);
 					}
 				});
         }

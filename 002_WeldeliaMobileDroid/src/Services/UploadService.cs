@@ -13,7 +13,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using XLabs;
 using XLabs.Ioc;
-using XLabs.Platform.Services.IO;
 using Weldelia.Mobile.DependencyServices;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.MobileModels;

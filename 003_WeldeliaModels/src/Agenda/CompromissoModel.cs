@@ -17,6 +17,10 @@ namespace Weldelia.Models.Agenda
         [DataMember]
         public long UsuarioId { get { return GetField<long>(); } set { SetField(value); } }
 
+        /// <summary>The back office user who created it, when it was not a user of the app.</summary>
+        [DataMember]
+        public long UsuarioBackOfficeId { get { return GetField<long>(); } set { SetField(value); } }
+
         [DataMember]
         public long CompromissoCategoriaId { get { return GetField<long>(); } set { SetField(value); } }
 
