@@ -132,6 +132,8 @@ namespace Android.Content
     /// <summary>An intent: action, data, type, target class, flags and an extras map.</summary>
     public class Intent : Java.Lang.Object, IParcelable
     {
+        public const string ActionMain = "android.intent.action.MAIN";
+
         public const string ActionSend = "android.intent.action.SEND";
 
         public const string ActionView = "android.intent.action.VIEW";

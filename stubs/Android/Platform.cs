@@ -2,6 +2,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using AAppCompatButton = Android.Support.V7.Widget.AppCompatButton;
 using AColor = Android.Graphics.Color;
 using AContext = Android.Content.Context;
@@ -26,6 +27,7 @@ namespace Xamarin.Forms
         public static void Init(AContext activity, ABundle bundle)
         {
             Context = activity;
+            Xamarin.Forms.Platform.Android.PhoneScreen.Install();
         }
     }
 }
@@ -45,6 +47,26 @@ namespace Xamarin.Forms.Platform.Android
         {
             FormsApplication = application ?? throw new ArgumentNullException(nameof(application));
             Application.Current = application;
+            PhoneScreen.Update();
+        }
+
+        /// <summary>
+        /// The back button goes to the modal on top, else to the main page; when neither takes
+        /// it, the activity finishes as Android does.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            var navegacao = Application.Current?.MainPage?.Navigation;
+            var modal = navegacao?.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                    navegacao.PopModalAsync();
+                return;
+            }
+            if (Application.Current?.MainPage?.SendBackButtonPressed() == true)
+                return;
+            base.OnBackPressed();
         }
     }
 

@@ -9,13 +9,14 @@ namespace Weldelia.Models.Contants
         #region Produção
 
         /// <summary>
-        /// Base address ends with a slash so relative paths can be appended directly.
+        /// Base address ends with a slash so relative paths can be appended directly. The setting
+        /// WELDELIA_SERVER (e.g. "http://127.0.0.1:53630/") points the app at another server.
         /// </summary>
         public static string UrlApi
         {
             get
             {
-                return Urls.UrlApiProducao;
+                return Servidor == null ? Urls.UrlApiProducao : Servidor + "api/";
             }
         }
 
@@ -23,9 +24,11 @@ namespace Weldelia.Models.Contants
         {
             get
             {
-                return UrlSignalRProducao;
+                return Servidor == null ? UrlSignalRProducao : Servidor + "SignalR/Hubs/";
             }
         }
+
+        private static string Servidor => System.Environment.GetEnvironmentVariable("WELDELIA_SERVER");
 
         public static string UrlWebSite
         {

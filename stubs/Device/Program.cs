@@ -1,0 +1,189 @@
+// Stand-in for the phone: a console program that starts the app as Android does (MainApplication,
+// then MainActivity's OnCreate and OnResume) and plays the user, one command a line from standard
+// input. The phone's storage is the folder WELDELIA_PHONE (default: weldelia-phone under the temp
+// folder), its network WELDELIA_NETWORK (wifi, mobile or none).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Android.App;
+using Android.Content;
+using Android.Runtime;
+using StandIn;
+using Xamarin.Forms.Platform.Android;
+using Weldelia.Mobile.Droid;
+
+namespace Weldelia.Device
+{
+    public static class Program
+    {
+        private static readonly List<Activity> Atividades = new List<Activity>();
+
+        public static int Main()
+        {
+            Phone.DataDir = Environment.GetEnvironmentVariable("WELDELIA_PHONE") ?? Path.Combine(Path.GetTempPath(), "weldelia-phone");
+            Phone.Network = Environment.GetEnvironmentVariable("WELDELIA_NETWORK") ?? "wifi";
+            var manifesto = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            AndroidHost.PackageName = (string)manifesto.Attribute("package");
+            AndroidHost.VersionName = (string)manifesto.Attribute(android + "versionName");
+            foreach (var texto in XDocument.Load(Path.Combine(AppContext.BaseDirectory, "strings.xml")).Root.Elements("string"))
+            {
+                var id = typeof(Resource.String).GetField((string)texto.Attribute("name"));
+                if (id != null)
+                    AndroidHost.Strings[(int)id.GetValue(null)] = texto.Value;
+            }
+            // The app's files and its ApplicationData folder live in its private folder, as on Android.
+            var arquivos = Path.Combine(AndroidHost.DataDir, "files");
+            Directory.CreateDirectory(arquivos);
+            Environment.SetEnvironmentVariable("HOME", arquivos);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(arquivos, ".config"));
+
+            AndroidHost.StartActivity = Iniciar;
+            AndroidHost.Finish = Fechar;
+            Executar(() =>
+            {
+                new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
+                Iniciar(Application.Context, new Intent(Intent.ActionMain).SetClass(Application.Context, typeof(MainActivity)));
+            });
+
+            var tela = new Tela();
+            string linha;
+            while ((linha = Console.ReadLine()) != null)
+            {
+                var partes = linha.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                if (partes.Length == 0)
+                    continue;
+                try
+                {
+                    switch (partes[0].ToLowerInvariant())
+                    {
+                        case "quit":
+                            return 0;
+                        case "screen":
+                            Console.WriteLine(Executar(() => tela.Mostrar(Atividades.LastOrDefault())));
+                            break;
+                        case "wait":
+                            Esperar(TimeSpan.FromSeconds(double.Parse(partes[1], System.Globalization.CultureInfo.InvariantCulture)));
+                            break;
+                        case "answer":
+                            tela.Responder(linha.Trim().Substring(partes[0].Length).Trim());
+                            break;
+                        case "back":
+                            Executar(() => Atividades.LastOrDefault()?.OnBackPressed());
+                            break;
+                        case "pause":
+                            Executar(() => AndroidHost.Pause(Atividades.Last()));
+                            break;
+                        case "resume":
+                            Executar(() => AndroidHost.Resume(Atividades.Last()));
+                            break;
+                        case "type":
+                            Executar(() => tela.Digitar(partes[1], partes.Length > 2 ? partes[2] : string.Empty));
+                            break;
+                        case "pick":
+                            Executar(() => tela.Escolher(partes[1], partes.Length > 2 ? partes[2] : string.Empty));
+                            break;
+                        case "tap":
+                            Executar(() => tela.Tocar(linha.Trim().Substring(partes[0].Length).Trim()));
+                            break;
+                        default:
+                            Console.WriteLine("? " + linha);
+                            break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("! " + (e.InnerException ?? e).Message);
+                }
+                Console.WriteLine("ok");
+            }
+            return 0;
+        }
+
+        /// <summary>Runs the work on the UI thread, then waits until the app is still.</summary>
+        private static T Executar<T>(Func<T> trabalho)
+        {
+            T resultado = default(T);
+            MainThread.Current.Run(() => resultado = trabalho()).GetAwaiter().GetResult();
+            Esperar(TimeSpan.Zero);
+            return resultado;
+        }
+
+        private static void Executar(Action trabalho)
+        {
+            Executar<object>(() =>
+            {
+                trabalho();
+                return null;
+            });
+        }
+
+        /// <summary>
+        /// Lets the app run for the time given, then until its UI thread has been idle for a
+        /// moment (or ten seconds have passed): pages shown meanwhile get their Appearing, due
+        /// alarms fire.
+        /// </summary>
+        private static void Esperar(TimeSpan tempo)
+        {
+            var fim = DateTime.UtcNow + tempo;
+            var limite = fim.AddSeconds(10);
+            var parado = 0;
+            while (DateTime.UtcNow < limite && (DateTime.UtcNow < fim || parado < 4))
+            {
+                Thread.Sleep(100);
+                MainThread.Current.Run(() =>
+                {
+                    AndroidHost.FireDueAlarms(DateTimeOffset.Now);
+                    if (Atividades.LastOrDefault() is FormsAppCompatActivity)
+                        PhoneScreen.Update();
+                }).Wait();
+                parado = MainThread.Current.Idle ? parado + 1 : 0;
+            }
+        }
+
+        /// <summary>The app's own activities run on the phone; any other intent is only recorded.</summary>
+        private static void Iniciar(Context contexto, Intent intent)
+        {
+            var tipo = intent.ComponentType;
+            if (tipo == null || !typeof(Activity).IsAssignableFrom(tipo))
+            {
+                Phone.Record("intent: " + intent);
+                return;
+            }
+            MainThread.Current.Post(_ =>
+            {
+                var existente = Atividades.FirstOrDefault(a => a.GetType() == tipo && a is FormsAppCompatActivity);
+                if (existente != null)
+                {
+                    AndroidHost.NewIntent(existente, intent);
+                    return;
+                }
+                var atual = Atividades.LastOrDefault();
+                if (atual != null)
+                    AndroidHost.Pause(atual);
+                var atividade = (Activity)Activator.CreateInstance(tipo);
+                Atividades.Add(atividade);
+                AndroidHost.Create(atividade, intent);
+                AndroidHost.Resume(atividade);
+            }, null);
+        }
+
+        private static void Fechar(Activity atividade)
+        {
+            Phone.Record("finish: " + atividade.GetType().Name);
+            MainThread.Current.Post(_ =>
+            {
+                if (!Atividades.Remove(atividade))
+                    return;
+                AndroidHost.Pause(atividade);
+                AndroidHost.Destroy(atividade);
+                var anterior = Atividades.LastOrDefault();
+                if (anterior != null)
+                    AndroidHost.Resume(anterior);
+            }, null);
+        }
+    }
+}
