@@ -1,0 +1,50 @@
+using Xunit;
+
+namespace Weldelia.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void AppFindsItsCompanyAndReachesTheLoginPage()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                var tela = phone.WaitFor("entry login");
+
+                Assert.Contains("== Weldelia ==", tela);
+                using (var db = phone.Database())
+                {
+                    Assert.Equal("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
+                    Assert.Equal(2, db.ExecuteScalar<int>("SELECT COUNT(*) FROM CampoAdicionalModel"));
+                }
+            }
+        }
+
+        [Fact]
+        public void WithoutTheServerTheAppStartsFromItsCompiledCompanyAndLaterTakesTheServersConfiguration()
+        {
+            using (var server = new Server())
+            {
+                server.Stop();
+                string folder;
+                using (var phone = new Phone(server))
+                {
+                    folder = phone.Folder;
+                    Assert.Contains("== Weldelia ==", phone.WaitFor("entry login"));
+                    using (var db = phone.Database())
+                        Assert.NotEqual("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
+                }
+
+                server.Start();
+                using (var phone = new Phone(server, folder))
+                {
+                    phone.WaitFor("entry login");
+                    phone.Do("wait 2");
+                    using (var db = phone.Database())
+                        Assert.Equal("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
+                }
+            }
+        }
+    }
+}
