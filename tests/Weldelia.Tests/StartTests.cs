@@ -10,9 +10,9 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
-                var tela = phone.WaitFor("entry login");
+                var tela = phone.WaitFor("== Weldelia ==");
 
-                Assert.Contains("== Weldelia ==", tela);
+                Assert.Contains("entry login", tela);
                 using (var db = phone.Database())
                 {
                     Assert.Equal("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
@@ -31,7 +31,7 @@ namespace Weldelia.Tests
                 using (var phone = new Phone(server))
                 {
                     folder = phone.Folder;
-                    Assert.Contains("== Weldelia ==", phone.WaitFor("entry login"));
+                    Assert.Contains("entry login", phone.WaitFor("== Weldelia =="));
                     using (var db = phone.Database())
                         Assert.NotEqual("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
                 }
@@ -39,7 +39,7 @@ namespace Weldelia.Tests
                 server.Start();
                 using (var phone = new Phone(server, folder))
                 {
-                    phone.WaitFor("entry login");
+                    phone.WaitFor("== Weldelia ==");
                     phone.Do("wait 2");
                     using (var db = phone.Database())
                         Assert.Equal("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
