@@ -233,6 +233,9 @@ namespace Xamarin.Forms.Platform.Android
         private static List<Page> _visiveis = new List<Page>();
         private static bool _instalado;
 
+        /// <summary>Subscribes to the Forms dialogs; MessagingCenter keeps subscribers only weakly.</summary>
+        private static readonly object Dialogos = new object();
+
         internal static void Install()
         {
             if (_instalado)
@@ -244,7 +247,7 @@ namespace Xamarin.Forms.Platform.Android
             DependencyService.Register<ISystemResourcesProvider, PhoneSystemResources>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute) });
 
-            var chave = new object();
+            var chave = Dialogos;
             MessagingCenter.Subscribe<Page, AlertArguments>(chave, Page.AlertSignalName, (page, args) =>
                 Phone.Show(args.Title, args.Message, args.Accept, args.Cancel).Answer.ContinueWith(t => args.SetResult(t.Result == args.Accept)));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(chave, Page.ActionSheetSignalName, (page, args) =>
@@ -316,15 +319,24 @@ namespace Xamarin.Forms.Platform.Android
             return elementos;
         }
 
+        /// <summary>
+        /// Puts the element on the platform, as a renderer does: a page then sends the dialogs it
+        /// held back, and the element gets its exported renderer, if any.
+        /// </summary>
         private static void Render(Element element)
         {
             if (Renderers.TryGetValue(element, out _))
                 return;
+            if (element is VisualElement visual)
+                visual.IsPlatformEnabled = true;
             var tipo = Registrar.Registered.GetHandlerType(element.GetType());
             if (tipo == null)
+            {
+                Renderers.Add(element, null);
                 return;
+            }
             var renderer = Activator.CreateInstance(tipo);
-            Renderers.Add(element, renderer);
+            Renderers.AddOrUpdate(element, renderer);
             if (element is Cell cell)
                 tipo.GetMethod("GetCell")?.Invoke(renderer, new object[] { cell, null, null, Forms.Context });
             else

@@ -120,6 +120,18 @@ namespace Weldelia.Tests
             return tela;
         }
 
+        /// <summary>Logs in from the login page; the screen once the home page shows.</summary>
+        public string LogIn(string email, string password, bool keepLoggedIn = false)
+        {
+            WaitFor("entry login");
+            Do("type login " + email);
+            Do("type senha " + password);
+            if (keepLoggedIn)
+                Do("tap swLogin");
+            Do("tap btnLogar");
+            return WaitFor("tabs:");
+        }
+
         /// <summary>The app's database on the phone.</summary>
         public SQLite.SQLiteConnection Database()
         {

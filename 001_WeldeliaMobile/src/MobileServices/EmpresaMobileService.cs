@@ -30,6 +30,9 @@ namespace Weldelia.Mobile.MobileServices
         {
             TableCreate(typeof(EmpresaMobileModel), false);
             TableCreate(typeof(ModuloEmpresaMobileModel), false);
+            TableCreate(typeof(CampoAdicionalModel), false);
+            TableCreate(typeof(CadastroAdicionalModel), false);
+            TableCreate(typeof(CadastroAdicionalItemModel), false);
         }
 
         #region BaseMobileService
