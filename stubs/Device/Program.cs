@@ -42,6 +42,8 @@ namespace Weldelia.Device
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(arquivos, ".config"));
 
             AndroidHost.StartActivity = Iniciar;
+            AndroidHost.StartService = IniciarServico;
+            AndroidHost.SendBroadcast = Difundir;
             AndroidHost.Finish = Fechar;
             Executar(() =>
             {
@@ -86,6 +88,18 @@ namespace Weldelia.Device
                         case "pick":
                             Executar(() => tela.Escolher(partes[1], partes.Length > 2 ? partes[2] : string.Empty));
                             break;
+                        case "share":
+                            Entregar(new Intent(Intent.ActionSend).PutExtra(Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(Resto(linha)))));
+                            break;
+                        case "view":
+                            Entregar(new Intent(Intent.ActionView, Android.Net.Uri.Parse(Resto(linha))));
+                            break;
+                        case "push":
+                            Executar(() => Empurrar(Resto(linha)));
+                            break;
+                        case "alarm":
+                            Executar(() => (AndroidHost.Alarms.FirstOrDefault() ?? throw new InvalidOperationException("no alarm set")).Fire());
+                            break;
                         case "tap":
                             Executar(() => tela.Tocar(linha.Trim().Substring(partes[0].Length).Trim()));
                             break;
@@ -101,6 +115,55 @@ namespace Weldelia.Device
                 Console.WriteLine("ok");
             }
             return 0;
+        }
+
+        private static string Resto(string linha)
+        {
+            linha = linha.Trim();
+            return linha.Substring(linha.IndexOf(' ') + 1).Trim();
+        }
+
+        /// <summary>Another app hands the app an intent: it reaches MainActivity as on Android.</summary>
+        private static void Entregar(Intent intent)
+        {
+            intent.SetClass(Application.Context, typeof(MainActivity));
+            Iniciar(Application.Context, intent);
+            Esperar(TimeSpan.Zero);
+        }
+
+        /// <summary>
+        /// A push message as Gcm.Client hands it over: an intent with the RECEIVE action and the
+        /// message's fields (a JSON object) as extras, to the app's GCM broadcast receiver.
+        /// </summary>
+        private static void Empurrar(string json)
+        {
+            var intent = new Intent(Gcm.Client.GcmServiceBase.ActionReceive);
+            foreach (var campo in Newtonsoft.Json.Linq.JObject.Parse(json).Properties())
+                intent.PutExtra(campo.Name, campo.Value.Type == Newtonsoft.Json.Linq.JTokenType.String ? (string)campo.Value : campo.Value.ToString(Newtonsoft.Json.Formatting.None));
+            new Weldelia.Mobile.Droid.Push.GcmBroadcastReceiver().OnReceive(Application.Context, intent);
+        }
+
+        /// <summary>The app's own services run on a worker thread, as an IntentService does.</summary>
+        private static void IniciarServico(Context contexto, Intent intent)
+        {
+            if (intent.ComponentType == null || !typeof(Service).IsAssignableFrom(intent.ComponentType))
+            {
+                Phone.Record("service: " + intent);
+                return;
+            }
+            var servico = (Service)Activator.CreateInstance(intent.ComponentType);
+            System.Threading.Tasks.Task.Run(() => servico.OnStartCommand(intent, 0, 1));
+        }
+
+        /// <summary>A broadcast to one of the app's receivers runs on the UI thread.</summary>
+        private static void Difundir(Context contexto, Intent intent)
+        {
+            if (intent.ComponentType == null || !typeof(BroadcastReceiver).IsAssignableFrom(intent.ComponentType))
+            {
+                Phone.Record("broadcast: " + intent);
+                return;
+            }
+            MainThread.Current.Post(_ => ((BroadcastReceiver)Activator.CreateInstance(intent.ComponentType)).OnReceive(contexto, intent), null);
         }
 
         /// <summary>Runs the work on the UI thread, then waits until the app is still.</summary>

@@ -78,6 +78,8 @@ namespace Weldelia.Device
                 tela.AppendLine("loading: " + Phone.Loading);
             foreach (var notificacao in Phone.Notifications.ToList())
                 tela.AppendLine($"notification: {notificacao.Title} | {notificacao.Text}");
+            foreach (var alarme in AndroidHost.Alarms)
+                tela.AppendLine($"alarm: {alarme.TriggerAt.ToLocalTime():yyyy-MM-dd HH:mm}");
             lock (Phone.Log)
             {
                 foreach (var registro in Phone.Log.Skip(_registros))
@@ -257,6 +259,13 @@ namespace Weldelia.Device
             if (acao != null)
             {
                 ((IMenuItemController)acao).Activate();
+                return;
+            }
+            var notificacao = Phone.Notifications.ToList().FirstOrDefault(n => string.Equals(n.Title, alvo, StringComparison.OrdinalIgnoreCase) || string.Equals(n.Text, alvo, StringComparison.OrdinalIgnoreCase));
+            if (notificacao != null)
+            {
+                Phone.Cancel(notificacao.Tag, notificacao.Id);
+                notificacao.Open?.Invoke();
                 return;
             }
             var menu = paginas.OfType<MasterDetailPage>().FirstOrDefault();
