@@ -66,8 +66,8 @@ namespace Weldelia.Mobile
             set;
         }
         /// <summary>
-        /// True only when nothing sits above the root page: no pushed detail page, no modal and the
-        /// master menu closed. Any non-master main page also counts as true.
+        /// True when something sits above the root page: a pushed detail page, a modal or the
+        /// open master menu. Any non-master main page also counts as true.
         /// </summary>
         public bool DoBack
         {
@@ -78,11 +78,11 @@ namespace Weldelia.Mobile
                 {
                     if (master.Detail.Navigation.NavigationStack.Count > 1 || master.Navigation.ModalStack.Count > 0 || master.IsPresented)
                     {
-                        return false;
+                        return true;
                     }
                     else
                     {
-                        return true;
+                        return false;
                     }
                 }
                 else

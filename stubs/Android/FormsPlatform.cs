@@ -196,7 +196,20 @@ namespace Xamarin.Forms.Platform.Android
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotSupportedException("The phone keeps no isolated storage for Forms.");
+            return new PhoneStorage();
+        }
+
+        /// <summary>Forms' own files (the image cache), in a folder of the app's storage.</summary>
+        private sealed class PhoneStorage : IIsolatedStorageFile
+        {
+            private static string Caminho(string path) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "forms", path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Caminho(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Caminho(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Caminho(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Caminho(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Caminho(path), mode, access, share));
         }
 
         public void OpenUriAction(Uri uri)

@@ -39,7 +39,7 @@ namespace Weldelia.Device
             var arquivos = Path.Combine(AndroidHost.DataDir, "files");
             Directory.CreateDirectory(arquivos);
             Environment.SetEnvironmentVariable("HOME", arquivos);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(arquivos, ".config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(arquivos, ".config")).FullName);
 
             AndroidHost.StartActivity = Iniciar;
             AndroidHost.StartService = IniciarServico;

@@ -142,6 +142,8 @@ namespace Weldelia.Device
                     return string.IsNullOrEmpty(texto) ? null : $"label{rotulo}: {texto}";
                 case Button botao:
                     return $"button{rotulo}: {botao.Text}";
+                case Image imagem:
+                    return $"image{rotulo}: {(imagem.Source as FileImageSource)?.File ?? (imagem.Source as UriImageSource)?.Uri.ToString()}";
                 case Entry entrada:
                     return $"entry{rotulo}: {entrada.Text}{(string.IsNullOrEmpty(entrada.Text) && !string.IsNullOrEmpty(entrada.Placeholder) ? $" ({entrada.Placeholder})" : string.Empty)}";
                 case Editor editor:
@@ -196,7 +198,16 @@ namespace Weldelia.Device
             var nomes = Nomes(paginas.Cast<object>().Concat(elementos));
             return elementos.FirstOrDefault(e => nomes.TryGetValue(e, out var nome) && nome == alvo)
                 ?? elementos.FirstOrDefault(e => string.Equals(Texto(e)?.Trim(), alvo, StringComparison.OrdinalIgnoreCase))
-                ?? elementos.FirstOrDefault(e => e is Entry entrada && string.Equals(entrada.Placeholder, alvo, StringComparison.OrdinalIgnoreCase));
+                ?? elementos.FirstOrDefault(e => e is Entry entrada && string.Equals(entrada.Placeholder, alvo, StringComparison.OrdinalIgnoreCase))
+                ?? DepoisDoRotulo(alvo, elementos);
+        }
+
+        /// <summary>A field without name or placeholder, by the label shown before it ("Cargo" for "Cargo:").</summary>
+        private static Element DepoisDoRotulo(string alvo, List<Element> elementos)
+        {
+            var todos = PhoneScreen.Elements().ToList();
+            var rotulo = todos.FindIndex(e => e is Label && string.Equals(Texto(e)?.Trim().TrimEnd(':'), alvo, StringComparison.OrdinalIgnoreCase));
+            return rotulo < 0 ? null : todos.Skip(rotulo + 1).FirstOrDefault(elementos.Contains);
         }
 
         public void Digitar(string alvo, string texto)
@@ -289,6 +300,10 @@ namespace Weldelia.Device
                     return;
                 case SearchBar busca:
                     ((ISearchBarController)busca).OnSearchButtonPressed();
+                    return;
+                case InputView campo:
+                    ((IVisualElementController)campo).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                    ((IVisualElementController)campo).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
                     return;
                 case Cell celula:
                     var lista = celula.Parent as ListView;

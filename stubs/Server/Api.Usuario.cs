@@ -98,7 +98,7 @@ namespace Weldelia.Server
                 var pedido = call.Read<RecuperarSenhaModel>();
                 var usuario = PorEmail(pedido.Email) ?? throw new ApiError("LoginNaoEncontrado");
                 usuario.Senha = Guid.NewGuid().ToString("N").Substring(0, 8);
-                Store.EmailsEnviados.Add(new KeyValuePair<string, string>(usuario.Email, "Sua nova senha: " + usuario.Senha));
+                Console.WriteLine($"e-mail to {usuario.Email}: Sua nova senha: {usuario.Senha}");
                 return Ok();
             });
 

@@ -40,7 +40,6 @@ namespace Weldelia.Server
         public List<CidadeModel> Cidades { get; set; } = new List<CidadeModel>();
 
         /// <summary>The e-mails the server sent (password recovery): address and text.</summary>
-        public List<KeyValuePair<string, string>> EmailsEnviados { get; set; } = new List<KeyValuePair<string, string>>();
 
         /// <summary>Per user, the modules with changes the user's app has not fetched yet.</summary>
         public Dictionary<long, HashSet<Weldelia.Models.ModuloSistema>> Pendentes { get; set; } = new Dictionary<long, HashSet<Weldelia.Models.ModuloSistema>>();

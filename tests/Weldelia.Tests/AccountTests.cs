@@ -1,9 +1,20 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Weldelia.Tests
 {
     public class AccountTests
     {
+        private static int Linhas(Phone phone, string tabela)
+        {
+            using (var db = phone.Database())
+                return db.ExecuteScalar<int>("select count(*) from " + tabela);
+        }
+
         [Fact]
         public void UserLogsInAndReachesTheHomeWithTheCompanysMenu()
         {
@@ -16,6 +27,272 @@ namespace Weldelia.Tests
                 var menu = phone.WaitFor("label _nome: Ana Souza");
                 Assert.Contains("row: Conversas", menu);
                 Assert.Contains("row: Sair", menu);
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithTheServersReason()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.WaitFor("entry login");
+                phone.Do("type login ana@weldelia.example");
+                phone.Do("type senha errada");
+                phone.Do("tap btnLogar");
+
+                phone.WaitFor("dialog: Erro | Senha inválida.");
+            }
+        }
+
+        [Fact]
+        public void WithoutTheServerTheLastLoginStillOpensTheHome()
+        {
+            using (var server = new Server())
+            {
+                string folder;
+                using (var phone = new Phone(server))
+                {
+                    phone.LogIn("ana@weldelia.example", "ana123");
+                    folder = phone.Folder;
+                }
+                server.Stop();
+
+                using (var phone = new Phone(server, folder))
+                    phone.LogIn("ana@weldelia.example", "ana123");
+            }
+        }
+
+        [Fact]
+        public void KeptLoginOpensTheHomeOnTheNextStart()
+        {
+            using (var server = new Server())
+            {
+                string folder;
+                using (var phone = new Phone(server))
+                {
+                    phone.LogIn("bruno@weldelia.example", "bruno123", keepLoggedIn: true);
+                    folder = phone.Folder;
+                }
+
+                using (var phone = new Phone(server, folder))
+                {
+                    phone.WaitFor("tabs:");
+                    phone.Do("tap menu");
+                    phone.WaitFor("label _nome: Bruno Lima");
+                }
+            }
+        }
+
+        [Fact]
+        public void NewUserRegistersWithTheCompanysExtraFields()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.WaitFor("button btncriarC");
+                phone.Do("tap btncriarC");
+                phone.WaitFor("label: Cargo:");
+                phone.Do("type txtNomeReal Davi Lima");
+                phone.Do("type txtEmail davi@weldelia.example");
+                phone.Do("type txtSenha davi123");
+                phone.Do("type txtConfSenha davi123");
+                phone.Do("tap btnCadastrar");
+                phone.WaitFor("toast: O campo Cargo é obrigatório.");
+
+                phone.Do("type Cargo Soldador");
+                phone.Do("pick Área Engenharia");
+                phone.Do("tap btnCadastrar");
+                phone.WaitFor("tabs:");
+                phone.Do("tap menu");
+                phone.Do("tap Meu perfil");
+
+                var perfil = phone.WaitFor("entry: Soldador");
+                Assert.Contains("picker: Engenharia", perfil);
+            }
+        }
+
+        [Fact]
+        public void ForgottenPasswordIsSentToTheEmailTyped()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.WaitFor("button btnEsqueci");
+                phone.Do("tap btnEsqueci");
+                phone.WaitFor("dialog:  | Informe o seu e-mail.");
+                phone.Do("answer OK");
+
+                phone.Do("type login carla@weldelia.example");
+                phone.Do("tap btnEsqueci");
+                phone.WaitFor("Senha enviada com sucesso");
+                phone.Do("answer OK");
+
+                var senha = Regex.Match(server.Output, "e-mail to carla@weldelia.example: Sua nova senha: (\\w+)").Groups[1].Value;
+                phone.LogIn("carla@weldelia.example", senha);
+            }
+        }
+
+        [Fact]
+        public void StatusPageShowsWhetherTheServerAnswers()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.Do("tap menu");
+                phone.Do("tap Sobre");
+                phone.Do("tap Status");
+                var status = phone.WaitFor("label LblServidor: On-Line");
+                Assert.Contains("label LblInternet: Conectado", status);
+
+                server.Stop();
+                phone.Do("back");
+                phone.Do("tap Status");
+                phone.WaitFor("label LblServidor: Off-Line");
+            }
+        }
+
+        [Fact]
+        public void LoggingOutRemovesTheLocalDataAndShowsTheLogin()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("ana@weldelia.example", "ana123", keepLoggedIn: true);
+                phone.Do("tap menu");
+                phone.Do("tap Sair");
+
+                phone.WaitFor("button btnLogar");
+                Assert.Equal(0, Linhas(phone, "LoginModel"));
+                Assert.Equal(0, Linhas(phone, "SessionModel"));
+                Assert.Equal(0, Linhas(phone, "UsuarioPerfilModel"));
+            }
+        }
+
+        [Fact]
+        public void ErrorsRecordedWithoutTheServerReachItLater()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.WaitFor("button btnEsqueci");
+                server.Stop();
+                phone.Do("type login ana@weldelia.example");
+                phone.Do("tap btnEsqueci");
+                phone.WaitFor("dialog:");
+                phone.Do("answer OK");
+                Assert.NotEqual(0, Linhas(phone, "ErroMobileModel"));
+
+                server.Start();
+                phone.LogIn("ana@weldelia.example", "ana123");
+
+                Assert.Contains("app error: Weldelia.Mobile.Views.Pages.Login.esqueci_Clicked", server.Output);
+                Assert.Equal(0, Linhas(phone, "ErroMobileModel"));
+            }
+        }
+
+        [Fact]
+        public void UserEditsTheProfileWithStateCityAndExtraFields()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.Do("tap menu");
+                phone.Do("tap Meu perfil");
+                phone.WaitFor("entry txtNome: Ana Souza");
+                phone.Do("tap Salvar");
+                phone.WaitFor("toast: O campo Cargo é obrigatório.");
+
+                phone.Do("type txtTelefone (11) 98888-7777");
+                phone.Do("pick cboStatus Ocupado");
+                phone.Do("pick cboEstado São Paulo");
+                phone.Do("tap cboCidade");
+                phone.Do("type TxtPesquisa Camp");
+                phone.WaitFor("label LblNome: Campinas");
+                phone.Do("tap Campinas");
+                phone.Do("type Cargo Engenheira");
+                phone.Do("tap Salvar");
+                phone.WaitFor("tabs:");
+
+                phone.Do("tap menu");
+                phone.Do("tap Sair");
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.Do("tap menu");
+                phone.Do("tap Meu perfil");
+                var perfil = phone.WaitFor("entry cboCidade: Campinas");
+                Assert.Contains("entry txtTelefone: (11) 98888-7777", perfil);
+                Assert.Contains("picker cboStatus: Ocupado", perfil);
+                Assert.Contains("entry: Engenheira", perfil);
+            }
+        }
+
+        [Fact]
+        public void UserChangesThePasswordOnceTheOldOneIsRight()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("bruno@weldelia.example", "bruno123");
+                phone.Do("tap menu");
+                phone.Do("tap Meu perfil");
+                phone.Do("tap Alterar senha");
+                phone.WaitFor("entry TxtSenha");
+                phone.Do("type TxtSenha errada");
+                phone.Do("type TxtNovaSenha nova123");
+                phone.Do("type TxtConfirmacao nova123");
+                phone.Do("tap Alterar");
+                phone.WaitFor("Senha inválida.");
+                phone.Do("answer OK");
+
+                phone.Do("type TxtSenha bruno123");
+                phone.Do("tap Alterar");
+                phone.WaitFor("tabs:");
+                using (var db = phone.Database())
+                    Assert.Equal("nova123", db.ExecuteScalar<string>("select Senha from LoginModel"));
+
+                phone.Do("tap menu");
+                phone.Do("tap Sair");
+                phone.LogIn("bruno@weldelia.example", "nova123");
+            }
+        }
+
+        [Fact]
+        public async Task UserChangesThePhotoFromTheGalleryAndRemovesIt()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                var foto = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+                Directory.CreateDirectory(Path.Combine(phone.Folder, "Pictures"));
+                File.WriteAllBytes(Path.Combine(phone.Folder, "Pictures", "eu.png"), foto);
+
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.Do("tap menu");
+                phone.Do("tap Minha foto");
+                phone.WaitFor("toolbar: Menu");
+                phone.Do("tap Menu");
+                phone.Do("answer Galeria");
+                phone.WaitFor("toolbar: Salvar");
+                phone.Do("tap Salvar");
+                var nome = Regex.Match(phone.WaitFor("image ImgPerfil: http"), "small/(\\w+\\.jpg)").Groups[1].Value;
+
+                using (var http = new HttpClient())
+                    Assert.Equal(foto, await http.GetByteArrayAsync(server.Url + "yatapp/small/" + nome));
+                phone.Do("back");
+                phone.Do("tap menu");
+                phone.WaitFor("image _foto: " + Path.Combine(phone.Folder, "data"));
+
+                phone.Do("tap Minha foto");
+                phone.WaitFor("toolbar: Menu");
+                phone.Do("tap Menu");
+                phone.Do("answer Remover foto");
+                phone.WaitFor("Deseja remover a sua foto?");
+                phone.Do("answer Sim");
+                phone.WaitFor("image ImgPerfil: SemFoto_original");
+                using (var http = new HttpClient())
+                    Assert.Equal(System.Net.HttpStatusCode.NotFound, (await http.GetAsync(server.Url + "yatapp/small/" + nome)).StatusCode);
             }
         }
     }

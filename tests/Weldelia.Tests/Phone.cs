@@ -57,7 +57,18 @@ namespace Weldelia.Tests
         public void Start()
         {
             _processo = Build.Iniciar(Build.Programa("Server", "Weldelia.Server.dll"), Url);
-            _processo.StandardOutput.ReadLine();
+            var pronto = new ManualResetEventSlim();
+            _processo.OutputDataReceived += (s, e) => { lock (_saida) _saida.AppendLine(e.Data); pronto.Set(); };
+            _processo.BeginOutputReadLine();
+            pronto.Wait();
+        }
+
+        private readonly StringBuilder _saida = new StringBuilder();
+
+        /// <summary>What the server printed (e-mails it sent, errors the app reported).</summary>
+        public string Output
+        {
+            get { lock (_saida) return _saida.ToString(); }
         }
 
         public void Stop()

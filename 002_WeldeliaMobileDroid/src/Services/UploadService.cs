@@ -118,6 +118,7 @@ namespace Weldelia.Mobile.Droid.Services
                 {
                     switch (repositorio)
                     {
+                        case TipoRepositorio.Small:
                         case TipoRepositorio.Avatar:
                         case TipoRepositorio.AvatarGrupo:
                         case TipoRepositorio.LogoEmpresa:
@@ -187,7 +188,7 @@ namespace Weldelia.Mobile.Droid.Services
                     var config = await servico.Obter();
                     var client = new AmazonS3Client(new BasicAWSCredentials(config.S3Key, config.S3Secret), RegionEndpoint.USEast1);
                     string bucketName = "yatapp";
-                    await client.DeleteObjectAsync(bucketName, string.Format("{0}/{1}", repostorio, nomeImagem));
+                    await client.DeleteObjectAsync(bucketName, string.Format("{0}/{1}", repostorio.ToString().ToLower(), nomeImagem));
                 }
                 catch (Exception ex)
                 {

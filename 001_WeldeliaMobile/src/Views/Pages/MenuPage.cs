@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DLToolkit.PageFactory;
 using Xamarin.Forms;
+using Weldelia.Mobile.DependencyServices;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.MobileServices;
 using Weldelia.Mobile.Views.Base;
@@ -99,7 +100,23 @@ namespace Weldelia.Mobile.Views.Pages
 			{
 				var perfil = await new UsuarioMobileService(App.UnitOfWork).ObterPerfil(sincronizar);
 				_nome.Text = perfil?.Nome;
-				_foto.Source = string.IsNullOrEmpty(perfil?.FotoMobile) ? "SemFoto_original" : perfil.FotoMobile;
+				_foto.Source = "SemFoto_original";
+				if (string.IsNullOrEmpty(perfil?.FotoMobile))
+					return;
+
+				var download = DependencyService.Get<IDownloadHelper>().GetDownload(perfil.FotoMobile, TipoRepositorio.Small);
+				if (download.Status == StatusDownload.Finalizado)
+				{
+					_foto.Source = ImageSource.FromFile(download.Uri.AbsolutePath);
+					return;
+				}
+				((Progress<DownloadBytesProgress>)download.ProgressReporter).ProgressChanged += (s, a) =>
+				{
+					if (a.IsFinished)
+						Device.BeginInvokeOnMainThread(() => _foto.Source = ImageSource.FromFile(download.Uri.AbsolutePath));
+				};
+				if (download.Status != StatusDownload.EmAndamento)
+					download.IniciarDownload();
 			}
 			catch (Exception ex)
 			{
