@@ -245,12 +245,12 @@ namespace Weldelia.Mobile.MobileServices
 
         public async Task<List<EventoComentarioModel>> ListarComentarios(long eventoId, int registroInicial, int totalPorPagina)
         {
-            var lista = DbConnection.Listar<EventoComentarioModel>(p => p.Apagado == false && p.EventoId == eventoId).Skip(registroInicial).Take(totalPorPagina).OrderByDescending(p => p.DataCriacao).ToList();
+            var lista = DbConnection.Listar<EventoComentarioModel>(p => p.Apagado == false && p.EventoId == eventoId).OrderByDescending(p => p.DataCriacao).Skip(registroInicial).Take(totalPorPagina).ToList();
             // Nothing cached for this page: wait for the server, then read the same page again.
             if (!lista.Any())
             {
                 await SincronizarComentarios(eventoId, false);
-                lista = DbConnection.Listar<EventoComentarioModel>(p => p.Apagado == false && p.EventoId == eventoId).Skip(registroInicial).Take(totalPorPagina).OrderByDescending(p => p.DataCriacao).ToList();
+                lista = DbConnection.Listar<EventoComentarioModel>(p => p.Apagado == false && p.EventoId == eventoId).OrderByDescending(p => p.DataCriacao).Skip(registroInicial).Take(totalPorPagina).ToList();
             }
             else
             {
