@@ -201,7 +201,10 @@ namespace Weldelia.Device
 
         public void Digitar(string alvo, string texto)
         {
-            switch (Achar(alvo, e => e is InputView || e is DatePicker || e is TimePicker))
+            var campo = Achar(alvo, e => e is InputView || e is DatePicker || e is TimePicker);
+            if (campo is VisualElement visual && !visual.IsEnabled)
+                throw new InvalidOperationException("field " + alvo + " is disabled");
+            switch (campo)
             {
                 case Entry entrada:
                     entrada.Text = texto;
