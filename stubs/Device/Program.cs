@@ -103,6 +103,9 @@ namespace Weldelia.Device
                         case "tap":
                             Executar(() => tela.Tocar(linha.Trim().Substring(partes[0].Length).Trim()));
                             break;
+                        case "pull":
+                            Executar(() => tela.Puxar(linha.Trim().Substring(partes[0].Length).Trim()));
+                            break;
                         default:
                             Console.WriteLine("? " + linha);
                             break;

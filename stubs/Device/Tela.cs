@@ -277,6 +277,16 @@ namespace Weldelia.Device
             throw new InvalidOperationException("nothing to tap: " + alvo);
         }
 
+        /// <summary>Pulls a list down (by x:Name, or the first list shown) as a finger does: it refreshes if it lets.</summary>
+        public void Puxar(string alvo)
+        {
+            var lista = (string.IsNullOrEmpty(alvo) ? PhoneScreen.Elements().OfType<ListView>().FirstOrDefault() : Achar(alvo, e => e is ListView) as ListView)
+                ?? throw new InvalidOperationException("no list " + alvo);
+            if (!lista.IsPullToRefreshEnabled)
+                throw new InvalidOperationException("it does not refresh");
+            lista.BeginRefresh();
+        }
+
         private static void Tocar(Element elemento)
         {
             switch (elemento)
