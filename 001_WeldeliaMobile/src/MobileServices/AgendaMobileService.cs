@@ -442,7 +442,7 @@ namespace Weldelia.Mobile.MobileServices
             var now = DateTime.UtcNow;
             // This filter runs in memory after loading every appointment, unlike the filters above
             // that are passed to Listar.
-            return DbConnection.Listar<CompromissoMobileModel>().Where(x => !x.Apagado && x.DataHoraFinal >= now && x.Status == StatusConfirmacaoCompromisso.NaoConfirmado).OrderBy(p => p.DataHoraInicial).ToList();
+            return DbConnection.Listar<CompromissoMobileModel>().Where(x => !x.Apagado && x.DataHoraFinal >= now && x.Status == StatusConfirmacaoCompromisso.Recusado).OrderBy(p => p.DataHoraInicial).ToList();
         }
 
         /// <summary>

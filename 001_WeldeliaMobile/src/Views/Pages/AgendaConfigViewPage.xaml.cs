@@ -54,16 +54,16 @@ namespace Weldelia.Mobile.Views.Pages
             {
                 try
                 {
-                    // Refuse is offered only for pending appointments, and remove additionally
-                    // only when the current session user owns the appointment.
+                    // Refuse is offered only for pending appointments, and remove only when the
+                    // current session user owns the appointment (the owner has confirmed it).
                     if (item.Status == Weldelia.Models.StatusConfirmacaoCompromisso.Pendente)
                     {
                         BtnRecusar.IsVisible = true;
+                    }
 
-                        if (item.UsuarioId == new ConfiguracaoMobileService(App.UnitOfWork).Sessao.UserId)
-                        {
-                            BtnRemover.IsVisible = true;
-                        }
+                    if (item.UsuarioId == new ConfiguracaoMobileService(App.UnitOfWork).Sessao.UserId)
+                    {
+                        BtnRemover.IsVisible = true;
                     }
                 }
                 catch (Exception err)

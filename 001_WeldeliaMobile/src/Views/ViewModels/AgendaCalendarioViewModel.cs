@@ -24,6 +24,9 @@ namespace Weldelia.Mobile.Views.ViewModels
             AdicionarCommand = new PageFactoryCommand<DateTime>(AdicionarCommandCall);
             SelecionarCompCommand = new PageFactoryCommand<ScheduleAppointment>(SelecionarCompCommandCall);
             SelecionarDiaCommand = new PageFactoryCommand<DateTime>(SelecionarDiaCommandCall);
+            // Registered once here: Init also runs from UpdateItem, inside the service's loop over
+            // its observers, which must not change then.
+            AgendaMobileService.RegistrarObservador(this);
         }
 
         ~AgendaCalendarioViewModel()
@@ -50,7 +53,7 @@ namespace Weldelia.Mobile.Views.ViewModels
         public ICommand SelecionarDiaCommand { get { return GetField<ICommand>(); } set { SetField(value); } }
 
         /// <summary>
-        /// Loads the window given, in local dates, and keeps it up to date through the service.
+        /// Loads the window given, in local dates; the service's changes load it again.
         /// </summary>
         public async void Init(DateTime dataInicial, DateTime dataFinal)
         {
@@ -66,7 +69,6 @@ namespace Weldelia.Mobile.Views.ViewModels
                         appointments.Add(CriarAppointment(item));
                     Appointments = appointments;
                 }
-                AgendaMobileService.RegistrarObservador(this);
             }
             catch (Exception ex)
             {
