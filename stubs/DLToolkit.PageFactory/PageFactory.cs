@@ -86,11 +86,15 @@ namespace DLToolkit.PageFactory
             return GetPageAsNewInstance<TPageModel>(true);
         }
 
+        /// <summary>After the pushes already asked for, which on the device start at once.</summary>
         public void RemovePage<TPageModel>(IBasePage<TPageModel> page) where TPageModel : class
         {
             _cache.Remove(typeof(TPageModel));
-            if (Navigation.NavigationStack.Contains((Page)page))
-                Navigation.RemovePage((Page)page);
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Navigation.NavigationStack.Contains((Page)page))
+                    Navigation.RemovePage((Page)page);
+            });
         }
 
         public async Task<bool> PopPageAsync(bool animated = true, bool resetPageModel = false)

@@ -40,6 +40,8 @@ namespace Weldelia.Device
             Directory.CreateDirectory(arquivos);
             Environment.SetEnvironmentVariable("HOME", arquivos);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(arquivos, ".config"));
+            // .NET gives ApplicationData only once the folder exists (else "", and files land in /).
+            Directory.CreateDirectory(Path.Combine(arquivos, ".config"));
 
             AndroidHost.StartActivity = Iniciar;
             AndroidHost.StartService = IniciarServico;

@@ -249,6 +249,10 @@ namespace Weldelia.Device
                 return;
             }
 
+            var agenda = PhoneScreen.Elements().OfType<SfSchedule>().FirstOrDefault();
+            if (agenda != null && TocarAgenda(agenda, alvo))
+                return;
+
             var elemento = Achar(alvo, e => !(e is ListView));
             if (elemento != null)
             {
@@ -275,6 +279,24 @@ namespace Weldelia.Device
                 return;
             }
             throw new InvalidOperationException("nothing to tap: " + alvo);
+        }
+
+        /// <summary>
+        /// On the calendar: a date ("yyyy-MM-dd") or a time of the day ("yyyy-MM-dd HH:mm") with
+        /// no appointment, or one of the appointments shown, by its subject.
+        /// </summary>
+        private static bool TocarAgenda(SfSchedule agenda, string alvo)
+        {
+            if (DateTime.TryParseExact(alvo, new[] { "yyyy-MM-dd", "yyyy-MM-dd HH:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var data))
+            {
+                agenda.Tap(data, null);
+                return true;
+            }
+            var compromisso = agenda.VisibleAppointments.FirstOrDefault(a => string.Equals(a.Subject, alvo, StringComparison.OrdinalIgnoreCase));
+            if (compromisso == null)
+                return false;
+            agenda.Tap(compromisso.StartTime, compromisso);
+            return true;
         }
 
         private static void Tocar(Element elemento)
