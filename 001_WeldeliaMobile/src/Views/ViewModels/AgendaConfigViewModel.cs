@@ -55,8 +55,16 @@ namespace Weldelia.Mobile.Views.ViewModels
         {
             try
             {
-                Compromisso.TipoPeriodo = TipoPeriodo.Minutos + PeriodoIndex;
-                new AgendaMobileService(App.UnitOfWork).SalvarCompromissoLocal(Compromisso);
+                using (var servico = new AgendaMobileService(App.UnitOfWork))
+                {
+                    // The reminder goes onto the stored row: the model given may predate an answer
+                    // just saved (accepting opens this page with the appointment as it was).
+                    var compromisso = servico.Obter(Compromisso.Id) ?? Compromisso;
+                    compromisso.Notificar = Compromisso.Notificar;
+                    compromisso.Periodo = Compromisso.Periodo;
+                    compromisso.TipoPeriodo = TipoPeriodo.Minutos + PeriodoIndex;
+                    servico.SalvarCompromissoLocal(compromisso);
+                }
                 await PageFactory.PopPageAsync();
             }
             catch (Exception ex)
