@@ -335,8 +335,8 @@ namespace Weldelia.Mobile.Views.ViewModels
                     {
                         this.Status = $"{FormatHelper.GetString("Enviando")} {((float)1).ToString("P1")}";
 
-                        // After a video, only Conversa, Atendimento and Equipamento go on to send
-                        // a message. Agenda has no branch here.
+                        // After a video, Conversa, Atendimento and Equipamento go on to send a
+                        // message, and Agenda to the appointment's attachment, as after a photo.
                         switch (Modulo)
                         {
                             case ModuloSistema.Conversa:
@@ -344,7 +344,9 @@ namespace Weldelia.Mobile.Views.ViewModels
                             case ModuloSistema.Equipamento:
                                 EnviarMensagem();
                                 break;
-
+                            case ModuloSistema.Agenda:
+                                EnviarCompromissoAnexo();
+                                break;
                         }
                     }
                 };
