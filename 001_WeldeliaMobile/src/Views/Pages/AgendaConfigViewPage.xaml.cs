@@ -54,8 +54,8 @@ namespace Weldelia.Mobile.Views.Pages
             {
                 try
                 {
-                    // Refuse is offered only for pending appointments, and remove only when the
-                    // current session user owns the appointment (the owner has confirmed it).
+                    // Refuse is offered only for pending appointments, and remove whenever the
+                    // current session user owns the appointment (his own answer is Confirmado).
                     if (item.Status == Weldelia.Models.StatusConfirmacaoCompromisso.Pendente)
                     {
                         BtnRecusar.IsVisible = true;
