@@ -27,8 +27,9 @@ namespace Weldelia.Server
             app.Map("/api/{**path}", (HttpContext context) => api.Handle(context));
             app.Map("/SignalR/Hubs/signalr/{action}", (HttpContext context, string action) => hub.Handle(context, action));
             app.Map("/{bucket}/{**key}", (HttpContext context, string bucket, string key) => objects.Handle(context, bucket, key));
+            app.Start();
             Console.WriteLine("Weldelia server stand-in listening on " + url);
-            app.Run();
+            app.WaitForShutdown();
         }
     }
 }
