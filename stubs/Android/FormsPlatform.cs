@@ -229,7 +229,7 @@ namespace Xamarin.Forms.Platform.Android
     public static class PhoneScreen
     {
         private static readonly ConditionalWeakTable<object, object> Renderers = new ConditionalWeakTable<object, object>();
-        private static readonly ConditionalWeakTable<Cell, object> CelulasVistas = new ConditionalWeakTable<Cell, object>();
+        private static readonly ConditionalWeakTable<ListView, Rolagem> Rolagens = new ConditionalWeakTable<ListView, Rolagem>();
         private static List<Page> _visiveis = new List<Page>();
         private static bool _instalado;
 
@@ -372,9 +372,35 @@ namespace Xamarin.Forms.Platform.Android
                 Walk(filho, elementos);
         }
 
-        /// <summary>The cells of the list as the list makes them (groups with their header cell first); each is told it appeared once.</summary>
+        /// <summary>
+        /// Where the user has been on a list: the rows already seen, and the item the app last
+        /// scrolled the list to.
+        /// </summary>
+        private class Rolagem
+        {
+            public readonly HashSet<Cell> Vistas = new HashSet<Cell>();
+
+            public object Alvo;
+        }
+
+        /// <summary>
+        /// The cells of the list as the list makes them (groups with their header cell first). Each
+        /// row is told it appeared once, as the user sees it: from the item the app scrolled the
+        /// list to, up to the top, then the rows below it (without a scroll, from the top down). A
+        /// scroll by the app shows the list again from its item, so the rows appear again. Group
+        /// headers are not rows: they are not told.
+        /// </summary>
         public static List<Cell> Celulas(ListView lista)
         {
+            if (!Rolagens.TryGetValue(lista, out var rolagem))
+            {
+                Rolagens.Add(lista, rolagem = new Rolagem());
+                ((IListViewController)lista).ScrollToRequested += (sender, args) =>
+                {
+                    rolagem.Alvo = ((ITemplatedItemsListScrollToRequestedEventArgs)args).Item;
+                    rolagem.Vistas.Clear();
+                };
+            }
             var itens = ((ITemplatedItemsView<Cell>)lista).TemplatedItems;
             var celulas = new List<Cell>();
             if (lista.IsGroupingEnabled)
@@ -388,13 +414,13 @@ namespace Xamarin.Forms.Platform.Android
             }
             else
                 celulas.AddRange(itens);
-            foreach (var celula in celulas.Where(c => c != null))
+            var linhas = celulas.Where(c => c != null && !(lista.IsGroupingEnabled && c.GetIsGroupHeader<ItemsView<Cell>, Cell>())).ToList();
+            var alvo = linhas.FindIndex(c => rolagem.Alvo != null && Equals(c.BindingContext, rolagem.Alvo));
+            var ordem = alvo < 0 ? linhas : linhas.Take(alvo + 1).Reverse().Concat(linhas.Skip(alvo + 1)).ToList();
+            foreach (var celula in ordem)
             {
-                if (!CelulasVistas.TryGetValue(celula, out _))
-                {
-                    CelulasVistas.Add(celula, null);
+                if (rolagem.Vistas.Add(celula))
                     lista.SendCellAppearing(celula);
-                }
             }
             return celulas.Where(c => c != null).ToList();
         }

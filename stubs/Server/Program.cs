@@ -25,6 +25,7 @@ namespace Weldelia.Server
             var objects = new ObjectStore();
 
             app.Map("/api/{**path}", (HttpContext context) => api.Handle(context));
+            app.MapGet("/get_video_info", (HttpContext context) => api.InformacoesVideo(context));
             app.Map("/SignalR/Hubs/signalr/{action}", (HttpContext context, string action) => hub.Handle(context, action));
             app.Map("/{bucket}/{**key}", (HttpContext context, string bucket, string key) => objects.Handle(context, bucket, key));
             Console.WriteLine("Weldelia server stand-in listening on " + url);

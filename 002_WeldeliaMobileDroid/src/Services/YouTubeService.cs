@@ -15,7 +15,8 @@ namespace Weldelia.Mobile.Droid.Services
 
         public string GetTitle(string url)
         {
-            string path = string.Format("http://youtube.com/get_video_info?video_id={0}", GetIdVideo(url));
+            // WELDELIA_YOUTUBE (e.g. "http://127.0.0.1:53630/") points the lookup at another server.
+            string path = string.Format("{0}get_video_info?video_id={1}", System.Environment.GetEnvironmentVariable("WELDELIA_YOUTUBE") ?? "http://youtube.com/", GetIdVideo(url));
             return GetArgs(new WebClient().DownloadString(path), "title", '&');
         }
 
