@@ -157,6 +157,8 @@ namespace Android.Views
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
+        public bool HasOnClickListeners => Click != null;
+
         /// <summary>Raises Click; false when nobody listens.</summary>
         public bool PerformClick()
         {

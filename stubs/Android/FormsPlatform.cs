@@ -319,6 +319,12 @@ namespace Xamarin.Forms.Platform.Android
             return elementos;
         }
 
+        /// <summary>The renderer the element got on the platform, if any.</summary>
+        public static object Renderer(Element element)
+        {
+            return Renderers.TryGetValue(element, out var renderer) ? renderer : null;
+        }
+
         /// <summary>
         /// Puts the element on the platform, as a renderer does: a page then sends the dialogs it
         /// held back, and the element gets its exported renderer, if any.

@@ -168,11 +168,17 @@ namespace Weldelia.Device
                     foreach (var compromisso in agenda.VisibleAppointments)
                         linhas.Append($"\n  appointment: {compromisso.StartTime:yyyy-MM-dd HH:mm} {compromisso.Subject}");
                     return linhas.ToString();
-                case View vista when vista.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                case View vista when vista.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || Clicavel(vista) != null:
                     return $"tappable{rotulo}";
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The native view of the element's renderer when it listens to clicks (a tap clicks it).</summary>
+        private static Android.Views.View Clicavel(View vista)
+        {
+            return PhoneScreen.Renderer(vista) is Android.Views.View nativa && nativa.HasOnClickListeners ? nativa : null;
         }
 
         public void Responder(string resposta)
@@ -313,6 +319,8 @@ namespace Weldelia.Device
             }
             for (var e = elemento; e != null; e = e.Parent)
             {
+                if (e is View clicavel && Clicavel(clicavel)?.PerformClick() == true)
+                    return;
                 if (e is View vista && vista.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 {
                     foreach (var gesto in vista.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())

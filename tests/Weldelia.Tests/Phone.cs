@@ -85,6 +85,7 @@ namespace Weldelia.Tests
                 info.Environment["WELDELIA_PHONE"] = Folder;
                 info.Environment["WELDELIA_SERVER"] = server.Url;
                 info.Environment["AWS_ENDPOINT_URL_S3"] = server.Url;
+                info.Environment["WELDELIA_YOUTUBE"] = server.Url;
                 info.Environment["WELDELIA_NETWORK"] = network;
             });
         }

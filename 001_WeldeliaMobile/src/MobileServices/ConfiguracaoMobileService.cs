@@ -328,10 +328,13 @@ namespace Weldelia.Mobile.MobileServices
                     // VerificarConfiguracoes keeps seeing the current version and does not rebuild
                     // the tables on every start.
                     result.Entity.Versao = configBanco.Versao;
-                    DbConnection.RemoverTodos<ConfiguracaoModel>();
                 }
 
+                // The new row is saved before the old one is removed, so a reader (Obter) never
+                // finds the table empty.
                 DbConnection.Salvar(result.Entity);
+                if (configBanco != null)
+                    DbConnection.Execute("DELETE FROM ConfiguracaoModel WHERE rowid < (SELECT MAX(rowid) FROM ConfiguracaoModel)");
             }
             catch (Exception ex)
             {

@@ -262,7 +262,8 @@ namespace Weldelia.Mobile.Droid.Services
 
 
 
-                string caminhoArquivo = await CreateUploadTask(arquivoConvert.Content, TipoRepositorio.ThumbVideo, false, arquivoConvert.Name);
+                // Stored where the chat opens it from: images in Large, videos in Videos, documents in Doc.
+                string caminhoArquivo = await CreateUploadTask(arquivoConvert.Content, tipo == Models.TipoAnexo.Imagem ? TipoRepositorio.Large : tipo == Models.TipoAnexo.Video ? TipoRepositorio.Videos : TipoRepositorio.Doc, false, arquivoConvert.Name);
 
                 using (MensagemMobileService servico = new MensagemMobileService(UnitOfWork.Current))
                 {

@@ -210,6 +210,7 @@ namespace Weldelia.Mobile.Views.Pages
                 // Subscribed here and unsubscribed in OnDisappearing, so delete requests only
                 // reach the page on screen.
                 MessagingCenter.Subscribe<MsgViewCell>(this, "Apagar", RemoverMensagem);
+                MessagingCenter.Subscribe<ReceivedMsg>(this, "Apagar", RemoverMensagem);
             }
             catch (Exception ex)
             {

@@ -419,7 +419,7 @@ namespace Weldelia.Mobile.Views.ViewModels
 
                 anexo = new AnexoModel
                 {
-                    TipoAnexo = TipoAnexo.Arquivo,
+                    TipoAnexo = TipoAnexo.Video,
                     Path = fileinfo.Path
                 };
 
@@ -533,7 +533,7 @@ namespace Weldelia.Mobile.Views.ViewModels
 
                 anexo = new AnexoModel
                 {
-                    TipoAnexo = TipoAnexo.Arquivo,
+                    TipoAnexo = TipoAnexo.Video,
                     Path = fileinfo.Path
                 };
 

@@ -1,0 +1,370 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Xunit;
+
+namespace Weldelia.Tests
+{
+    public class ChatTests
+    {
+        /// <summary>A 1×1 PNG picture.</summary>
+        private static readonly byte[] Foto = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
+        /// <summary>Another user's client talking to the server (log in, then a call), as JSON.</summary>
+        private static JsonNode Chamar(Server server, string token, string rota, object corpo)
+        {
+            using (var cliente = new HttpClient())
+            {
+                var pedido = new HttpRequestMessage(HttpMethod.Post, server.Url + "api/" + rota) { Content = new StringContent(JsonSerializer.Serialize(corpo), Encoding.UTF8, "application/json") };
+                if (token != null)
+                    pedido.Headers.TryAddWithoutValidation("Authorization", "token " + token);
+                return JsonNode.Parse(cliente.Send(pedido).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        private static string Entrar(Server server, string email, string senha)
+        {
+            return (string)Chamar(server, null, "Usuario/Login", new { Email = email, Senha = senha, Namespace = "com.weldelia.mobile" })["Entity"]["Token"];
+        }
+
+        /// <summary>The messages of the user's conversation with another user, as the server gives them to the user.</summary>
+        private static JsonArray Mensagens(Server server, string token, long conversaId)
+        {
+            return Chamar(server, token, "Mensagem/ListarMensagens", new { ObjectFilter = new { Id = conversaId, Tipo = 1 } })["List"].AsArray();
+        }
+
+        private static void Esperar(Func<bool> condicao, string oQue, int segundos = 30)
+        {
+            var fim = DateTime.UtcNow.AddSeconds(segundos);
+            while (!condicao())
+            {
+                if (DateTime.UtcNow > fim)
+                    throw new Xunit.Sdk.XunitException("not seen: " + oQue);
+                Thread.Sleep(300);
+            }
+        }
+
+        private static T Consultar<T>(Phone phone, string sql)
+        {
+            using (var db = phone.Database())
+                return db.ExecuteScalar<T>(sql);
+        }
+
+        /// <summary>A phone whose gallery holds the files given (name, content) in Pictures or Movies.</summary>
+        private static Phone ComGaleria(Server server, params (string Pasta, string Nome, byte[] Conteudo)[] arquivos)
+        {
+            var pasta = Path.Combine(Path.GetTempPath(), "weldelia-test-" + Guid.NewGuid().ToString("N"));
+            foreach (var arquivo in arquivos)
+            {
+                Directory.CreateDirectory(Path.Combine(pasta, arquivo.Pasta));
+                File.WriteAllBytes(Path.Combine(pasta, arquivo.Pasta, arquivo.Nome), arquivo.Conteudo);
+            }
+            return new Phone(server, pasta);
+        }
+
+        /// <summary>Logs in and opens the chat with the person or group named, once its history shows the text given.</summary>
+        private static string AbrirConversa(Phone phone, string nome, string texto)
+        {
+            phone.LogIn("ana@weldelia.example", "ana123");
+            phone.WaitFor("LblTitulo: " + nome);
+            phone.Do("tap " + nome);
+            phone.WaitFor("== " + nome + " ==");
+            return phone.WaitFor(texto);
+        }
+
+        /// <summary>The hub connects from a resume after the first, as MainActivity connects it.</summary>
+        private static void ConectarHub(Phone phone)
+        {
+            phone.Do("pause");
+            phone.Do("resume");
+            Esperar(() =>
+            {
+                using (var log = new FileStream(Path.Combine(phone.Folder, "logcat.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    return new StreamReader(log).ReadToEnd().Contains("ChangeState(Connecting, Connected)");
+            }, "hub connected");
+        }
+
+        [Fact]
+        public void UserSeesPrivateConversationsNewestFirstWithUnreadCount()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("ana@weldelia.example", "ana123");
+
+                var tela = phone.WaitFor("LblNaoLidas: 2 mensagens não lidas");
+                Assert.Contains("tabs: [Conversas] | Grupos", tela);
+                Assert.True(tela.IndexOf("LblTitulo: Carla Dias") < tela.IndexOf("LblTitulo: Bruno Lima"));
+                Assert.Contains("LblTexto: Você: Mensagem 30", tela);
+            }
+        }
+
+        [Fact]
+        public void UserSeesGroupConversations()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.Do("tap Grupos");
+
+                var tela = phone.WaitFor("LblTitulo: Projetos");
+                Assert.Contains("LblTitulo: Equipe Weldelia", tela);
+            }
+        }
+
+        [Fact]
+        public void UserOpensAConversationScrollsUpToOlderMessagesAndReadsTheNewest()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                var tela = AbrirConversa(phone, "Carla Dias", "LblTexto: Mensagem 5");
+
+                Assert.Contains("LblTexto: Mensagem 1\n", tela);
+                Assert.Contains("LblTexto: Mensagem 30", tela);
+                var carla = Entrar(server, "carla@weldelia.example", "carla123");
+                Esperar(() => (int)Mensagens(server, carla, 1).Single(m => (string)m["Texto"] == "Mensagem 29")["UsuarioStatus"] == 4, "Mensagem 29 read by Ana");
+            }
+        }
+
+        [Fact]
+        public void UserSendsATextAndAYouTubeLink()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                AbrirConversa(phone, "Bruno Lima", "Veja a apresentação");
+                phone.Do("type TxtMensagem Bom dia, Bruno");
+                phone.Do("tap BtnEnviar");
+                phone.WaitFor("LblTexto: Bom dia, Bruno");
+                Esperar(() => Consultar<int>(phone, "SELECT COUNT(*) FROM MensagemMobileModel WHERE Texto = 'Bom dia, Bruno' AND Id > 0 AND IdInterno > 0") == 1, "the server's copy in place of the queued one");
+
+                phone.Do("type TxtMensagem https://www.youtube.com/watch?v=Kx8mV2pQ7aE");
+                phone.Do("tap BtnEnviar");
+
+                phone.WaitFor("LblTexto: Treinamento de segurança");
+                var bruno = Entrar(server, "bruno@weldelia.example", "bruno123");
+                Esperar(() => Mensagens(server, bruno, 1).Any(m => (string)m["Texto"] == "Treinamento de segurança" && (int)m["Anexo"]?["TipoAnexo"] == 11 && (string)m["Anexo"]["Path"] == "https://www.youtube.com/watch?v=Kx8mV2pQ7aE"), "YouTube attachment");
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task UserSendsAPhotoAndAVideoFromTheGallery()
+        {
+            using (var server = new Server())
+            using (var phone = ComGaleria(server, ("Pictures", "praia.png", Foto), ("Movies", "festa.mp4", new byte[20000])))
+            {
+                AbrirConversa(phone, "Bruno Lima", "Veja a apresentação");
+                phone.Do("tap BtnAnexo");
+                phone.Do("answer Enviar foto");
+                phone.WaitFor("== Enviar foto ==");
+                phone.Do("type TxtMensagem Olha a foto");
+                phone.Do("tap BtnEnviar");
+                phone.WaitFor("LblTexto: Olha a foto");
+
+                phone.Do("tap BtnAnexo");
+                phone.Do("answer Enviar vídeo");
+                phone.WaitFor("== Enviar vídeo ==");
+                phone.Do("tap BtnEnviar");
+
+                var bruno = Entrar(server, "bruno@weldelia.example", "bruno123");
+                Esperar(() => Mensagens(server, bruno, 1).Any(m => (int?)m["Anexo"]?["TipoAnexo"] == 2), "video message");
+                var anexos = Mensagens(server, bruno, 1).Where(m => m["Anexo"] != null && (int)m["Anexo"]["TipoAnexo"] != 11).Select(m => m["Anexo"]).ToList();
+                Assert.Equal(new[] { 1, 2 }, anexos.Select(a => (int)a["TipoAnexo"]).ToArray());
+                using (var cliente = new HttpClient())
+                {
+                    // The files are in the object store, under the keys the app reads them from.
+                    Assert.Equal(Foto, await cliente.GetByteArrayAsync(server.Url + "yatapp/large/" + (string)anexos[0]["Path"]));
+                    Assert.Equal(20000, (await cliente.GetByteArrayAsync(server.Url + "yatapp/videos/" + (string)anexos[1]["Path"])).Length);
+                }
+            }
+        }
+
+        [Fact]
+        public void UserCannotSendAVideoOver15MB()
+        {
+            using (var server = new Server())
+            using (var phone = ComGaleria(server, ("Movies", "longo.mp4", new byte[16 * 1024 * 1024])))
+            {
+                AbrirConversa(phone, "Bruno Lima", "Veja a apresentação");
+                phone.Do("tap BtnAnexo");
+                phone.Do("answer Enviar vídeo");
+
+                phone.WaitFor("O arquivo é muito grande para ser enviado.");
+            }
+        }
+
+        [Fact]
+        public void UserSharesAFileFromAnotherAppIntoAChat()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                var arquivo = Path.Combine(Path.GetTempPath(), "relatorio-" + Guid.NewGuid().ToString("N") + ".pdf");
+                File.WriteAllText(arquivo, "%PDF-1.4 relatorio");
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.WaitFor("LblTitulo: Carla Dias");
+
+                phone.Do("share " + arquivo);
+                phone.WaitFor("LblNome: Carla Dias");
+                phone.Do("tap Carla Dias");
+
+                phone.WaitFor("== Carla Dias ==");
+                phone.WaitFor("LblTexto: " + Path.GetFileName(arquivo));
+                var carla = Entrar(server, "carla@weldelia.example", "carla123");
+                Esperar(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == Path.GetFileName(arquivo) && (int?)m["Anexo"]?["TipoAnexo"] == 4), "the shared file in Carla's chat");
+            }
+        }
+
+        [Fact]
+        public void UserForwardsAMessageToAnotherConversation()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                AbrirConversa(phone, "Bruno Lima", "LblTexto: Tudo ótimo, e você?");
+                phone.Do("tap Encaminhar");
+                phone.WaitFor("LblNome: Carla Dias");
+                phone.Do("tap Carla Dias");
+
+                phone.WaitFor("== Carla Dias ==");
+                phone.WaitFor("LblTexto: Tudo ótimo, e você?");
+                var carla = Entrar(server, "carla@weldelia.example", "carla123");
+                Esperar(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == "Tudo ótimo, e você?" && (int)m["Tipo"] == 2), "forwarded message at Carla's");
+            }
+        }
+
+        [Fact]
+        public void UserCopiesATextAndSharesAPhoto()
+        {
+            using (var server = new Server())
+            using (var phone = ComGaleria(server, ("Pictures", "praia.png", Foto)))
+            {
+                AbrirConversa(phone, "Bruno Lima", "LblTexto: Tudo ótimo, e você?");
+                phone.Do("tap Copiar");
+                phone.WaitFor("toast: Texto copiado");
+
+                phone.Do("tap BtnAnexo");
+                phone.Do("answer Enviar foto");
+                phone.WaitFor("== Enviar foto ==");
+                phone.Do("tap BtnEnviar");
+                phone.WaitFor("tappable PnlImage");
+                phone.Do("tap Compartilhar");
+
+                phone.WaitFor("act=android.intent.action.SEND");
+            }
+        }
+
+        [Fact]
+        public void UserDeletesAMessage()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                AbrirConversa(phone, "Bruno Lima", "LblTexto: Oi Ana, tudo bem?");
+                phone.Do("tap Apagar");
+                phone.WaitFor("dialog: Apagar mensagem");
+                phone.Do("answer Sim");
+
+                Esperar(() => !phone.Screen().Contains("Oi Ana, tudo bem?"), "the message gone");
+                var ana = Entrar(server, "ana@weldelia.example", "ana123");
+                Esperar(() => (int)Mensagens(server, ana, 2).Single(m => (string)m["Texto"] == "Oi Ana, tudo bem?")["MeuStatus"] == 5, "deleted on the server");
+            }
+        }
+
+        [Fact]
+        public void UserOpensAYouTubeAttachment()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                AbrirConversa(phone, "Carla Dias", "LblTexto: Mensagem 30");
+                phone.Do("type TxtMensagem https://www.youtube.com/watch?v=wlx2dY8vGxk");
+                phone.Do("tap BtnEnviar");
+                phone.WaitFor("LblTexto: Apresentação da Weldelia");
+                phone.WaitFor("tappable PnlImage");
+                phone.Do("tap PnlImage");
+
+                phone.WaitFor("== YouTubePlayerActivity ==");
+            }
+        }
+
+        [Fact]
+        public void UserClearsAConversation()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.WaitFor("LblTitulo: Carla Dias");
+                phone.Do("tap Limpar conversa");
+                phone.Do("answer Sim");
+
+                phone.WaitFor("toast: Conversa limpa.");
+                Esperar(() => !phone.Screen().Contains("Carla Dias"), "the conversation gone from the list");
+                var ana = Entrar(server, "ana@weldelia.example", "ana123");
+                Assert.All(Mensagens(server, ana, 3), m => Assert.Equal(5, (int)m["MeuStatus"]));
+                var carla = Entrar(server, "carla@weldelia.example", "carla123");
+                Assert.Equal(30, Mensagens(server, carla, 1).Count(m => (int)m["MeuStatus"] != 5));
+            }
+        }
+
+        [Fact]
+        public void UserViewsAGroupsInformationAndMembers()
+        {
+            using (var server = new Server())
+            using (var phone = new Phone(server))
+            {
+                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.Do("tap Grupos");
+                phone.WaitFor("LblTitulo: Equipe Weldelia");
+                phone.Do("tap Informações do grupo");
+
+                var tela = phone.WaitFor("LblMembros: 3 membros");
+                Assert.Contains("LblNome: Equipe Weldelia", tela);
+                Assert.Contains("LblTexto: Avisos e conversas da equipe", tela);
+                tela = phone.WaitFor("Carla Dias");
+                Assert.Contains("Ana Souza", tela);
+                Assert.Contains("Bruno Lima", tela);
+            }
+        }
+
+        [Fact]
+        public void MessageFromAnotherPhoneArrivesLiveWithTypingOnlineAndReadTicks()
+        {
+            using (var server = new Server())
+            using (var ana = new Phone(server))
+            using (var bruno = new Phone(server))
+            {
+                ana.LogIn("ana@weldelia.example", "ana123");
+                ana.WaitFor("LblTitulo: Bruno Lima");
+                ConectarHub(ana);
+                bruno.LogIn("bruno@weldelia.example", "bruno123");
+                bruno.WaitFor("LblTitulo: Ana Souza");
+                ConectarHub(bruno);
+
+                // Bruno types on his other client (the web chat).
+                Chamar(server, Entrar(server, "bruno@weldelia.example", "bruno123"), "Mensagem/Digitando", new { ConversaId = 1, TipoConversa = 1, Status = true });
+                ana.WaitFor("LblDigitando: Bruno Lima");
+
+                bruno.Do("tap Ana Souza");
+                bruno.WaitFor("== Ana Souza ==");
+                bruno.Do("type TxtMensagem Chegou o relatório?");
+                bruno.Do("tap BtnEnviar");
+
+                ana.WaitFor("LblTexto: Chegou o relatório?");
+                ana.WaitFor("LblNaoLidas: 1 mensagem não lida");
+                ana.Do("tap Bruno Lima");
+                ana.WaitFor("== Bruno Lima ==");
+                ana.WaitFor("label: On-line");
+                Esperar(() => Consultar<int>(bruno, "SELECT UsuarioStatus FROM MensagemMobileModel WHERE Texto = 'Chegou o relatório?' AND Id > 0") == 4, "read tick on Bruno's phone");
+            }
+        }
+    }
+}
