@@ -40,6 +40,8 @@ namespace Weldelia.Device
             Directory.CreateDirectory(arquivos);
             Environment.SetEnvironmentVariable("HOME", arquivos);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(arquivos, ".config"));
+            // GetFolderPath(ApplicationData) gives "" (the root) while that folder does not exist.
+            Directory.CreateDirectory(Path.Combine(arquivos, ".config"));
 
             AndroidHost.StartActivity = Iniciar;
             AndroidHost.StartService = IniciarServico;

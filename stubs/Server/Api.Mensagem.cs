@@ -187,18 +187,15 @@ namespace Weldelia.Server
                     var mensagem = Store.Mensagens.FirstOrDefault(m => m.RemetenteId == usuarioId && item.IdInterno > 0 && m.IdInterno == item.IdInterno);
                     if (mensagem == null)
                     {
-                        if (string.IsNullOrEmpty(item.Texto) && item.AnexoId == null)
-                            throw new ApiError("A mensagem está vazia.");
-                        if (item.AnexoId != null && !Store.Anexos.Any(a => a.Id == item.AnexoId))
-                            throw new ApiError("Anexo não encontrado.");
-                        if (item.TipoConversa == TipoConversa.Grupo)
-                        {
-                            var grupo = GrupoDoUsuario(item.ConversaId, usuarioId);
-                            if (!grupo.Ativo || grupo.Bloqueado)
-                                throw new ApiError("Mensagem_Bloqueado");
-                        }
-                        else if (item.ConversaId == usuarioId || (item.ConversaId != 0 && !Store.Usuarios.Any(u => u.Id == item.ConversaId)))
-                            throw new ApiError("Destinatário não encontrado.");
+                        // A message that cannot be delivered (empty, unknown attachment or
+                        // recipient, a group the sender is not in or that is closed) is left out of
+                        // the answer: it stays queued on the phone and does not hold back the others.
+                        var grupo = item.TipoConversa == TipoConversa.Grupo ? Store.Grupos.FirstOrDefault(g => g.Id == item.ConversaId && g.Membros.Contains(usuarioId)) : null;
+                        if ((string.IsNullOrEmpty(item.Texto) && item.AnexoId == null)
+                            || (item.AnexoId != null && !Store.Anexos.Any(a => a.Id == item.AnexoId))
+                            || (item.TipoConversa == TipoConversa.Grupo && (grupo == null || !grupo.Ativo || grupo.Bloqueado))
+                            || (item.TipoConversa != TipoConversa.Grupo && (item.ConversaId == usuarioId || (item.ConversaId != 0 && !Store.Usuarios.Any(u => u.Id == item.ConversaId)))))
+                            continue;
 
                         mensagem = Store.NovaMensagem(usuarioId, item.TipoConversa == TipoConversa.Grupo ? TipoConversa.Grupo : TipoConversa.Individual, item.ConversaId, item.AtendimentoId, item.Texto, item.AnexoId, item.IdInterno);
                         var destinatarios = mensagem.Status.Keys.Where(id => id != usuarioId && id != 0).ToList();
