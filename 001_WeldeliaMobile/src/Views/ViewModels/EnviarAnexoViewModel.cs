@@ -311,7 +311,10 @@ namespace Weldelia.Mobile.Views.ViewModels
                 // uploaded.
                 var imageThumbnailModel = DependencyService.Get<IImageService>().ResizeImage(Image.Bytes, 256f, 256f);
                 var file = await DependencyService.Get<IPathService>().SaveFile(imageThumbnailModel.Bytes, TipoArquivo.Imagem);
-                Anexo.Foto = await _srvUpload.CreateUploadTask(file.Content, TipoRepositorio.Small, false, file.Name);
+                // The name is set before the upload: its IsFinished report above sends the attachment
+                // before the awaited name would come back.
+                Anexo.Foto = file.Name;
+                await _srvUpload.CreateUploadTask(file.Content, TipoRepositorio.Small, false, file.Name);
             }
             catch (Exception ex)
             {
@@ -351,7 +354,10 @@ namespace Weldelia.Mobile.Views.ViewModels
 
                 // The video thumbnail is the extracted frame, saved without resizing.
                 var file = await DependencyService.Get<IPathService>().SaveFile(Image.Bytes, TipoArquivo.Imagem);
-                Anexo.Foto = await _srvUpload.CreateUploadTask(file.Content, TipoRepositorio.Small, false, file.Name);
+                // The name is set before the upload: its IsFinished report above sends the attachment
+                // before the awaited name would come back.
+                Anexo.Foto = file.Name;
+                await _srvUpload.CreateUploadTask(file.Content, TipoRepositorio.Small, false, file.Name);
              }
             catch (Exception ex)
             {
