@@ -93,11 +93,12 @@ namespace Weldelia.Server
             return Lista(pagina.Select(m => Visao(m, usuarioId)));
         }
 
-        /// <summary>Sends the user's status on the message to its sender, seen from the sender's side.</summary>
+        /// <summary>Tells the sender the user's status on the message, seen from the sender's side (now through the hub, else at the next sync).</summary>
         private void NotificarStatus(Mensagem mensagem, long usuarioId)
         {
             if (mensagem.RemetenteId == 0 || mensagem.RemetenteId == usuarioId)
                 return;
+            Store.Pendente(mensagem.TipoConversa == TipoConversa.Grupo ? ModuloSistema.Grupo : ModuloSistema.Conversa, new[] { mensagem.RemetenteId });
             Hub.Enviar(mensagem.RemetenteId, "NotificarStatusMensagem", new MensagemStatusNotificationModel
             {
                 ConversaId = ConversaId(mensagem, mensagem.RemetenteId),
