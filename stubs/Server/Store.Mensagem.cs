@@ -1,6 +1,7 @@
 // Stand-in for the app's server: the data of the chat (messages, attachments, groups and their
 // members). A message is kept once; each participant has a status on it. The company (support,
-// tickets) takes part as user 0.
+// tickets) takes part as user 0: a ticket's messages are a 1:1 between the user and 0 carrying the
+// AtendimentoId (a reply from support: NovaMensagem(0, TipoConversa.Individual, userId, ticketId, text, anexoId)).
 using System;
 using System.Collections.Generic;
 using System.Linq;
