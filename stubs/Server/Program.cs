@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Weldelia.Server
@@ -25,6 +26,7 @@ namespace Weldelia.Server
             var objects = new ObjectStore();
 
             app.Map("/api/{**path}", (HttpContext context) => api.Handle(context));
+            app.MapGet("/get_video_info", (HttpContext context) => api.InformacoesVideo(context));
             app.Map("/SignalR/Hubs/signalr/{action}", (HttpContext context, string action) => hub.Handle(context, action));
             app.Map("/{bucket}/{**key}", (HttpContext context, string bucket, string key) => objects.Handle(context, bucket, key));
             app.Start();

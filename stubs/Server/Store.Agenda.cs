@@ -29,8 +29,5 @@ namespace Weldelia.Server
         public List<Convidado> Convidados { get; set; } = new List<Convidado>();
 
         public List<CompromissoAnexoModel> CompromissoAnexos { get; set; } = new List<CompromissoAnexoModel>();
-
-        /// <summary>The files registered by Mensagem/EnviarAnexo (chat and agenda attachments).</summary>
-        public List<AnexoModel> Anexos { get; set; } = new List<AnexoModel>();
     }
 }
