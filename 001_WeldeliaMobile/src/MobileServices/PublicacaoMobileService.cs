@@ -48,13 +48,15 @@ namespace Weldelia.Mobile.MobileServices
         }
 
         /// <summary>
-        /// Attaches the stored attachment and the user's reaction; a post the user never reacted
+        /// Attaches the stored attachment (an empty one of type Nenhum when the post has none, as
+        /// the feed's cell reads its type) and the user's reaction; a post the user never reacted
         /// to gets an empty reaction.
         /// </summary>
         private PublicacaoMobileModel Completar(PublicacaoMobileModel publicacao)
         {
-            if (publicacao.AnexoId != null)
-                publicacao.Anexo = DbConnection.Obter<AnexoModel>(publicacao.AnexoId);
+            publicacao.Anexo = publicacao.AnexoId != null
+                ? DbConnection.Obter<AnexoModel>(publicacao.AnexoId)
+                : new AnexoModel { TipoAnexo = TipoAnexo.Nenhum };
             var usuarioId = Sessao?.UserId ?? 0;
             publicacao.MeuStatus = DbConnection.Obter<PublicacaoUsuarioModel>(p => p.PublicacaoId == publicacao.Id && p.Id == usuarioId)
                 ?? new PublicacaoUsuarioModel { Id = usuarioId, PublicacaoId = publicacao.Id, Sincronizado = true };
@@ -266,11 +268,15 @@ namespace Weldelia.Mobile.MobileServices
             return ListarLocal().Skip(registroInicial).Take(10).ToList();
         }
 
+        /// <summary>
+        /// The page of the newest comments that starts registroInicial from the newest, oldest
+        /// first (the pages show the newest last).
+        /// </summary>
         public async Task<List<PublicacaoComentarioModel>> ListarComentarios(long publicacaoId, int registroInicial, int totalPorPagina)
         {
             await SincronizarComentarios(publicacaoId, false);
             return DbConnection.Listar<PublicacaoComentarioModel>(p => p.PublicacaoId == publicacaoId)
-                .OrderByDescending(p => p.DataCriacao).Skip(registroInicial).Take(totalPorPagina).ToList();
+                .OrderByDescending(p => p.DataCriacao).Skip(registroInicial).Take(totalPorPagina).Reverse().ToList();
         }
 
         /// <summary>Who liked or disliked the post, a page at a time.</summary>
