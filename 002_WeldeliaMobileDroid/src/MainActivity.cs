@@ -391,9 +391,9 @@ namespace Weldelia.Mobile.Droid
 
         public override void OnBackPressed()
         {
-            // When the shared app refuses back navigation, the task is sent to the background
-            // instead of finishing the activity.
-            if (App.Instance.DoBack)
+            // On the root page (nothing to go back to) the task is sent to the background
+            // instead of finishing the activity; otherwise back closes the page on top.
+            if (!App.Instance.DoBack)
                 base.OnBackPressed();
             else
                 MoveTaskToBack(true);
