@@ -1,7 +1,8 @@
 // Stand-in for the phone: a console program that starts the app as Android does (MainApplication,
 // then MainActivity's OnCreate and OnResume) and plays the user, one command a line from standard
 // input. The phone's storage is the folder WELDELIA_PHONE (default: weldelia-phone under the temp
-// folder), its network WELDELIA_NETWORK (wifi, mobile or none).
+// folder), its network WELDELIA_NETWORK (wifi, mobile or none). With WELDELIA_APP=closed the app is
+// not launched: its process only runs what reaches it (a push), and a tap on its notification starts it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,7 +49,8 @@ namespace Weldelia.Device
             Executar(() =>
             {
                 new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
-                Iniciar(Application.Context, new Intent(Intent.ActionMain).SetClass(Application.Context, typeof(MainActivity)));
+                if (Environment.GetEnvironmentVariable("WELDELIA_APP") != "closed")
+                    Iniciar(Application.Context, new Intent(Intent.ActionMain).SetClass(Application.Context, typeof(MainActivity)));
             });
 
             var tela = new Tela();
@@ -99,6 +101,9 @@ namespace Weldelia.Device
                             break;
                         case "alarm":
                             Executar(() => (AndroidHost.Alarms.FirstOrDefault() ?? throw new InvalidOperationException("no alarm set")).Fire());
+                            break;
+                        case "pull":
+                            Executar(() => tela.Puxar(partes.Length > 1 ? partes[1] : null));
                             break;
                         case "tap":
                             Executar(() => tela.Tocar(linha.Trim().Substring(partes[0].Length).Trim()));

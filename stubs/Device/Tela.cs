@@ -232,6 +232,16 @@ namespace Weldelia.Device
             picker.SelectedIndex = indice;
         }
 
+        /// <summary>Pulls a list down to refresh it: the list named, else the first list shown that can be refreshed.</summary>
+        public void Puxar(string alvo)
+        {
+            var lista = (alvo == null ? PhoneScreen.Elements().OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) : Achar(alvo, e => e is ListView) as ListView)
+                ?? throw new InvalidOperationException("no list to pull " + alvo);
+            if (!lista.IsPullToRefreshEnabled)
+                throw new InvalidOperationException("the list does not refresh");
+            lista.SendRefreshing();
+        }
+
         public void Tocar(string alvo)
         {
             var paginas = PhoneScreen.Pages();

@@ -77,7 +77,8 @@ namespace Weldelia.Tests
     {
         private readonly Process _processo;
 
-        public Phone(Server server, string folder = null, string network = "wifi")
+        /// <summary>closed: the phone starts with the app not running (a push or a tap on its notification starts it).</summary>
+        public Phone(Server server, string folder = null, string network = "wifi", bool closed = false)
         {
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "weldelia-test-" + Guid.NewGuid().ToString("N"));
             _processo = Build.Iniciar(Build.Programa("Device", "Weldelia.Device.dll"), string.Empty, info =>
@@ -86,6 +87,7 @@ namespace Weldelia.Tests
                 info.Environment["WELDELIA_SERVER"] = server.Url;
                 info.Environment["AWS_ENDPOINT_URL_S3"] = server.Url;
                 info.Environment["WELDELIA_NETWORK"] = network;
+                info.Environment["WELDELIA_APP"] = closed ? "closed" : "open";
             });
         }
 
