@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices.Base;
@@ -230,7 +231,18 @@ namespace Weldelia.Mobile.MobileServices
         /// </summary>
         public async Task<List<PublicacaoMobileModel>> Listar()
         {
-            var lista = ListarLocal();
+            // A sync still saving (the one run after login) is let finish first, so the stored
+            // feed is not read half written.
+            List<PublicacaoMobileModel> lista;
+            await Sincronizacao.WaitAsync();
+            try
+            {
+                lista = ListarLocal();
+            }
+            finally
+            {
+                Sincronizacao.Release();
+            }
             if (!lista.Any())
             {
                 await Sincronizar(false);
@@ -300,6 +312,9 @@ namespace Weldelia.Mobile.MobileServices
         #endregion Listagem
 
         #region Sincronizar
+        /// <summary>One sync of the feed at a time; the next one asks only for what changed since.</summary>
+        private static readonly SemaphoreSlim Sincronizacao = new SemaphoreSlim(1, 1);
+
         /// <summary>
         /// Sends the reactions not yet sent, then fetches the posts changed after the newest one
         /// stored (the newest page when none is stored) and tells the screens.
@@ -309,6 +324,7 @@ namespace Weldelia.Mobile.MobileServices
             if (!await UnitOfWork.IsOnline())
                 return;
 
+            await Sincronizacao.WaitAsync();
             try
             {
                 await AtualizarStatus();
@@ -330,6 +346,10 @@ namespace Weldelia.Mobile.MobileServices
             catch (Exception e)
             {
                 GravaErro(this, "Sincronizar", e);
+            }
+            finally
+            {
+                Sincronizacao.Release();
             }
         }
 
