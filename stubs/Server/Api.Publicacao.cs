@@ -83,12 +83,15 @@ namespace Weldelia.Server
 
             Route("Publicacao/Obter", call => Entity(ParaUsuario(Publicacao(call.Id ?? 0), call.Usuario)));
 
-            // The caller's reactions as the app keeps them: the dates of like, dislike, views and click.
+            // The caller's reactions as the app keeps them: the dates of like, dislike, views and
+            // click (a reaction to a post since deleted is dropped, so the app stops sending it).
             Route("Publicacao/AtualizarStatus", call =>
             {
                 foreach (var enviado in call.Read<List<PublicacaoUsuarioModel>>())
                 {
-                    var publicacao = Publicacao(enviado.PublicacaoId);
+                    var publicacao = Store.Publicacoes.FirstOrDefault(p => p.Id == enviado.PublicacaoId && !p.Apagado);
+                    if (publicacao == null)
+                        continue;
                     var status = StatusPublicacao(publicacao.Id, call.Usuario.Id);
                     if (status == null)
                         Store.PublicacoesUsuarios.Add(status = new PublicacaoUsuarioModel { Id = call.Usuario.Id, PublicacaoId = publicacao.Id, DataCriacao = Store.Agora(), Sincronizado = true });
