@@ -252,6 +252,16 @@ namespace Weldelia.Device
             picker.SelectedIndex = indice;
         }
 
+        /// <summary>Pulls a list down to refresh it: the list named, else the first list shown that can be refreshed.</summary>
+        public void Puxar(string alvo)
+        {
+            var lista = (alvo == null ? PhoneScreen.Elements().OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) : Achar(alvo, e => e is ListView) as ListView)
+                ?? throw new InvalidOperationException("no list to pull " + alvo);
+            if (!lista.IsPullToRefreshEnabled)
+                throw new InvalidOperationException("the list does not refresh");
+            lista.SendRefreshing();
+        }
+
         public void Tocar(string alvo)
         {
             var paginas = PhoneScreen.Pages();
@@ -299,16 +309,6 @@ namespace Weldelia.Device
                 return;
             }
             throw new InvalidOperationException("nothing to tap: " + alvo);
-        }
-
-        /// <summary>Pulls a list down (by x:Name, or the first list shown) as a finger does: it refreshes if it lets.</summary>
-        public void Puxar(string alvo)
-        {
-            var lista = (string.IsNullOrEmpty(alvo) ? PhoneScreen.Elements().OfType<ListView>().FirstOrDefault() : Achar(alvo, e => e is ListView) as ListView)
-                ?? throw new InvalidOperationException("no list " + alvo);
-            if (!lista.IsPullToRefreshEnabled)
-                throw new InvalidOperationException("it does not refresh");
-            lista.BeginRefresh();
         }
 
         /// <summary>

@@ -213,7 +213,7 @@ namespace Weldelia.Tests
                 BuscarPessoas(phone);
                 phone.Do("tap Bruno Lima");
                 phone.WaitFor("== Bruno Lima ==");
-                int Conversas() { using (var db = phone.Database()) return db.ExecuteScalar<int>("SELECT COUNT(*) FROM ConversaMobileModel WHERE Id = 2"); }
+                int Conversas() { using (var db = phone.Database()) return db.ExecuteScalar<int>("SELECT COUNT(*) FROM ConversaMobileModel WHERE Id = 2 AND Tipo = 1"); }
                 Assert.Equal(1, Conversas());
 
                 phone.Do("tap Menu");

@@ -88,7 +88,8 @@ namespace Weldelia.Tests
     {
         private readonly Process _processo;
 
-        public Phone(Server server, string folder = null, string network = "wifi")
+        /// <summary>closed: the phone starts with the app not running (a push or a tap on its notification starts it).</summary>
+        public Phone(Server server, string folder = null, string network = "wifi", bool closed = false)
         {
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "weldelia-test-" + Guid.NewGuid().ToString("N"));
             _processo = Build.Iniciar(Build.Programa("Device", "Weldelia.Device.dll"), string.Empty, info =>
@@ -98,6 +99,7 @@ namespace Weldelia.Tests
                 info.Environment["AWS_ENDPOINT_URL_S3"] = server.Url;
                 info.Environment["WELDELIA_YOUTUBE"] = server.Url;
                 info.Environment["WELDELIA_NETWORK"] = network;
+                info.Environment["WELDELIA_APP"] = closed ? "closed" : "open";
             });
         }
 

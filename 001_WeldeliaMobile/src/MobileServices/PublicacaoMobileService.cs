@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices.Base;
@@ -48,13 +49,15 @@ namespace Weldelia.Mobile.MobileServices
         }
 
         /// <summary>
-        /// Attaches the stored attachment and the user's reaction; a post the user never reacted
+        /// Attaches the stored attachment (an empty one of type Nenhum when the post has none, as
+        /// the feed's cell reads its type) and the user's reaction; a post the user never reacted
         /// to gets an empty reaction.
         /// </summary>
         private PublicacaoMobileModel Completar(PublicacaoMobileModel publicacao)
         {
-            if (publicacao.AnexoId != null)
-                publicacao.Anexo = DbConnection.Obter<AnexoModel>(publicacao.AnexoId);
+            publicacao.Anexo = publicacao.AnexoId != null
+                ? DbConnection.Obter<AnexoModel>(publicacao.AnexoId)
+                : new AnexoModel { TipoAnexo = TipoAnexo.Nenhum };
             var usuarioId = Sessao?.UserId ?? 0;
             publicacao.MeuStatus = DbConnection.Obter<PublicacaoUsuarioModel>(p => p.PublicacaoId == publicacao.Id && p.Id == usuarioId)
                 ?? new PublicacaoUsuarioModel { Id = usuarioId, PublicacaoId = publicacao.Id, Sincronizado = true };
@@ -228,7 +231,18 @@ namespace Weldelia.Mobile.MobileServices
         /// </summary>
         public async Task<List<PublicacaoMobileModel>> Listar()
         {
-            var lista = ListarLocal();
+            // A sync still saving (the one run after login) is let finish first, so the stored
+            // feed is not read half written.
+            List<PublicacaoMobileModel> lista;
+            await Sincronizacao.WaitAsync();
+            try
+            {
+                lista = ListarLocal();
+            }
+            finally
+            {
+                Sincronizacao.Release();
+            }
             if (!lista.Any())
             {
                 await Sincronizar(false);
@@ -266,11 +280,15 @@ namespace Weldelia.Mobile.MobileServices
             return ListarLocal().Skip(registroInicial).Take(10).ToList();
         }
 
+        /// <summary>
+        /// The page of the newest comments that starts registroInicial from the newest, oldest
+        /// first (the pages show the newest last).
+        /// </summary>
         public async Task<List<PublicacaoComentarioModel>> ListarComentarios(long publicacaoId, int registroInicial, int totalPorPagina)
         {
             await SincronizarComentarios(publicacaoId, false);
             return DbConnection.Listar<PublicacaoComentarioModel>(p => p.PublicacaoId == publicacaoId)
-                .OrderByDescending(p => p.DataCriacao).Skip(registroInicial).Take(totalPorPagina).ToList();
+                .OrderByDescending(p => p.DataCriacao).Skip(registroInicial).Take(totalPorPagina).Reverse().ToList();
         }
 
         /// <summary>Who liked or disliked the post, a page at a time.</summary>
@@ -294,6 +312,9 @@ namespace Weldelia.Mobile.MobileServices
         #endregion Listagem
 
         #region Sincronizar
+        /// <summary>One sync of the feed at a time; the next one asks only for what changed since.</summary>
+        private static readonly SemaphoreSlim Sincronizacao = new SemaphoreSlim(1, 1);
+
         /// <summary>
         /// Sends the reactions not yet sent, then fetches the posts changed after the newest one
         /// stored (the newest page when none is stored) and tells the screens.
@@ -303,6 +324,7 @@ namespace Weldelia.Mobile.MobileServices
             if (!await UnitOfWork.IsOnline())
                 return;
 
+            await Sincronizacao.WaitAsync();
             try
             {
                 await AtualizarStatus();
@@ -324,6 +346,10 @@ namespace Weldelia.Mobile.MobileServices
             catch (Exception e)
             {
                 GravaErro(this, "Sincronizar", e);
+            }
+            finally
+            {
+                Sincronizacao.Release();
             }
         }
 
