@@ -200,20 +200,19 @@ namespace Weldelia.Device
         private static Element Achar(string alvo, Func<Element, bool> tipo = null)
         {
             var paginas = PhoneScreen.Pages();
-            var elementos = PhoneScreen.Elements().Where(e => tipo == null || tipo(e)).ToList();
+            var todos = PhoneScreen.Elements().ToList();
+            var elementos = todos.Where(e => tipo == null || tipo(e)).ToList();
             var nomes = Nomes(paginas.Cast<object>().Concat(elementos));
+            // A field without name or placeholder, by the label shown before it ("Cargo" for "Cargo:").
+            Element DepoisDoRotulo()
+            {
+                var rotulo = todos.FindIndex(e => e is Label && string.Equals(Texto(e)?.Trim().TrimEnd(':'), alvo, StringComparison.OrdinalIgnoreCase));
+                return rotulo < 0 ? null : todos.Skip(rotulo + 1).FirstOrDefault(elementos.Contains);
+            }
             return elementos.FirstOrDefault(e => nomes.TryGetValue(e, out var nome) && nome == alvo)
                 ?? elementos.FirstOrDefault(e => string.Equals(Texto(e)?.Trim(), alvo, StringComparison.OrdinalIgnoreCase))
                 ?? elementos.FirstOrDefault(e => e is Entry entrada && string.Equals(entrada.Placeholder, alvo, StringComparison.OrdinalIgnoreCase))
-                ?? DepoisDoRotulo(alvo, elementos);
-        }
-
-        /// <summary>A field without name or placeholder, by the label shown before it ("Cargo" for "Cargo:").</summary>
-        private static Element DepoisDoRotulo(string alvo, List<Element> elementos)
-        {
-            var todos = PhoneScreen.Elements().ToList();
-            var rotulo = todos.FindIndex(e => e is Label && string.Equals(Texto(e)?.Trim().TrimEnd(':'), alvo, StringComparison.OrdinalIgnoreCase));
-            return rotulo < 0 ? null : todos.Skip(rotulo + 1).FirstOrDefault(elementos.Contains);
+                ?? DepoisDoRotulo();
         }
 
         public void Digitar(string alvo, string texto)

@@ -9,12 +9,6 @@ namespace Weldelia.Tests
 {
     public class AccountTests
     {
-        private static int Linhas(Phone phone, string tabela)
-        {
-            using (var db = phone.Database())
-                return db.ExecuteScalar<int>("select count(*) from " + tabela);
-        }
-
         [Fact]
         public void UserLogsInAndReachesTheHomeWithTheCompanysMenu()
         {
@@ -164,9 +158,9 @@ namespace Weldelia.Tests
                 phone.Do("tap Sair");
 
                 phone.WaitFor("button btnLogar");
-                Assert.Equal(0, Linhas(phone, "LoginModel"));
-                Assert.Equal(0, Linhas(phone, "SessionModel"));
-                Assert.Equal(0, Linhas(phone, "UsuarioPerfilModel"));
+                Assert.Equal(0, phone.Query<int>("select count(*) from LoginModel"));
+                Assert.Equal(0, phone.Query<int>("select count(*) from SessionModel"));
+                Assert.Equal(0, phone.Query<int>("select count(*) from UsuarioPerfilModel"));
             }
         }
 
@@ -182,13 +176,13 @@ namespace Weldelia.Tests
                 phone.Do("tap btnEsqueci");
                 phone.WaitFor("dialog:");
                 phone.Do("answer OK");
-                Assert.NotEqual(0, Linhas(phone, "ErroMobileModel"));
+                Assert.NotEqual(0, phone.Query<int>("select count(*) from ErroMobileModel"));
 
                 server.Start();
                 phone.LogIn("ana@weldelia.example", "ana123");
 
                 Assert.Contains("app error: Weldelia.Mobile.Views.Pages.Login.esqueci_Clicked", server.Output);
-                Assert.Equal(0, Linhas(phone, "ErroMobileModel"));
+                Assert.Equal(0, phone.Query<int>("select count(*) from ErroMobileModel"));
             }
         }
 
@@ -249,8 +243,7 @@ namespace Weldelia.Tests
                 phone.Do("type TxtSenha bruno123");
                 phone.Do("tap Alterar");
                 phone.WaitFor("tabs:");
-                using (var db = phone.Database())
-                    Assert.Equal("nova123", db.ExecuteScalar<string>("select Senha from LoginModel"));
+                Assert.Equal("nova123", phone.Query<string>("select Senha from LoginModel"));
 
                 phone.Do("tap menu");
                 phone.Do("tap Sair");

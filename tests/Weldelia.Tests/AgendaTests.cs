@@ -24,22 +24,18 @@ namespace Weldelia.Tests
         /// </summary>
         private sealed class Conta
         {
-            private readonly HttpClient _http = new HttpClient();
-            private readonly string _url;
+            private readonly Server _server;
+            private readonly string _token;
 
             public Conta(Server server, string email, string senha)
             {
-                _url = server.Url;
-                // The server may still be starting to listen.
-                Ate(() => _http.GetAsync(_url + "api/Configuracao/Ping").ContinueWith(t => t.Status == System.Threading.Tasks.TaskStatus.RanToCompletion).Result, "the server does not answer");
-                var sessao = Post("Usuario/Login", new { Email = email, Senha = senha, Namespace = "com.weldelia.mobile" });
-                _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("token", (string)sessao["Entity"]["Token"]);
+                _server = server;
+                _token = server.LogIn(email, senha);
             }
 
             public JsonNode Post(string rota, object corpo)
             {
-                var resposta = _http.PostAsync(_url + "api/" + rota, new StringContent(JsonSerializer.Serialize(corpo), Encoding.UTF8, "application/json")).Result;
-                var retorno = JsonNode.Parse(resposta.Content.ReadAsStringAsync().Result);
+                var retorno = _server.Call(rota, corpo, _token);
                 Assert.False((bool)retorno["IsError"], rota + ": " + retorno.ToJsonString());
                 return retorno;
             }
@@ -63,7 +59,8 @@ namespace Weldelia.Tests
             /// <summary>A photo attached to the appointment: the file in the object store, registered, named.</summary>
             public void Anexo(long compromissoId, string nome)
             {
-                _http.PutAsync(_url + "yatapp/large/praia.png", new ByteArrayContent(Foto())).Result.EnsureSuccessStatusCode();
+                using (var http = new HttpClient())
+                    http.PutAsync(_server.Url + "yatapp/large/praia.png", new ByteArrayContent(Foto())).Result.EnsureSuccessStatusCode();
                 var anexo = Post("Mensagem/EnviarAnexo", new { TipoAnexo = 1, Path = "praia.png", Foto = "praia.png", AlturaAnexo = 3, LarguraAnexo = 4, TamanhoAnexo = Foto().Length });
                 Post("Agenda/SalvarAnexos", new[] { new { CompromissoId = compromissoId, AnexoId = (long)anexo["Entity"]["Id"], Nome = nome } });
             }
@@ -80,23 +77,11 @@ namespace Weldelia.Tests
             return Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAADCAIAAAA7ljmRAAAAEElEQVR4nGP4z8AARww4OQD1MQv1NXv7ggAAAABJRU5ErkJggg==");
         }
 
-        /// <summary>Polls until the condition holds (what the app sends in the background).</summary>
-        private static void Ate(Func<bool> condicao, string oQue)
-        {
-            var fim = DateTime.UtcNow.AddSeconds(30);
-            while (!condicao())
-            {
-                if (DateTime.UtcNow > fim)
-                    throw new Xunit.Sdk.XunitException(oQue);
-                Thread.Sleep(300);
-            }
-        }
-
         /// <summary>The screen once the text has left it.</summary>
         private static string Sem(Phone phone, string texto)
         {
             string tela = null;
-            Ate(() => !(tela = phone.Screen()).Contains(texto), $"\"{texto}\" still on the screen");
+            Phone.Until(() => !(tela = phone.Screen()).Contains(texto), $"\"{texto}\" still on the screen");
             return tela;
         }
 
@@ -293,7 +278,7 @@ namespace Weldelia.Tests
 
                 AbrirAgenda(phone);
                 phone.WaitFor("group: Próximos compromissos\nrow: Visita ao cliente");
-                Ate(() => (int)carla.Lista("Agenda/ListarConvidados", new { Id = id }).Single(c => (long)c["UsuarioId"] == Bruno)["Status"] == 2, "Bruno's acceptance did not reach the server");
+                Phone.Until(() => (int)carla.Lista("Agenda/ListarConvidados", new { Id = id }).Single(c => (long)c["UsuarioId"] == Bruno)["Status"] == 2, "Bruno's acceptance did not reach the server");
             }
         }
 
@@ -309,7 +294,7 @@ namespace Weldelia.Tests
 
                 phone.Do("tap Recusar compromisso");
 
-                Ate(() => (int)carla.Lista("Agenda/ListarConvidados", new { Id = id }).Single(c => (long)c["UsuarioId"] == Bruno)["Status"] == 3, "Bruno's answer did not reach the server");
+                Phone.Until(() => (int)carla.Lista("Agenda/ListarConvidados", new { Id = id }).Single(c => (long)c["UsuarioId"] == Bruno)["Status"] == 3, "Bruno's answer did not reach the server");
                 AbrirAgenda(phone);
                 phone.WaitFor("group: Compromissos recusados\nrow: Visita ao cliente");
             }
@@ -537,7 +522,7 @@ namespace Weldelia.Tests
                 phone.Do("tap Foto da praia");
 
                 phone.WaitFor("== ExibirFotoActivity ==");
-                Ate(() => Directory.GetFiles(phone.Folder, "praia.png", SearchOption.AllDirectories).Any(f => File.ReadAllBytes(f).SequenceEqual(Foto())), "the photo was not downloaded");
+                Phone.Until(() => Directory.GetFiles(phone.Folder, "praia.png", SearchOption.AllDirectories).Any(f => File.ReadAllBytes(f).SequenceEqual(Foto())), "the photo was not downloaded");
             }
         }
 

@@ -15,44 +15,10 @@ namespace Weldelia.Tests
         /// <summary>A 1×1 PNG picture.</summary>
         private static readonly byte[] Foto = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
 
-        /// <summary>Another user's client talking to the server (log in, then a call), as JSON.</summary>
-        private static JsonNode Chamar(Server server, string token, string rota, object corpo)
-        {
-            using (var cliente = new HttpClient())
-            {
-                var pedido = new HttpRequestMessage(HttpMethod.Post, server.Url + "api/" + rota) { Content = new StringContent(JsonSerializer.Serialize(corpo), Encoding.UTF8, "application/json") };
-                if (token != null)
-                    pedido.Headers.TryAddWithoutValidation("Authorization", "token " + token);
-                return JsonNode.Parse(cliente.Send(pedido).Content.ReadAsStringAsync().Result);
-            }
-        }
-
-        private static string Entrar(Server server, string email, string senha)
-        {
-            return (string)Chamar(server, null, "Usuario/Login", new { Email = email, Senha = senha, Namespace = "com.weldelia.mobile" })["Entity"]["Token"];
-        }
-
         /// <summary>The messages of the user's conversation with another user, as the server gives them to the user.</summary>
         private static JsonArray Mensagens(Server server, string token, long conversaId)
         {
-            return Chamar(server, token, "Mensagem/ListarMensagens", new { ObjectFilter = new { Id = conversaId, Tipo = 1 } })["List"].AsArray();
-        }
-
-        private static void Esperar(Func<bool> condicao, string oQue, int segundos = 30)
-        {
-            var fim = DateTime.UtcNow.AddSeconds(segundos);
-            while (!condicao())
-            {
-                if (DateTime.UtcNow > fim)
-                    throw new Xunit.Sdk.XunitException("not seen: " + oQue);
-                Thread.Sleep(300);
-            }
-        }
-
-        private static T Consultar<T>(Phone phone, string sql)
-        {
-            using (var db = phone.Database())
-                return db.ExecuteScalar<T>(sql);
+            return server.Call("Mensagem/ListarMensagens", new { ObjectFilter = new { Id = conversaId, Tipo = 1 } }, token)["List"].AsArray();
         }
 
         /// <summary>A phone whose gallery holds the files given (name, content) in Pictures or Movies.</summary>
@@ -82,7 +48,7 @@ namespace Weldelia.Tests
         {
             phone.Do("pause");
             phone.Do("resume");
-            Esperar(() =>
+            Phone.Until(() =>
             {
                 using (var log = new FileStream(Path.Combine(phone.Folder, "logcat.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     return new StreamReader(log).ReadToEnd().Contains("ChangeState(Connecting, Connected)");
@@ -128,8 +94,8 @@ namespace Weldelia.Tests
 
                 Assert.Contains("LblTexto: Mensagem 1\n", tela);
                 Assert.Contains("LblTexto: Mensagem 30", tela);
-                var carla = Entrar(server, "carla@weldelia.example", "carla123");
-                Esperar(() => (int)Mensagens(server, carla, 1).Single(m => (string)m["Texto"] == "Mensagem 29")["UsuarioStatus"] == 4, "Mensagem 29 read by Ana");
+                var carla = server.LogIn("carla@weldelia.example", "carla123");
+                Phone.Until(() => (int)Mensagens(server, carla, 1).Single(m => (string)m["Texto"] == "Mensagem 29")["UsuarioStatus"] == 4, "Mensagem 29 read by Ana");
             }
         }
 
@@ -143,14 +109,14 @@ namespace Weldelia.Tests
                 phone.Do("type TxtMensagem Bom dia, Bruno");
                 phone.Do("tap BtnEnviar");
                 phone.WaitFor("LblTexto: Bom dia, Bruno");
-                Esperar(() => Consultar<int>(phone, "SELECT COUNT(*) FROM MensagemMobileModel WHERE Texto = 'Bom dia, Bruno' AND Id > 0 AND IdInterno > 0") == 1, "the server's copy in place of the queued one");
+                Phone.Until(() => phone.Query<int>("SELECT COUNT(*) FROM MensagemMobileModel WHERE Texto = 'Bom dia, Bruno' AND Id > 0 AND IdInterno > 0") == 1, "the server's copy in place of the queued one");
 
                 phone.Do("type TxtMensagem https://www.youtube.com/watch?v=Kx8mV2pQ7aE");
                 phone.Do("tap BtnEnviar");
 
                 phone.WaitFor("LblTexto: Treinamento de segurança");
-                var bruno = Entrar(server, "bruno@weldelia.example", "bruno123");
-                Esperar(() => Mensagens(server, bruno, 1).Any(m => (string)m["Texto"] == "Treinamento de segurança" && (int)m["Anexo"]?["TipoAnexo"] == 11 && (string)m["Anexo"]["Path"] == "https://www.youtube.com/watch?v=Kx8mV2pQ7aE"), "YouTube attachment");
+                var bruno = server.LogIn("bruno@weldelia.example", "bruno123");
+                Phone.Until(() => Mensagens(server, bruno, 1).Any(m => (string)m["Texto"] == "Treinamento de segurança" && (int)m["Anexo"]?["TipoAnexo"] == 11 && (string)m["Anexo"]["Path"] == "https://www.youtube.com/watch?v=Kx8mV2pQ7aE"), "YouTube attachment");
             }
         }
 
@@ -173,8 +139,8 @@ namespace Weldelia.Tests
                 phone.WaitFor("== Enviar vídeo ==");
                 phone.Do("tap BtnEnviar");
 
-                var bruno = Entrar(server, "bruno@weldelia.example", "bruno123");
-                Esperar(() => Mensagens(server, bruno, 1).Any(m => (int?)m["Anexo"]?["TipoAnexo"] == 2), "video message");
+                var bruno = server.LogIn("bruno@weldelia.example", "bruno123");
+                Phone.Until(() => Mensagens(server, bruno, 1).Any(m => (int?)m["Anexo"]?["TipoAnexo"] == 2), "video message");
                 var anexos = Mensagens(server, bruno, 1).Where(m => m["Anexo"] != null && (int)m["Anexo"]["TipoAnexo"] != 11).Select(m => m["Anexo"]).ToList();
                 Assert.Equal(new[] { 1, 2 }, anexos.Select(a => (int)a["TipoAnexo"]).ToArray());
                 using (var cliente = new HttpClient())
@@ -217,8 +183,8 @@ namespace Weldelia.Tests
 
                 phone.WaitFor("== Carla Dias ==");
                 phone.WaitFor("LblTexto: " + Path.GetFileName(arquivo));
-                var carla = Entrar(server, "carla@weldelia.example", "carla123");
-                Esperar(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == Path.GetFileName(arquivo) && (int?)m["Anexo"]?["TipoAnexo"] == 4), "the shared file in Carla's chat");
+                var carla = server.LogIn("carla@weldelia.example", "carla123");
+                Phone.Until(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == Path.GetFileName(arquivo) && (int?)m["Anexo"]?["TipoAnexo"] == 4), "the shared file in Carla's chat");
             }
         }
 
@@ -235,8 +201,8 @@ namespace Weldelia.Tests
 
                 phone.WaitFor("== Carla Dias ==");
                 phone.WaitFor("LblTexto: Tudo ótimo, e você?");
-                var carla = Entrar(server, "carla@weldelia.example", "carla123");
-                Esperar(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == "Tudo ótimo, e você?" && (int)m["Tipo"] == 2), "forwarded message at Carla's");
+                var carla = server.LogIn("carla@weldelia.example", "carla123");
+                Phone.Until(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == "Tudo ótimo, e você?" && (int)m["Tipo"] == 2), "forwarded message at Carla's");
             }
         }
 
@@ -272,9 +238,9 @@ namespace Weldelia.Tests
                 phone.WaitFor("dialog: Apagar mensagem");
                 phone.Do("answer Sim");
 
-                Esperar(() => !phone.Screen().Contains("Oi Ana, tudo bem?"), "the message gone");
-                var ana = Entrar(server, "ana@weldelia.example", "ana123");
-                Esperar(() => (int)Mensagens(server, ana, 2).Single(m => (string)m["Texto"] == "Oi Ana, tudo bem?")["MeuStatus"] == 5, "deleted on the server");
+                Phone.Until(() => !phone.Screen().Contains("Oi Ana, tudo bem?"), "the message gone");
+                var ana = server.LogIn("ana@weldelia.example", "ana123");
+                Phone.Until(() => (int)Mensagens(server, ana, 2).Single(m => (string)m["Texto"] == "Oi Ana, tudo bem?")["MeuStatus"] == 5, "deleted on the server");
             }
         }
 
@@ -307,10 +273,10 @@ namespace Weldelia.Tests
                 phone.Do("answer Sim");
 
                 phone.WaitFor("toast: Conversa limpa.");
-                Esperar(() => !phone.Screen().Contains("Carla Dias"), "the conversation gone from the list");
-                var ana = Entrar(server, "ana@weldelia.example", "ana123");
+                Phone.Until(() => !phone.Screen().Contains("Carla Dias"), "the conversation gone from the list");
+                var ana = server.LogIn("ana@weldelia.example", "ana123");
                 Assert.All(Mensagens(server, ana, 3), m => Assert.Equal(5, (int)m["MeuStatus"]));
-                var carla = Entrar(server, "carla@weldelia.example", "carla123");
+                var carla = server.LogIn("carla@weldelia.example", "carla123");
                 Assert.Equal(30, Mensagens(server, carla, 1).Count(m => (int)m["MeuStatus"] != 5));
             }
         }
@@ -350,7 +316,7 @@ namespace Weldelia.Tests
                 ConectarHub(bruno);
 
                 // Bruno types on his other client (the web chat).
-                Chamar(server, Entrar(server, "bruno@weldelia.example", "bruno123"), "Mensagem/Digitando", new { ConversaId = 1, TipoConversa = 1, Status = true });
+                server.Call("Mensagem/Digitando", new { ConversaId = 1, TipoConversa = 1, Status = true }, server.LogIn("bruno@weldelia.example", "bruno123"));
                 ana.WaitFor("LblDigitando: Bruno Lima");
 
                 bruno.Do("tap Ana Souza");
@@ -363,7 +329,7 @@ namespace Weldelia.Tests
                 ana.Do("tap Bruno Lima");
                 ana.WaitFor("== Bruno Lima ==");
                 ana.WaitFor("label: On-line");
-                Esperar(() => Consultar<int>(bruno, "SELECT UsuarioStatus FROM MensagemMobileModel WHERE Texto = 'Chegou o relatório?' AND Id > 0") == 4, "read tick on Bruno's phone");
+                Phone.Until(() => bruno.Query<int>("SELECT UsuarioStatus FROM MensagemMobileModel WHERE Texto = 'Chegou o relatório?' AND Id > 0") == 4, "read tick on Bruno's phone");
             }
         }
     }

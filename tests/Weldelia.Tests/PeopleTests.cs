@@ -11,39 +11,9 @@ namespace Weldelia.Tests
 {
     public class PeopleTests
     {
-        /// <summary>The server's API as another phone calls it: with a session token, or as a new install of the company.</summary>
-        private static JsonNode Chamar(Server server, string rota, object corpo, string token = null)
-        {
-            using (var http = new HttpClient())
-            {
-                var pedido = new HttpRequestMessage(HttpMethod.Post, server.Url + "api/" + rota) { Content = new StringContent(JsonSerializer.Serialize(corpo), Encoding.UTF8, "application/json") };
-                if (token != null)
-                    pedido.Headers.Authorization = new AuthenticationHeaderValue("token", token);
-                else
-                    pedido.Headers.Add("empresaId", "1");
-                return JsonNode.Parse(http.Send(pedido).Content.ReadAsStringAsync().Result);
-            }
-        }
-
-        private static string Entrar(Server server, string email, string senha)
-        {
-            return (string)Chamar(server, "Usuario/Login", new { Email = email, Senha = senha, Namespace = "com.weldelia.mobile" })["Entity"]["Token"];
-        }
-
         private static void Cadastrar(Server server, string nome)
         {
-            Chamar(server, "Usuario/Cadastrar", new { Nome = nome, Email = nome.Replace(" ", ".").ToLowerInvariant() + "@weldelia.example", Senha = "senha123" });
-        }
-
-        private static void Esperar(Func<bool> condicao, string oQue)
-        {
-            var fim = DateTime.UtcNow.AddSeconds(30);
-            while (!condicao())
-            {
-                if (DateTime.UtcNow > fim)
-                    throw new Xunit.Sdk.XunitException(oQue + " did not happen");
-                Thread.Sleep(300);
-            }
+            server.Call("Usuario/Cadastrar", new { Nome = nome, Email = nome.Replace(" ", ".").ToLowerInvariant() + "@weldelia.example", Senha = "senha123" });
         }
 
         private static string BuscarPessoas(Phone phone)
@@ -105,15 +75,15 @@ namespace Weldelia.Tests
                 BuscarPessoas(phone);
                 phone.Do("tap Exibir perfil");
                 phone.WaitFor("label LblTitulo: Carla Dias");
-                string Bruno() { using (var db = phone.Database()) return db.ExecuteScalar<string>("SELECT Gostei || ',' || TotalGostei || ',' || Sincronizado FROM UsuarioMobileModel WHERE Id = 2"); }
+                string Bruno() => phone.Query<string>("SELECT Gostei || ',' || TotalGostei || ',' || Sincronizado FROM UsuarioMobileModel WHERE Id = 2");
 
                 phone.Do("tap BtnGostei");
                 phone.WaitFor("label LblTitulo: Ana Souza");
-                Esperar(() => Bruno() == "1,2,1", "the like synchronized");
+                Phone.Until(() => Bruno() == "1,2,1", "the like synchronized");
 
                 phone.Do("tap BtnGostei");
-                Esperar(() => Bruno() == "0,1,1", "the unlike synchronized");
-                var gosteis = Chamar(server, "Usuario/ListarGostei", new { ObjectFilter = new { Id = 2 }, RecordsPerPage = 21 }, Entrar(server, "bruno@weldelia.example", "bruno123"));
+                Phone.Until(() => Bruno() == "0,1,1", "the unlike synchronized");
+                var gosteis = server.Call("Usuario/ListarGostei", new { ObjectFilter = new { Id = 2 }, RecordsPerPage = 21 }, server.LogIn("bruno@weldelia.example", "bruno123"));
                 Assert.Equal(1, (int)gosteis["ListConfig"]["RecordCount"]);
                 Assert.Equal("Carla Dias", (string)gosteis["List"][0]["Nome"]);
             }
@@ -157,13 +127,13 @@ namespace Weldelia.Tests
                 phone.Do("tap Menu");
                 phone.WaitFor("Adicionar aos favoritos /");
                 phone.Do("answer Adicionar aos favoritos");
-                Esperar(() => { using (var db = phone.Database()) return db.ExecuteScalar<int>("SELECT COUNT(*) FROM UsuarioFavoritoModel WHERE UsuarioId = 1 AND UsuarioFavoritoId = 2 AND Apagado = 0") == 1; }, "the favourite stored");
+                Phone.Until(() => phone.Query<int>("SELECT COUNT(*) FROM UsuarioFavoritoModel WHERE UsuarioId = 1 AND UsuarioFavoritoId = 2 AND Apagado = 0") == 1, "the favourite stored");
                 phone.Do("tap Menu");
                 phone.WaitFor("Adicionar aos favoritos /");
                 phone.Do("answer Adicionar aos favoritos");
 
                 Assert.Contains("dialog: Adicionar aos favoritos | Este usuário já está nos seus favoritos.", phone.WaitFor("já está nos seus favoritos"));
-                Assert.Equal(1, ((JsonArray)Chamar(server, "Favorito/Listar", new { }, Entrar(server, "ana@weldelia.example", "ana123"))["List"]).Count);
+                Assert.Equal(1, ((JsonArray)server.Call("Favorito/Listar", new { }, server.LogIn("ana@weldelia.example", "ana123"))["List"]).Count);
             }
         }
 
@@ -198,7 +168,7 @@ namespace Weldelia.Tests
                 phone.Do("answer Sim");
 
                 phone.WaitFor("Nenhum favorito.");
-                var favoritos = Chamar(server, "Favorito/Listar", new { }, Entrar(server, "carla@weldelia.example", "carla123"))["List"];
+                var favoritos = server.Call("Favorito/Listar", new { }, server.LogIn("carla@weldelia.example", "carla123"))["List"];
                 Assert.True((bool)favoritos[0]["Apagado"]);
             }
         }
@@ -213,7 +183,7 @@ namespace Weldelia.Tests
                 BuscarPessoas(phone);
                 phone.Do("tap Bruno Lima");
                 phone.WaitFor("== Bruno Lima ==");
-                int Conversas() { using (var db = phone.Database()) return db.ExecuteScalar<int>("SELECT COUNT(*) FROM ConversaMobileModel WHERE Id = 2 AND Tipo = 1"); }
+                int Conversas() => phone.Query<int>("SELECT COUNT(*) FROM ConversaMobileModel WHERE Id = 2 AND Tipo = 1");
                 Assert.Equal(1, Conversas());
 
                 phone.Do("tap Menu");
@@ -221,12 +191,11 @@ namespace Weldelia.Tests
                 phone.Do("answer Bloquear usuário");
                 phone.WaitFor("Deseja realmente bloquear este usuário?");
                 phone.Do("answer Sim");
-                Esperar(() => Conversas() == 0, "the conversation cleared");
+                Phone.Until(() => Conversas() == 0, "the conversation cleared");
 
                 var busca = BuscarPessoas(phone);
                 Assert.DoesNotContain("Bruno Lima", busca);
-                using (var db = phone.Database())
-                    Assert.Equal(1, db.ExecuteScalar<int>("SELECT COUNT(*) FROM UsuarioBloqueioModel WHERE UsuarioBloqueadoId = 2 AND Apagado = 0"));
+                Assert.Equal(1, phone.Query<int>("SELECT COUNT(*) FROM UsuarioBloqueioModel WHERE UsuarioBloqueadoId = 2 AND Apagado = 0"));
             }
         }
 
@@ -237,7 +206,7 @@ namespace Weldelia.Tests
             using (var phone = new Phone(server))
             {
                 phone.LogIn("ana@weldelia.example", "ana123");
-                Chamar(server, "Bloqueio/Bloquear", new { Id = 2 }, Entrar(server, "ana@weldelia.example", "ana123"));
+                server.Call("Bloqueio/Bloquear", new { Id = 2 }, server.LogIn("ana@weldelia.example", "ana123"));
                 phone.Do("tap menu");
                 phone.Do("tap Bloqueados");
 
@@ -252,8 +221,8 @@ namespace Weldelia.Tests
             using (var phone = new Phone(server))
             {
                 phone.LogIn("ana@weldelia.example", "ana123");
-                var token = Entrar(server, "ana@weldelia.example", "ana123");
-                Chamar(server, "Bloqueio/Bloquear", new { Id = 2 }, token);
+                var token = server.LogIn("ana@weldelia.example", "ana123");
+                server.Call("Bloqueio/Bloquear", new { Id = 2 }, token);
                 phone.Do("tap menu");
                 phone.Do("tap Bloqueados");
                 phone.WaitFor("label LblTitulo: Bruno Lima");
@@ -262,7 +231,7 @@ namespace Weldelia.Tests
                 phone.Do("answer Sim");
 
                 phone.WaitFor("Nenhum usuário bloqueado.");
-                Assert.Contains("Bruno Lima", Chamar(server, "Usuario/ListarMobile", new { RecordsPerPage = 21 }, token).ToJsonString());
+                Assert.Contains("Bruno Lima", server.Call("Usuario/ListarMobile", new { RecordsPerPage = 21 }, token).ToJsonString());
             }
         }
     }

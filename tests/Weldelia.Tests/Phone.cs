@@ -3,8 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace Weldelia.Tests
@@ -64,6 +68,26 @@ namespace Weldelia.Tests
         }
 
         private readonly StringBuilder _saida = new StringBuilder();
+
+        /// <summary>The server's API as another client calls it: with a session token, or as a new install of the company.</summary>
+        public JsonNode Call(string route, object body, string token = null)
+        {
+            using (var http = new HttpClient())
+            {
+                var pedido = new HttpRequestMessage(HttpMethod.Post, Url + "api/" + route) { Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json") };
+                if (token != null)
+                    pedido.Headers.Authorization = new AuthenticationHeaderValue("token", token);
+                else
+                    pedido.Headers.Add("empresaId", "1");
+                return JsonNode.Parse(http.Send(pedido).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        /// <summary>A session token of the user, for Call.</summary>
+        public string LogIn(string email, string password)
+        {
+            return (string)Call("Usuario/Login", new { Email = email, Senha = password, Namespace = "com.weldelia.mobile" })["Entity"]["Token"];
+        }
 
         /// <summary>What the server printed (e-mails it sent, errors the app reported).</summary>
         public string Output
@@ -145,6 +169,25 @@ namespace Weldelia.Tests
                 Do("tap swLogin");
             Do("tap btnLogar");
             return WaitFor("tabs:");
+        }
+
+        /// <summary>Returns once the condition holds, or fails after the time given.</summary>
+        public static void Until(Func<bool> condition, string what, int seconds = 30)
+        {
+            var fim = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > fim)
+                    throw new Xunit.Sdk.XunitException("not seen: " + what);
+                Thread.Sleep(300);
+            }
+        }
+
+        /// <summary>One value from the app's database.</summary>
+        public T Query<T>(string sql)
+        {
+            using (var db = Database())
+                return db.ExecuteScalar<T>(sql);
         }
 
         /// <summary>The app's database on the phone.</summary>

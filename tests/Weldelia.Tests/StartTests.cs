@@ -32,8 +32,7 @@ namespace Weldelia.Tests
                 {
                     folder = phone.Folder;
                     Assert.Contains("entry login", phone.WaitFor("== Weldelia =="));
-                    using (var db = phone.Database())
-                        Assert.NotEqual("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
+                    Assert.NotEqual("weldelia", phone.Query<string>("SELECT S3Key FROM ConfiguracaoModel"));
                 }
 
                 server.Start();
@@ -41,8 +40,7 @@ namespace Weldelia.Tests
                 {
                     phone.WaitFor("== Weldelia ==");
                     phone.Do("wait 2");
-                    using (var db = phone.Database())
-                        Assert.Equal("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
+                    Assert.Equal("weldelia", phone.Query<string>("SELECT S3Key FROM ConfiguracaoModel"));
                 }
             }
         }

@@ -9,20 +9,7 @@ namespace Weldelia.Tests
         /// <summary>Waits until the app's database answers as expected.</summary>
         private static void AguardarBanco(Phone phone, string sql, long esperado, int segundos = 30)
         {
-            var fim = DateTime.UtcNow.AddSeconds(segundos);
-            long valor;
-            while ((valor = Valor(phone, sql)) != esperado)
-            {
-                if (DateTime.UtcNow > fim)
-                    throw new Xunit.Sdk.XunitException($"{sql} gave {valor}, not {esperado}");
-                Thread.Sleep(300);
-            }
-        }
-
-        private static long Valor(Phone phone, string sql)
-        {
-            using (var db = phone.Database())
-                return db.ExecuteScalar<long>(sql);
+            Phone.Until(() => phone.Query<long>(sql) == esperado, $"{sql} giving {esperado}", segundos);
         }
 
         private static string AbrirAtendimentos(Phone phone, string email, string senha)
