@@ -152,7 +152,10 @@ namespace Weldelia.Mobile
                     {
                         case ModuloSistema.Chat:
                         case ModuloSistema.Grupo:
-                            if (String.IsNullOrEmpty(push.Objeto))
+                            // A conversation not stored on the phone opens the list, as a tap with the app running does.
+                            MensagemMobileModel toke = String.IsNullOrEmpty(push.Objeto) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<MensagemMobileModel>(push.Objeto);
+                            var conversaPush = toke == null ? null : new MensagemMobileService(UnitOfWork).ObterConversa(toke.TipoConversa, toke.ConversaId);
+                            if (conversaPush == null)
                             {
                                 if (push.Modulo == ModuloSistema.Chat)
                                 {
@@ -165,10 +168,7 @@ namespace Weldelia.Mobile
                             }
                             else
                             {
-                                MensagemMobileModel toke = Newtonsoft.Json.JsonConvert.DeserializeObject<MensagemMobileModel>(push.Objeto);
-                                var conversa = new MensagemMobileService(UnitOfWork).ObterConversa(toke.TipoConversa, toke.ConversaId);
-
-                                App.PageFactory.GetPageAsNewInstance<ConversaPageViewModel>(false).PushModalPage<ConversaPageViewModel>(true).SendActionToPageModel<ConversaPageViewModel>(v => v.Init(conversa));
+                                App.PageFactory.GetPageAsNewInstance<ConversaPageViewModel>(false).PushModalPage<ConversaPageViewModel>(true).SendActionToPageModel<ConversaPageViewModel>(v => v.Init(conversaPush));
                             }
                             break;
                         case ModuloSistema.Atendimento:

@@ -168,6 +168,9 @@ namespace Weldelia.Server
                     var compromisso = Compromisso(resposta.Id);
                     var participante = Participante(compromisso, call.Usuario);
                     participante.Status = resposta.Status;
+                    participante.Notificar = resposta.Notificar;
+                    participante.Periodo = resposta.Periodo;
+                    participante.TipoPeriodo = resposta.TipoPeriodo;
                     participante.DataAtualizacao = agora;
                     Recontar(compromisso, agora);
                 }

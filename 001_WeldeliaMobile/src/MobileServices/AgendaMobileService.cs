@@ -168,7 +168,7 @@ namespace Weldelia.Mobile.MobileServices
                         }, dtNotificar);
                     }
                     else
-                        notifica.Cancel(ModuloSistema.Agenda, Convert.ToInt32(compromisso.Id));
+                        notifica.Cancel(ModuloSistema.Agenda, Convert.ToInt32(compromisso.Id), true);
                 }
 
                 // The row is stored whether or not the reminder settings changed.
@@ -270,6 +270,7 @@ namespace Weldelia.Mobile.MobileServices
                     DbConnection.Salvar(obj);
                     NotificarObservadores(obj);
                 }
+                DependencyService.Get<INoticationService>().Cancel(ModuloSistema.Agenda, Convert.ToInt32(id), true);
 
 
                 return true;

@@ -55,7 +55,7 @@ namespace Weldelia.Mobile.MobileServices
                 };
                 // Saved so that AtualizarStatus(evento) always finds a row to copy the edited
                 // status onto.
-                DbConnection.Salvar(status);
+                DbConnection.Inserir(status);
             }
             return status;
         }
@@ -404,7 +404,7 @@ namespace Weldelia.Mobile.MobileServices
                     item.Sincronizado = true;
                     var itemBanco = DbConnection.Obter<EventoUsuarioModel>(u => u.EventoId == item.EventoId && u.Id == item.Id);
                     if (itemBanco == null)
-                        DbConnection.Salvar(item);
+                        DbConnection.Inserir(item);
                     else
                     {
                         // Server rows lack the local key. Copying IdInterno turns the save into an

@@ -464,10 +464,9 @@ namespace Weldelia.Mobile.MobileServices
                 .Take(21)
                 .ToList();
 
-            // The server is asked for older messages when nothing is stored locally, or when a
-            // later page comes back short. The local query is then repeated, so the result always
-            // comes from the database.
-            if (!list.Any() || (list.Count() < 21 && registroInicial > 0))
+            // The server is asked for older messages when a page comes back short. The local query
+            // is then repeated, so the result always comes from the database.
+            if (list.Count() < 21)
             {
                 await SicnronizarMensagensHistoricoOnLine(tipo, conversaId);
 
@@ -496,7 +495,7 @@ namespace Weldelia.Mobile.MobileServices
                 .Take(21)
                 .ToList();
 
-            if (!list.Any() || (list.Count() < 21 && registroInicial > 0))
+            if (list.Count() < 21)
             {
                 await SicnronizarMensagensAtendimentoOnLine(atendimentoId);
 
@@ -962,9 +961,7 @@ namespace Weldelia.Mobile.MobileServices
                 // The sync point ignores messages that arrived by push (EnviadoPorPush), so a push
                 // does not make the fetch skip messages the server has not yet returned here.
                 var mensagem = DbConnection.Listar<MensagemMobileModel>("SELECT * FROM MensagemMobileModel WHERE TipoConversa=? and ConversaId=? and Id > 0 and EnviadoPorPush=0 ORDER BY DataAtualizacao DESC LIMIT 1", TipoConversa.Suporte, conversaId).FirstOrDefault();
-                // With no sync point, this falls back to the first history page, which itself
-                // starts another SincronizarMensagems in the background.
-                var lista = mensagem?.DataAtualizacao != null ? await ListarMensagensOnLine(conversaId, mensagem.DataAtualizacao) : await ListarMensagensHistorico(TipoConversa.Suporte, conversaId, 0);
+                var lista = mensagem?.DataAtualizacao != null ? await ListarMensagensOnLine(conversaId, mensagem.DataAtualizacao) : await ListarMensagensOnLine(conversaId, null);
                 if (!lista.Any())
                     return true;
 
@@ -1179,7 +1176,7 @@ namespace Weldelia.Mobile.MobileServices
                     OnLine = true,
                     DataAtualizacao = DateTime.UtcNow,
                 };
-                DbConnection.Salvar(conversa);
+                DbConnection.Inserir(conversa);
                 // It is read back after saving so the returned object carries the IdInterno given
                 // by the database.
                 conversa = ObterConversa(conversa.Tipo, conversa.Id);
@@ -1205,7 +1202,7 @@ namespace Weldelia.Mobile.MobileServices
                     OnLine = user.OnLine,
                     DataAtualizacao = user.DataAtualizacao,
                 };
-                DbConnection.Salvar(model);
+                DbConnection.Inserir(model);
 
                 model = ObterConversa(model.Tipo, model.Id);
                 NotificarObservadores(Configurar(model));
@@ -1229,7 +1226,7 @@ namespace Weldelia.Mobile.MobileServices
                     OnLine = false,
                     DataAtualizacao = user.DataAtualizacao,
                 };
-                DbConnection.Salvar(model);
+                DbConnection.Inserir(model);
 
                 model = ObterConversa(model.Tipo, model.Id);
                 NotificarObservadores(model);
@@ -1253,7 +1250,7 @@ namespace Weldelia.Mobile.MobileServices
                     OnLine = false,
                     DataAtualizacao = favorito.DataAtualizacao,
                 };
-                DbConnection.Salvar(model);
+                DbConnection.Inserir(model);
                 model = ObterConversa(model.Tipo, model.Id);
                 NotificarObservadores(model);
             }

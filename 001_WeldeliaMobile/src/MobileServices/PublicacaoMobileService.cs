@@ -353,6 +353,7 @@ namespace Weldelia.Mobile.MobileServices
             }
         }
 
+        /// <summary>The post's comments as the server has them now: one removed by its author goes too.</summary>
         private async Task SincronizarComentarios(long publicacaoId, bool notificar = true)
         {
             if (!await UnitOfWork.IsOnline())
@@ -360,13 +361,11 @@ namespace Weldelia.Mobile.MobileServices
 
             try
             {
-                var ultimoItem = DbConnection.Listar<PublicacaoComentarioModel>("SELECT * FROM PublicacaoComentarioModel WHERE PublicacaoId = ? ORDER BY DataAtualizacao DESC LIMIT 1", publicacaoId).FirstOrDefault();
-                var model = new ParameterIdDateModel(publicacaoId, ultimoItem?.DataAtualizacao);
-
-                var response = await PostApiReturn<ReturnListModel<PublicacaoComentarioModel>>("Publicacao/ListarUltimosComentarios", TipoAutorizacao.Usuario, model);
+                var response = await PostApiReturn<ReturnListModel<PublicacaoComentarioModel>>("Publicacao/ListarUltimosComentarios", TipoAutorizacao.Usuario, new ParameterIdDateModel(publicacaoId));
                 if (response.IsError)
                     return;
 
+                DbConnection.Execute("DELETE FROM PublicacaoComentarioModel WHERE PublicacaoId = ?", publicacaoId);
                 foreach (var item in response.List)
                     DbConnection.Salvar(item);
             }

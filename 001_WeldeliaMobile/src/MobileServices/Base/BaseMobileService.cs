@@ -118,7 +118,7 @@ namespace Weldelia.Mobile.MobileServices.Base
                     errorModel.EmpresaId = Sessao.EmpresaId;
                 }
 
-                DbConnection.Salvar(errorModel);
+                DbConnection.Inserir(errorModel);
 
                 // Caso não ocorra nenhum erro ao tentar gravar, envia os erros
                 // ao Web Service

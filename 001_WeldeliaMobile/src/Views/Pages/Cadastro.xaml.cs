@@ -535,11 +535,11 @@ namespace Weldelia.Mobile.Views.Pages
 							// means nothing chosen; the list is changed in place, so each call on
 							// the same list adds another placeholder.
 							cadastroAdicional.Itens.Insert(0, new CadastroAdicionalItemModel { Id = 0, Valor = FormatHelper.GetString("Selecione") });
-						}
 
-						foreach (var item in cadastroAdicional.Itens)
-						{
-							picker.Items.Add(item.Valor);
+							foreach (var item in cadastroAdicional.Itens)
+							{
+								picker.Items.Add(item.Valor);
+							}
 						}
 
 						picker.SelectedIndex = 0;

@@ -183,6 +183,7 @@ namespace Weldelia.Mobile.Views.Pages
                     if (model != null && model.Email == login.Text && model.Senha == senha.Text)
                     {
                         Application.Current.MainPage = new RootPage();
+                        return;
                     }
                     else
                     {
@@ -198,6 +199,7 @@ namespace Weldelia.Mobile.Views.Pages
                     if (model != null && model.Email == login.Text && model.Senha == senha.Text)
                     {
                         Application.Current.MainPage = new RootPage();
+                        return;
                     }
                     else
                     {
@@ -213,6 +215,7 @@ namespace Weldelia.Mobile.Views.Pages
                     if (model != null && model.Email == login.Text && model.Senha == senha.Text)
                     {
                         Application.Current.MainPage = new RootPage();
+                        return;
                     }
                     else
                     {

@@ -488,12 +488,12 @@ namespace Weldelia.Mobile.Views.Pages
                     objPerfil.Nome = txtNome.Text.Trim();
                     objPerfil.Email = txtEmail.Text.Trim();
                     objPerfil.Telefone = string.IsNullOrEmpty(txtTelefone.Text) ? string.Empty : txtTelefone.Text.Trim();
-                    if (txtNascimento.Date == DateTime.MinValue)
+                    if (txtNascimento.Date == txtNascimento.MinimumDate)
                         objPerfil.DataNascimento = null;
                     else
                         objPerfil.DataNascimento = txtNascimento.Date;
 
-                    objPerfil.Apelido = txtApelido.Text.Trim();
+                    objPerfil.Apelido = string.IsNullOrEmpty(txtApelido.Text) ? string.Empty : txtApelido.Text.Trim();
                     objPerfil.Mensagem = string.IsNullOrEmpty(txtMensagem.Text) ? string.Empty : txtMensagem.Text.Trim();
                     objPerfil.Status = cboStatus.SelectedIndex;
 

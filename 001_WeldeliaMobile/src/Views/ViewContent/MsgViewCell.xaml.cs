@@ -195,7 +195,9 @@ namespace Weldelia.Mobile.Views.ViewContent
 							App.WeldeliaService.ShowYoutubePlayer(item.Anexo.Path);
 			            });
 			            break;
+			        case TipoAnexo.Pdf:
 			        case TipoAnexo.Documento:
+			        case TipoAnexo.Xls:
 			        case TipoAnexo.Xml:
 			        case TipoAnexo.Ofx:
 			            // A new downloader instance is fetched for each tap, so its Status
@@ -324,7 +326,9 @@ namespace Weldelia.Mobile.Views.ViewContent
 			        case TipoAnexo.Video:
 			            download.Construir(item.Anexo.Path, TipoRepositorio.Videos);
                         break;
+			        case TipoAnexo.Pdf:
 			        case TipoAnexo.Documento:
+			        case TipoAnexo.Xls:
 			        case TipoAnexo.Xml:
 			        case TipoAnexo.Ofx:
 			            download.Construir(item.Anexo.Path, TipoRepositorio.Doc);

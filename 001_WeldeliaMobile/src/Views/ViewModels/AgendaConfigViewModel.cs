@@ -63,7 +63,7 @@ namespace Weldelia.Mobile.Views.ViewModels
                     compromisso.Notificar = Compromisso.Notificar;
                     compromisso.Periodo = Compromisso.Periodo;
                     compromisso.TipoPeriodo = TipoPeriodo.Minutos + PeriodoIndex;
-                    servico.SalvarCompromissoLocal(compromisso);
+                    servico.AtualizarStatus(compromisso, compromisso.Status);
                 }
                 await PageFactory.PopPageAsync();
             }

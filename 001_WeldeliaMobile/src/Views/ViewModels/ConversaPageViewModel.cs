@@ -1232,7 +1232,8 @@ namespace Weldelia.Mobile.Views.ViewModels
         }
 
         /// <summary>
-        /// Only an update for this same type and Id replaces Conversa and reconfigures the status.
+        /// Only an update for this same type and Id replaces Conversa and reconfigures the status;
+        /// one that clears the conversation also empties the list.
         /// </summary>
         public void UpdateItem(ConversaMobileModel item)
         {
@@ -1242,6 +1243,8 @@ namespace Weldelia.Mobile.Views.ViewModels
                     return;
 
                 Conversa = item;
+                if (item.LimparConversa)
+                    Items.Clear();
                 ConfigurarConversa();
             }
             catch (Exception ex)

@@ -374,7 +374,7 @@ namespace Weldelia.Mobile.Views.ViewModels
                 if (itemExistente != null)
                 {
                     // A deletion flag on an update removes the row. An update for a row that is
-                    // not listed is inserted below, even when flagged as deleted.
+                    // not listed is inserted below, unless flagged as deleted.
                     if (item.Apagado)
                     {
                         this.Items.Remove(itemExistente);
@@ -416,7 +416,7 @@ namespace Weldelia.Mobile.Views.ViewModels
                         }
                     }
                 }
-                else
+                else if (!item.Apagado)
                 {
                     int index = 0;
                     if (item.UltimaMensagem != null)
