@@ -74,6 +74,9 @@ namespace Weldelia.Device
                 tela.AppendLine($"dialog: {dialogo.Title} | {dialogo.Message} | {string.Join(" / ", dialogo.Options)}{(dialogo.Input ? " (type the answer)" : string.Empty)}");
             if (Phone.Toast != null)
                 tela.AppendLine("toast: " + Phone.Toast);
+            var copiado = (Android.App.Application.Context?.GetSystemService(Android.Content.Context.ClipboardService) as Android.Content.ClipboardManager)?.PrimaryClip;
+            if (copiado != null)
+                tela.AppendLine("clipboard: " + copiado.GetItemAt(0).Text);
             if (Phone.Loading != null)
                 tela.AppendLine("loading: " + Phone.Loading);
             foreach (var notificacao in Phone.Notifications.ToList())

@@ -53,7 +53,11 @@ namespace Weldelia.Tests
                 server.Stop();
 
                 using (var phone = new Phone(server, folder))
+                {
                     phone.LogIn("ana@weldelia.example", "ana123");
+                    phone.Do("wait 2");
+                    Assert.DoesNotContain("dialog:", phone.Screen());
+                }
             }
         }
 
@@ -158,6 +162,9 @@ namespace Weldelia.Tests
                 phone.Do("tap Sair");
 
                 phone.WaitFor("button btnLogar");
+                var saida = server.Output.Length;
+                phone.Do("wait 3");
+                Assert.DoesNotContain("app error", server.Output.Substring(saida));
                 Assert.Equal(0, phone.Query<int>("select count(*) from LoginModel"));
                 Assert.Equal(0, phone.Query<int>("select count(*) from SessionModel"));
                 Assert.Equal(0, phone.Query<int>("select count(*) from UsuarioPerfilModel"));
@@ -173,15 +180,18 @@ namespace Weldelia.Tests
                 phone.WaitFor("button btnEsqueci");
                 server.Stop();
                 phone.Do("type login ana@weldelia.example");
-                phone.Do("tap btnEsqueci");
-                phone.WaitFor("dialog:");
-                phone.Do("answer OK");
-                Assert.NotEqual(0, phone.Query<int>("select count(*) from ErroMobileModel"));
+                for (var i = 0; i < 2; i++)
+                {
+                    phone.Do("tap btnEsqueci");
+                    phone.WaitFor("dialog:");
+                    phone.Do("answer OK");
+                    Phone.Until(() => !phone.Screen().Contains("loading:"), "the page free again");
+                }
 
                 server.Start();
                 phone.LogIn("ana@weldelia.example", "ana123");
 
-                Assert.Contains("app error: Weldelia.Mobile.Views.Pages.Login.esqueci_Clicked", server.Output);
+                Assert.Equal(2, Regex.Matches(server.Output, "app error: Weldelia.Mobile.Views.Pages.Login.esqueci_Clicked").Count);
                 Assert.Equal(0, phone.Query<int>("select count(*) from ErroMobileModel"));
             }
         }
@@ -192,10 +202,12 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
-                phone.LogIn("ana@weldelia.example", "ana123");
+                // Registered with no nickname and no birth date.
+                server.Call("Usuario/Cadastrar", new { Nome = "Davi Lima", Email = "davi@weldelia.example", Senha = "davi123" });
+                phone.LogIn("davi@weldelia.example", "davi123");
                 phone.Do("tap menu");
                 phone.Do("tap Meu perfil");
-                phone.WaitFor("entry txtNome: Ana Souza");
+                phone.WaitFor("entry txtNome: Davi Lima");
                 phone.Do("tap Salvar");
                 phone.WaitFor("toast: O campo Cargo é obrigatório.");
 
@@ -212,10 +224,11 @@ namespace Weldelia.Tests
 
                 phone.Do("tap menu");
                 phone.Do("tap Sair");
-                phone.LogIn("ana@weldelia.example", "ana123");
+                phone.LogIn("davi@weldelia.example", "davi123");
                 phone.Do("tap menu");
                 phone.Do("tap Meu perfil");
                 var perfil = phone.WaitFor("entry cboCidade: Campinas");
+                Assert.Equal(1, phone.Query<int>("select count(*) from UsuarioPerfilModel where DataNascimento is null"));
                 Assert.Contains("entry txtTelefone: (11) 98888-7777", perfil);
                 Assert.Contains("picker cboStatus: Ocupado", perfil);
                 Assert.Contains("entry: Engenheira", perfil);

@@ -163,7 +163,7 @@ namespace Weldelia.Tests
 
                 phone.Do($"tap {DateTime.Today:yyyy-MM-dd} 00:00");
 
-                Assert.Contains("== ", phone.WaitFor("Não é possível marcar um compromisso em uma data que já passou."));
+                Assert.Contains("calendar: DayView", phone.WaitFor("Não é possível marcar um compromisso em uma data que já passou."));
                 Assert.DoesNotContain("entry TxtTitulo", phone.Screen());
             }
         }
@@ -306,7 +306,8 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
-                new Conta(server, "ana@weldelia.example", "ana123").Compromisso("Reunião de equipe");
+                var ana = new Conta(server, "ana@weldelia.example", "ana123");
+                ana.Compromisso("Reunião de equipe");
                 Abrir(phone, "ana@weldelia.example", "ana123", "Reunião de equipe");
 
                 phone.Do("tap Configurações");
@@ -317,6 +318,13 @@ namespace Weldelia.Tests
                 phone.Do("tap Salvar");
 
                 phone.WaitFor($"alarm: {Amanha.AddMinutes(-30):yyyy-MM-dd HH:mm}");
+                Phone.Until(() => (int)ana.Lista("Agenda/Listar", new { }).Single()["Periodo"] == 30, "the reminder on the server");
+
+                phone.Do("tap Configurações");
+                phone.WaitFor("switch SwNotificar: on");
+                phone.Do("tap SwNotificar");
+                phone.Do("tap Salvar");
+                Sem(phone, "alarm:");
             }
         }
 
@@ -326,8 +334,10 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
-                new Conta(server, "ana@weldelia.example", "ana123").Compromisso("Reunião de equipe");
+                var ana = new Conta(server, "ana@weldelia.example", "ana123");
+                ana.Post("Agenda/Salvar", new { Titulo = "Reunião de equipe", CompromissoCategoriaId = 1, DataHoraInicial = Amanha.ToUniversalTime(), DataHoraFinal = Amanha.AddHours(1).ToUniversalTime(), Notificar = true, Periodo = 15, TipoPeriodo = 1 });
                 Abrir(phone, "ana@weldelia.example", "ana123", "Reunião de equipe");
+                phone.WaitFor("alarm: ");
                 phone.Do("tap Configurações");
                 phone.WaitFor("button BtnRemover: Remover");
 
@@ -337,8 +347,8 @@ namespace Weldelia.Tests
 
                 Sem(phone, "== Configurações ==");
                 AbrirAgenda(phone);
-                phone.WaitFor("Nenhum compromisso.");
-                Assert.True((bool)new Conta(server, "ana@weldelia.example", "ana123").Lista("Agenda/Listar", new { }).Single()["Apagado"]);
+                Assert.DoesNotContain("alarm:", phone.WaitFor("Nenhum compromisso."));
+                Assert.True((bool)ana.Lista("Agenda/Listar", new { }).Single()["Apagado"]);
             }
         }
 

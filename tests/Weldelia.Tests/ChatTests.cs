@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -90,12 +91,21 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
+                server.Call("Mensagem/EnviarPorLista", new[] { new { TipoConversa = 2, ConversaId = 1, Texto = "Reunião às 15h", IdInterno = 1 } }, server.LogIn("bruno@weldelia.example", "bruno123"));
                 var tela = AbrirConversa(phone, "Carla Dias", "LblTexto: Mensagem 5");
 
                 Assert.Contains("LblTexto: Mensagem 1\n", tela);
                 Assert.Contains("LblTexto: Mensagem 30", tela);
                 var carla = server.LogIn("carla@weldelia.example", "carla123");
                 Phone.Until(() => (int)Mensagens(server, carla, 1).Single(m => (string)m["Texto"] == "Mensagem 29")["UsuarioStatus"] == 4, "Mensagem 29 read by Ana");
+
+                // The group's first sync keeps its last days only; the older messages load when it opens.
+                phone.Do("back");
+                phone.Do("tap Grupos");
+                phone.WaitFor("LblTitulo: Equipe Weldelia");
+                phone.Do("tap Equipe Weldelia");
+                phone.WaitFor("LblTexto: Reunião às 15h");
+                phone.WaitFor("LblTexto: Bem-vindos ao grupo da equipe!");
             }
         }
 
@@ -185,6 +195,13 @@ namespace Weldelia.Tests
                 phone.WaitFor("LblTexto: " + Path.GetFileName(arquivo));
                 var carla = server.LogIn("carla@weldelia.example", "carla123");
                 Phone.Until(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == Path.GetFileName(arquivo) && (int?)m["Anexo"]?["TipoAnexo"] == 4), "the shared file in Carla's chat");
+
+                // The PDF opens in a viewer and shares as the file downloaded.
+                phone.Do("tap PnlImage");
+                var aberto = Regex.Match(phone.WaitFor("act=android.intent.action.VIEW"), "dat=file://(\\S+\\.pdf)").Groups[1].Value;
+                Assert.Equal(File.ReadAllText(arquivo), File.ReadAllText(aberto));
+                phone.Do("tap Compartilhar");
+                Assert.Contains("android.intent.extra.STREAM=file://" + aberto, phone.WaitFor("act=android.intent.action.SEND"));
             }
         }
 
@@ -214,16 +231,19 @@ namespace Weldelia.Tests
             {
                 AbrirConversa(phone, "Bruno Lima", "LblTexto: Tudo ótimo, e você?");
                 phone.Do("tap Copiar");
-                phone.WaitFor("toast: Texto copiado");
+                phone.WaitFor("clipboard: Tudo ótimo, e você?");
 
                 phone.Do("tap BtnAnexo");
                 phone.Do("answer Enviar foto");
                 phone.WaitFor("== Enviar foto ==");
                 phone.Do("tap BtnEnviar");
                 phone.WaitFor("tappable PnlImage");
+                var bruno = server.LogIn("bruno@weldelia.example", "bruno123");
+                Phone.Until(() => Mensagens(server, bruno, 1).Any(m => (int?)m["Anexo"]?["TipoAnexo"] == 1), "the photo at Bruno's");
+                var foto = (string)Mensagens(server, bruno, 1).Single(m => (int?)m["Anexo"]?["TipoAnexo"] == 1)["Anexo"]["Path"];
                 phone.Do("tap Compartilhar");
 
-                phone.WaitFor("act=android.intent.action.SEND");
+                Assert.Contains(foto + "}", phone.WaitFor("act=android.intent.action.SEND"));
             }
         }
 
@@ -250,14 +270,13 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
-                AbrirConversa(phone, "Carla Dias", "LblTexto: Mensagem 30");
-                phone.Do("type TxtMensagem https://www.youtube.com/watch?v=wlx2dY8vGxk");
-                phone.Do("tap BtnEnviar");
-                phone.WaitFor("LblTexto: Apresentação da Weldelia");
+                // Ana sent the seed's video from her other client (the web chat).
+                server.Call("Mensagem/EnviarPorLista", new[] { new { TipoConversa = 1, ConversaId = 3, Texto = "Apresentação da Weldelia", AnexoId = 1 } }, server.LogIn("ana@weldelia.example", "ana123"));
+                AbrirConversa(phone, "Carla Dias", "LblTexto: Apresentação da Weldelia");
                 phone.WaitFor("tappable PnlImage");
                 phone.Do("tap PnlImage");
 
-                phone.WaitFor("== YouTubePlayerActivity ==");
+                Assert.Contains("== YouTubePlayerActivity ==", phone.WaitFor("phone: youtube cue: wlx2dY8vGxk"));
             }
         }
 
@@ -267,17 +286,25 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
-                phone.LogIn("ana@weldelia.example", "ana123");
-                phone.WaitFor("LblTitulo: Carla Dias");
-                phone.Do("tap Limpar conversa");
+                AbrirConversa(phone, "Carla Dias", "LblTexto: Mensagem 30");
+                phone.Do("type TxtMensagem Até amanhã");
+                phone.Do("tap BtnEnviar");
+                Phone.Until(() => phone.Query<int>("SELECT COUNT(*) FROM MensagemMobileModel WHERE Texto = 'Até amanhã' AND Id > 0") == 1, "the message sent");
+                phone.Do("tap Menu");
+                phone.Do("answer Limpar conversa");
+                phone.WaitFor("dialog: Atenção");
                 phone.Do("answer Sim");
 
                 phone.WaitFor("toast: Conversa limpa.");
-                Phone.Until(() => !phone.Screen().Contains("Carla Dias"), "the conversation gone from the list");
+                Phone.Until(() => !phone.Screen().Contains("Mensagem 30"), "the messages gone from the chat");
                 var ana = server.LogIn("ana@weldelia.example", "ana123");
                 Assert.All(Mensagens(server, ana, 3), m => Assert.Equal(5, (int)m["MeuStatus"]));
+
+                phone.Do("type TxtMensagem Recomeçando");
+                phone.Do("tap BtnEnviar");
+                phone.WaitFor("LblTexto: Recomeçando");
                 var carla = server.LogIn("carla@weldelia.example", "carla123");
-                Assert.Equal(30, Mensagens(server, carla, 1).Count(m => (int)m["MeuStatus"] != 5));
+                Phone.Until(() => Mensagens(server, carla, 1).Any(m => (string)m["Texto"] == "Recomeçando"), "the new message at Carla's");
             }
         }
 

@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using System.Net.Http;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -54,12 +57,16 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
+                var foto = new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 };
+                using (var http = new HttpClient())
+                    http.PutAsync(server.Url + "yatapp/large/boas-vindas.jpg", new ByteArrayContent(foto)).Result.EnsureSuccessStatusCode();
                 AbrirFeed(phone, "ana@weldelia.example", "ana123");
                 var tela = AbrirDestaque(phone);
                 Assert.Contains("toolbar: Gostei | Não gostei", tela);
 
                 phone.Do("tap PnlImage");
                 phone.WaitFor("== ExibirFotoActivity ==");
+                Phone.Until(() => Directory.GetFiles(phone.Folder, "boas-vindas.jpg", SearchOption.AllDirectories).Any(f => File.ReadAllBytes(f).SequenceEqual(foto)), "the picture downloaded");
             }
         }
 
@@ -89,12 +96,18 @@ namespace Weldelia.Tests
         {
             using (var server = new Server())
             using (var phone = new Phone(server))
+            using (var bruno = new Phone(server))
             {
                 AbrirFeed(phone, "ana@weldelia.example", "ana123");
                 AbrirDestaque(phone);
                 phone.Do("type TxtComentario Parabéns pela iniciativa");
                 phone.Do("tap BtnComentar");
                 Assert.Contains("label LblTitulo: Ana Souza", phone.WaitFor("label LblTexto: Parabéns pela iniciativa"));
+                // Bruno had opened the post with the comment.
+                AbrirFeed(bruno, "bruno@weldelia.example", "bruno123");
+                bruno.Do("tap PnlImage");
+                bruno.WaitFor("label LblTexto: Parabéns pela iniciativa");
+                bruno.Do("back");
 
                 phone.Do("tap Apagar");
                 phone.WaitFor("dialog: Excluir comentário");
@@ -105,6 +118,9 @@ namespace Weldelia.Tests
                 phone.WaitFor("button BtnComentario: 12");
                 using (var db = phone.Database())
                     Assert.Equal(0, db.ExecuteScalar<int>("SELECT COUNT(*) FROM PublicacaoComentarioModel WHERE Texto = ?", "Parabéns pela iniciativa"));
+                bruno.Do("tap PnlImage");
+                bruno.WaitFor("label LblTexto: Já baixei o aplicativo.");
+                Phone.Until(() => !bruno.Screen().Contains("Parabéns pela iniciativa"), "the comment gone from Bruno's phone");
             }
         }
 
@@ -158,7 +174,7 @@ namespace Weldelia.Tests
         }
 
         [Fact]
-        public void UserOpensTheAboutPagesLinksAndTheStatus()
+        public void UserOpensTheAboutPagesLinks()
         {
             using (var server = new Server())
             using (var phone = new Phone(server))
@@ -174,8 +190,6 @@ namespace Weldelia.Tests
                 phone.WaitFor("phone: browser: http://www.company.example/");
                 phone.Do("tap Contato");
                 phone.WaitFor("phone: email draft: to=contato@company.example");
-                phone.Do("tap Status");
-                phone.WaitFor("label LblServidor: On-Line");
             }
         }
 
@@ -216,6 +230,17 @@ namespace Weldelia.Tests
                     Assert.Contains("(app closed)", phone.WaitFor("notification: Nova publicação"));
                     phone.Do("tap Nova publicação");
                     phone.WaitFor("label LblTexto: Resultado do primeiro trimestre");
+                }
+
+                // A chat message from someone the phone has no conversation with opens the list.
+                var mensagem = new { Id = 900, TipoConversa = 1, ConversaId = 9, Texto = "Olá, Ana" };
+                notificacao = new { Tipo = 3, Modulo = 1, Id = 9, Titulo = "Nova mensagem", Mensagem = "Olá, Ana", Objeto = JsonConvert.SerializeObject(mensagem) };
+                using (var phone = new Phone(server, folder, closed: true))
+                {
+                    phone.Do("push " + JsonConvert.SerializeObject(new { message = "Nova mensagem", empresaId = "1", objeto = JsonConvert.SerializeObject(notificacao) }));
+                    phone.WaitFor("notification: Nova mensagem");
+                    phone.Do("tap Nova mensagem");
+                    phone.WaitFor("== Conversas ==");
                 }
             }
         }

@@ -42,9 +42,21 @@ namespace Weldelia.Tests
                 Cadastrar(server, "Pessoa 23");
                 phone.Do("pull");
                 phone.WaitFor("Pessoa 23");
+                foreach (var pessoa in new[] { "Pessoa 23", "Pessoa 22" })
+                {
+                    phone.Do("tap " + pessoa);
+                    phone.WaitFor("== " + pessoa + " ==");
+                    phone.Do("type TxtMensagem Olá, " + pessoa);
+                    phone.Do("tap BtnEnviar");
+                    phone.WaitFor("LblTexto: Olá, " + pessoa);
+                    phone.Do("back");
+                    phone.WaitFor("== Buscar pessoas ==");
+                }
+                phone.Do("back");
+                phone.WaitFor("LblTitulo: Pessoa 22");
                 phone.Do("tap Pessoa 23");
 
-                Assert.Contains("label: Pessoa 23", phone.WaitFor("== Pessoa 23 =="));
+                Assert.Contains("== Pessoa 23 ==", phone.WaitFor("LblTexto: Olá, Pessoa 23"));
             }
         }
 
@@ -196,6 +208,10 @@ namespace Weldelia.Tests
                 var busca = BuscarPessoas(phone);
                 Assert.DoesNotContain("Bruno Lima", busca);
                 Assert.Equal(1, phone.Query<int>("SELECT COUNT(*) FROM UsuarioBloqueioModel WHERE UsuarioBloqueadoId = 2 AND Apagado = 0"));
+                phone.Do("back");
+                phone.Do("pull");
+                phone.Do("wait 2");
+                Assert.DoesNotContain("Bruno Lima", phone.WaitFor("== Conversas =="));
             }
         }
 
@@ -231,7 +247,7 @@ namespace Weldelia.Tests
                 phone.Do("answer Sim");
 
                 phone.WaitFor("Nenhum usuário bloqueado.");
-                Assert.Contains("Bruno Lima", server.Call("Usuario/ListarMobile", new { RecordsPerPage = 21 }, token).ToJsonString());
+                Assert.True((bool)server.Call("Bloqueio/Listar", new { }, token)["List"][0]["Apagado"]);
             }
         }
     }

@@ -145,8 +145,11 @@ namespace Weldelia.Tests
             return Do("screen");
         }
 
+        /// <summary>How long a test waits for what it expects: room for a busy machine.</summary>
+        public const int Wait = 60;
+
         /// <summary>The screen once it shows the text, or a failure after the time given.</summary>
-        public string WaitFor(string text, int seconds = 30)
+        public string WaitFor(string text, int seconds = Wait)
         {
             var fim = DateTime.UtcNow.AddSeconds(seconds);
             string tela;
@@ -172,7 +175,7 @@ namespace Weldelia.Tests
         }
 
         /// <summary>Returns once the condition holds, or fails after the time given.</summary>
-        public static void Until(Func<bool> condition, string what, int seconds = 30)
+        public static void Until(Func<bool> condition, string what, int seconds = Wait)
         {
             var fim = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())

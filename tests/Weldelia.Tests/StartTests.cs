@@ -32,7 +32,7 @@ namespace Weldelia.Tests
                 {
                     folder = phone.Folder;
                     Assert.Contains("entry login", phone.WaitFor("== Weldelia =="));
-                    Assert.NotEqual("weldelia", phone.Query<string>("SELECT S3Key FROM ConfiguracaoModel"));
+                    Assert.Equal("YOUR_S3_ACCESS_KEY", phone.Query<string>("SELECT S3Key FROM ConfiguracaoModel"));
                 }
 
                 server.Start();

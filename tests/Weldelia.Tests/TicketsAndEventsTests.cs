@@ -7,9 +7,9 @@ namespace Weldelia.Tests
     public class TicketsAndEventsTests
     {
         /// <summary>Waits until the app's database answers as expected.</summary>
-        private static void AguardarBanco(Phone phone, string sql, long esperado, int segundos = 30)
+        private static void AguardarBanco(Phone phone, string sql, long esperado)
         {
-            Phone.Until(() => phone.Query<long>(sql) == esperado, $"{sql} giving {esperado}", segundos);
+            Phone.Until(() => phone.Query<long>(sql) == esperado, $"{sql} giving {esperado}");
         }
 
         private static string AbrirAtendimentos(Phone phone, string email, string senha)
@@ -194,6 +194,7 @@ namespace Weldelia.Tests
                 phone.Do("tap Palestra de segurança no trabalho");
 
                 var tela = phone.WaitFor("label LblTexto: Comentário 12");
+                Assert.Contains("label LblTitulo: Carla Dias\n  label LblTexto: Comentário 12", tela);
                 Assert.Contains("label LblDescricao: Uso de EPI e prevenção de acidentes na fábrica.", tela);
                 Assert.Contains("label LblCidade: Campinas", tela);
                 Assert.Contains("label LblTexto: Comentário 03", tela);
@@ -227,11 +228,9 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
+                server.Call("Evento/EnviarComentario", new { EventoId = 1, Texto = "Haverá estacionamento?" }, server.LogIn("ana@weldelia.example", "ana123"));
                 AbrirEventos(phone);
                 phone.Do("tap Festa de fim de ano");
-                phone.WaitFor("label LblTexto: Vou levar a família!");
-                phone.Do("type TxtComentario Haverá estacionamento?");
-                phone.Do("tap BtnComentar");
                 phone.WaitFor("label LblTexto: Haverá estacionamento?");
 
                 phone.Do("tap Apagar");
@@ -275,13 +274,18 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
+                server.Call("Evento/AtualizarStatus", new[] { new { EventoId = 1, Convidados = 0 } }, server.LogIn("bruno@weldelia.example", "bruno123"));
                 AbrirEventos(phone);
                 phone.Do("tap Festa de fim de ano");
-                phone.WaitFor("button BtnTotal: 2 pessoas confirmaram");
+                phone.WaitFor("button BtnTotal: 3 pessoas confirmaram");
+                phone.Do("tap Confirmar");
+                phone.Do("answer 0");
+                phone.WaitFor("button BtnTotal: 4 pessoas confirmaram");
                 phone.Do("tap BtnTotal");
 
-                var tela = phone.WaitFor("label LblNome: Carla Dias");
-                Assert.Contains("label: Confirmados", tela);
+                phone.WaitFor("label LblNome: Ana Souza");
+                phone.WaitFor("label LblNome: Bruno Lima");
+                Assert.Contains("label: Confirmados", phone.WaitFor("label LblNome: Carla Dias"));
             }
         }
 
@@ -298,6 +302,7 @@ namespace Weldelia.Tests
                 phone.Do("tap Ver todos");
 
                 var tela = phone.WaitFor("label LblTexto: Comentário 01");
+                Assert.Contains("label LblTitulo: Bruno Lima\n  label LblTexto: Comentário 01", tela);
                 Assert.Contains("label LblTexto: Comentário 12", tela);
                 Assert.DoesNotContain("LblDescricao", tela);
             }

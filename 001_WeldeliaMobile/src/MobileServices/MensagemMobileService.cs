@@ -741,10 +741,10 @@ namespace Weldelia.Mobile.MobileServices
             }
         }
 
-        private async Task SicnronizarMensagensHistoricoOnLine(TipoConversa tipo, long conversaId)
+        private async Task<List<MensagemMobileModel>> SicnronizarMensagensHistoricoOnLine(TipoConversa tipo, long conversaId)
         {
             if (!await UnitOfWork.IsOnline())
-                return;
+                return new List<MensagemMobileModel>();
 
             try
             {
@@ -762,7 +762,7 @@ namespace Weldelia.Mobile.MobileServices
 
                 var retorno = await PostApiReturn<ReturnListModel<MensagemMobileModel>>("Mensagem/ListarMensagensHistorico", TipoAutorizacao.Quiosque, filtro);
                 if (retorno.IsError || !retorno.List.Any())
-                    return;
+                    return new List<MensagemMobileModel>();
 
                 foreach (var item in retorno.List)
                 {
@@ -784,10 +784,12 @@ namespace Weldelia.Mobile.MobileServices
                     primeira.MeuStatus = TipoMensagemStatus.Recebida;
                     AtualizarStatus(primeira);
                 }
+                return ListarConfigurado(retorno.List);
             }
             catch (Exception ex)
             {
                 GravaErro(this, "ListarConversas", ex);
+                return new List<MensagemMobileModel>();
             }
         }
 
@@ -961,7 +963,8 @@ namespace Weldelia.Mobile.MobileServices
                 // The sync point ignores messages that arrived by push (EnviadoPorPush), so a push
                 // does not make the fetch skip messages the server has not yet returned here.
                 var mensagem = DbConnection.Listar<MensagemMobileModel>("SELECT * FROM MensagemMobileModel WHERE TipoConversa=? and ConversaId=? and Id > 0 and EnviadoPorPush=0 ORDER BY DataAtualizacao DESC LIMIT 1", TipoConversa.Suporte, conversaId).FirstOrDefault();
-                var lista = mensagem?.DataAtualizacao != null ? await ListarMensagensOnLine(conversaId, mensagem.DataAtualizacao) : await ListarMensagensOnLine(conversaId, null);
+                // With no sync point, the first history page is fetched.
+                var lista = mensagem?.DataAtualizacao != null ? await ListarMensagensOnLine(conversaId, mensagem.DataAtualizacao) : await SicnronizarMensagensHistoricoOnLine(TipoConversa.Suporte, conversaId);
                 if (!lista.Any())
                     return true;
 
