@@ -1,7 +1,8 @@
 // Stand-in for Syncfusion SfSchedule for Xamarin.Forms (a paid control, not served by any
 // registry here): a month or day calendar over a collection of appointments. It works out the
 // visible dates, raises the load and tap events the pages handle, and lets the phone's screen
-// list and tap the appointments; drawing is the renderer's.
+// list and tap the appointments; drawing is the renderer's. Also Syncfusion.Data's IndexOf
+// extension, the one the app calls on a sorted sequence or with an untyped item.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -229,6 +230,25 @@ namespace Syncfusion.SfSchedule.XForms
         public void Tap(DateTime datetime, ScheduleAppointment appointment)
         {
             ScheduleCellTapped?.Invoke(this, new ScheduleTappedEventArgs { datetime = datetime, selectedAppointment = appointment });
+        }
+    }
+}
+
+namespace Syncfusion.Data.Extensions
+{
+    public static class EnumerableExtensions
+    {
+        /// <summary>The position of the item in the sequence, or -1.</summary>
+        public static int IndexOf(this System.Collections.IEnumerable source, object item)
+        {
+            var index = 0;
+            foreach (var current in source)
+            {
+                if (Equals(current, item))
+                    return index;
+                index++;
+            }
+            return -1;
         }
     }
 }

@@ -7,6 +7,7 @@ using Acr.UserDialogs;
 using DLToolkit.PageFactory;
 using ImageCircle.Forms.Plugin.Abstractions;
 using Plugin.Media.Abstractions;
+using Syncfusion.Data.Extensions;
 using Xamarin.Forms;
 using Weldelia.Mobile.Helpers;
 using Weldelia.Mobile.Library;
@@ -101,7 +102,7 @@ namespace Weldelia.Mobile.Views.Pages
                                        ObservableCollection<Grouping<string, MensagemMobileModel>>;
                         if (!listagem.Any()) return;
                         var grupo = listagem.IndexOf(listagem.FirstOrDefault(p => p.Contains(e.Item)));
-                        var item = listagem[grupo].IndexOf(e.Item as MensagemMobileModel);
+                        var item = listagem[grupo].IndexOf(e.Item);
                         #region Atualizar Histórico
 
                         // While carregando is set (initial load, a history reload or a pending

@@ -16,6 +16,7 @@ using Weldelia.Mobile.DependencyServices;
 using Weldelia.Mobile.Views.Pages;
 using Weldelia.Mobile.Views.Base;
 using Plugin.Media.Abstractions;
+using Syncfusion.Data.Extensions;
 
 namespace Weldelia.Mobile.Views.ViewModels
 {

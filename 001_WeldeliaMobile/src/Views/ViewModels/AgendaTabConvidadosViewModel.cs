@@ -17,6 +17,7 @@ using Weldelia.Models.Grupo;
 using Weldelia.Models.Base;
 using System.Collections.ObjectModel;
 using DLToolkit.PageFactory;
+using Syncfusion.Data.Extensions;
 
 namespace Weldelia.Mobile.Views.ViewModels
 {
