@@ -116,7 +116,9 @@ namespace Weldelia.Device
             var abas = paginas.OfType<TabbedPage>().LastOrDefault();
             if (abas != null)
                 tela.AppendLine("tabs: " + string.Join(" | ", abas.Children.Select(c => c == abas.CurrentPage ? $"[{c.Title}]" : c.Title)));
-            var barra = paginas.SelectMany(p => p.ToolbarItems).Where(t => !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToList();
+            // An item with only an icon shows by its x:Name, the name a tap finds it by.
+            var nomesBarra = Nomes(paginas);
+            var barra = paginas.SelectMany(p => p.ToolbarItems).Select(t => string.IsNullOrEmpty(t.Text) && nomesBarra.TryGetValue(t, out var nome) ? nome : t.Text).Where(t => !string.IsNullOrEmpty(t)).ToList();
             if (barra.Any())
                 tela.AppendLine("toolbar: " + string.Join(" | ", barra));
 
@@ -264,7 +266,8 @@ namespace Weldelia.Device
         public void Tocar(string alvo)
         {
             var paginas = PhoneScreen.Pages();
-            var item = paginas.SelectMany(p => p.ToolbarItems).FirstOrDefault(t => string.Equals(t.Text, alvo, StringComparison.OrdinalIgnoreCase));
+            var nomesBarra = Nomes(paginas);
+            var item = paginas.SelectMany(p => p.ToolbarItems).FirstOrDefault(t => string.Equals(t.Text, alvo, StringComparison.OrdinalIgnoreCase) || nomesBarra.TryGetValue(t, out var nome) && nome == alvo);
             if (item != null)
             {
                 ((IMenuItemController)item).Activate();

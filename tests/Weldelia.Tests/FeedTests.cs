@@ -56,7 +56,7 @@ namespace Weldelia.Tests
             {
                 AbrirFeed(phone, "ana@weldelia.example", "ana123");
                 var tela = AbrirDestaque(phone);
-                Assert.Contains("toolbar: Gostei | Não gostei", tela);
+                Assert.Contains("toolbar: MenuGostar | MenuNaoGostar", tela);
 
                 phone.Do("tap PnlImage");
                 phone.WaitFor("== ExibirFotoActivity ==");
@@ -77,7 +77,7 @@ namespace Weldelia.Tests
 
                 AbrirFeed(ana, "ana@weldelia.example", "ana123");
                 AbrirDestaque(ana);
-                ana.Do("tap Gostei");
+                ana.Do("tap MenuGostar");
                 ana.WaitFor("button BtnTotalGostei: 3 pessoas gostaram");
 
                 bruno.WaitFor("label LblLike: 3");
@@ -123,8 +123,8 @@ namespace Weldelia.Tests
                 Assert.Contains("label LblTitulo: Bruno Lima", gostaram);
                 Assert.Contains("label LblTexto: Gostou", gostaram);
 
-                phone.Do("tap Voltar");
-                phone.Do("tap Ver todos");
+                phone.Do("tap BtnVoltar");
+                phone.Do("tap BtnTodosComentarios");
                 phone.WaitFor("label LblTexto: Que ótima notícia!");
             }
         }
