@@ -1,7 +1,9 @@
 namespace Weldelia.Models
 {
     // The app and the server exchange these values as numbers. Where the code writes one value
-    // under several names, the first name is the one shown (ToString) and the others are aliases.
+    // under several names, the first is its name and the others are aliases: ToString gives the
+    // first (.NET does so today without promising it), and the code builds resource keys and
+    // notification tags from it, so the name those need comes first.
 
     public enum Ambiente
     {
@@ -100,7 +102,6 @@ namespace Weldelia.Models
         Documento = 5,
         Doc = Documento,
         Word = Documento,
-        Arquivo = Documento,
         Excel = 6,
         Xls = Excel,
         Xml = 7,
@@ -141,14 +142,11 @@ namespace Weldelia.Models
 
     public enum StatusAtendimento
     {
-        Novo = 1,
-        Started = Novo,
-        EmAtendimento = 2,
-        InPause = EmAtendimento,
+        Started = 1,
+        InPause = 2,
         Finalizado = 3,
         Closed = Finalizado,
-        Transferido = 4,
-        Refused = Transferido,
+        Refused = 4,
         Cancelado = 5,
         Canceled = Cancelado
     }
@@ -189,7 +187,6 @@ namespace Weldelia.Models
 
     public enum TipoInternet
     {
-        Nenhuma = 0,
         Wifi = 1,
         Dados = 2
     }

@@ -21,6 +21,8 @@ namespace Weldelia.Mobile.DependencyServices
         Thumb,
         ThumbToken,
         ThumbVideo,
+        // Other names for Large and Videos, written after them: an S3 key starts with the name
+        // ToString gives ("large/", "videos/"), and for a value with two names that is the first.
         Foto = Large,
         Video = Videos
     }
