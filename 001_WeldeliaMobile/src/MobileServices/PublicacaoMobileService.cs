@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.MobileServices.Base;
@@ -232,17 +231,11 @@ namespace Weldelia.Mobile.MobileServices
         public async Task<List<PublicacaoMobileModel>> Listar()
         {
             // A sync still saving (the one run after login) is let finish first, so the stored
-            // feed is not read half written.
-            List<PublicacaoMobileModel> lista;
-            await Sincronizacao.WaitAsync();
-            try
-            {
-                lista = ListarLocal();
-            }
-            finally
-            {
-                Sincronizacao.Release();
-            }
+            // feed is not read half written; as in SincronizarCompromissos, 10 seconds at most.
+            var date = DateTime.UtcNow;
+            while (Sincronizando && date.AddSeconds(10) > DateTime.UtcNow)
+                await Task.Delay(200);
+            var lista = ListarLocal();
             if (!lista.Any())
             {
                 await Sincronizar(false);
@@ -313,7 +306,7 @@ namespace Weldelia.Mobile.MobileServices
 
         #region Sincronizar
         /// <summary>One sync of the feed at a time; the next one asks only for what changed since.</summary>
-        private static readonly SemaphoreSlim Sincronizacao = new SemaphoreSlim(1, 1);
+        internal static bool Sincronizando { get; set; } = false;
 
         /// <summary>
         /// Sends the reactions not yet sent, then fetches the posts changed after the newest one
@@ -324,7 +317,19 @@ namespace Weldelia.Mobile.MobileServices
             if (!await UnitOfWork.IsOnline())
                 return;
 
-            await Sincronizacao.WaitAsync();
+            // As in SincronizarCompromissos: a second caller polls every 200 ms while another
+            // sync runs, and after 10 seconds clears the flag and returns without syncing.
+            var date = DateTime.UtcNow;
+            while (Sincronizando)
+            {
+                if (date.AddSeconds(10) <= DateTime.UtcNow)
+                {
+                    Sincronizando = false;
+                    return;
+                }
+                await Task.Delay(200);
+            }
+            Sincronizando = true;
             try
             {
                 await AtualizarStatus();
@@ -349,7 +354,7 @@ namespace Weldelia.Mobile.MobileServices
             }
             finally
             {
-                Sincronizacao.Release();
+                Sincronizando = false;
             }
         }
 
