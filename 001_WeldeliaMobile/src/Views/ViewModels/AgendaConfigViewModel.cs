@@ -30,8 +30,6 @@ namespace Weldelia.Mobile.Views.ViewModels
 
         public string Titulo { get { return GetField<string>(); } set { SetField(value); } }
 
-        public bool Novo { get; private set; }
-
         public CompromissoMobileModel Compromisso { get { return GetField<CompromissoMobileModel>(); } set { SetField(value); } }
 
         public List<string> Periodos { get { return GetField<List<string>>(); } set { SetField(value); } }
@@ -46,7 +44,6 @@ namespace Weldelia.Mobile.Views.ViewModels
 
         public void Init(CompromissoMobileModel compromisso, bool novo)
         {
-            Novo = novo;
             PeriodoIndex = Math.Max(0, (int)compromisso.TipoPeriodo - (int)TipoPeriodo.Minutos);
             Compromisso = compromisso;
         }
