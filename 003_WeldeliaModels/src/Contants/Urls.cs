@@ -1,8 +1,8 @@
 namespace Weldelia.Models.Contants
 {
     /// <summary>
-    /// The getters always return the production addresses; the other constants are selectable
-    /// alternatives.
+    /// The getters return the production addresses, except that UrlApi and UrlSignalR follow the
+    /// setting WELDELIA_SERVER when it is set; the other constants are selectable alternatives.
     /// </summary>
     public class Urls
     {

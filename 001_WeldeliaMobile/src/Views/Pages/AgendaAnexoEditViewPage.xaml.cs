@@ -5,7 +5,7 @@ using Weldelia.Mobile.Views.ViewModels;
 namespace Weldelia.Mobile.Views.Pages
 {
     /// <summary>
-    /// Pagina do nome de um anexo do compromisso, bound to AgendaAnexoEditViewModel.
+    /// Pagina do nome de um anexo do compromisso, ligada ao AgendaAnexoEditViewModel.
     /// </summary>
     public partial class AgendaAnexoEditViewPage : Library.KeyboardResizingAwareContentPage, IBasePage<AgendaAnexoEditViewModel>
     {

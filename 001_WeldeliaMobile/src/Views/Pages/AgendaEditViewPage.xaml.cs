@@ -5,8 +5,8 @@ using Weldelia.Mobile.Views.ViewModels;
 namespace Weldelia.Mobile.Views.Pages
 {
     /// <summary>
-    /// Pagina de inclusao e edicao do compromisso: everything is bound to AgendaEditViewModel,
-    /// which loads the appointment and its categories in Init and validates on save.
+    /// Pagina de inclusao e edicao do compromisso: tudo e ligado ao AgendaEditViewModel, que
+    /// carrega o compromisso e suas categorias no Init e valida ao salvar.
     /// </summary>
     public partial class AgendaEditViewPage : Library.KeyboardResizingAwareContentPage, IBasePage<AgendaEditViewModel>
     {

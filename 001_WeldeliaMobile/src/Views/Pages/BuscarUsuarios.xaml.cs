@@ -16,9 +16,6 @@ using Weldelia.Mobile.Views.ViewModels;
 using Weldelia.Models.Base;
 using DLToolkit.PageFactory;
 
-// The page's XAML has no x:Class (this class writes its own InitializeComponent), so its resource is named here.
-[assembly: XamlResourceId("Weldelia.Mobile.src.Views.Pages.BuscarUsuarios.xaml", "src/Views/Pages/BuscarUsuarios.xaml", typeof(Weldelia.Mobile.Views.Pages.BuscarUsuarios))]
-
 namespace Weldelia.Mobile.Views.Pages
 {
     public class BuscarUsuarios : KeyboardResizingAwareContentPage

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Weldelia.Mobile.Helpers;
 
 namespace Weldelia.Mobile.Views.ViewContent
 {
@@ -13,7 +14,7 @@ namespace Weldelia.Mobile.Views.ViewContent
 
             var cancelar = new MenuItem
             {
-                Text = "Cancelar",
+                Text = FormatHelper.GetString("Cancelar"),
                 IsDestructive = true
             };
             // The page subscribed to "Cancelar" reads the request from this cell's BindingContext.

@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using Weldelia.Mobile.Library;
+using Weldelia.Mobile.Helpers;
 
 namespace Weldelia.Mobile.Views.ViewContent
 {
@@ -14,7 +15,7 @@ namespace Weldelia.Mobile.Views.ViewContent
 
             var remover = new MenuItem
             {
-                Text = "Remover",
+                Text = FormatHelper.GetString("Remover"),
                 Icon = "delete",
                 IsDestructive = true
             };
