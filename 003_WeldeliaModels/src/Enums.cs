@@ -2,8 +2,8 @@ namespace Weldelia.Models
 {
     // The app and the server exchange these values as numbers. Where the code writes one value
     // under several names, the first is its name and the others are aliases: ToString gives the
-    // first (.NET does so today without promising it), and the code builds resource keys and
-    // notification tags from it, so the name those need comes first.
+    // first (.NET does so today without promising it), and the code builds resource keys from it
+    // ("Enum_Atendimento_" + StatusAtendimento, say), so the name those keys need comes first.
 
     public enum Ambiente
     {
@@ -142,11 +142,14 @@ namespace Weldelia.Models
 
     public enum StatusAtendimento
     {
-        Started = 1,
-        InPause = 2,
+        Novo = 1,
+        Started = Novo,
+        EmAtendimento = 2,
+        InPause = EmAtendimento,
         Finalizado = 3,
         Closed = Finalizado,
-        Refused = 4,
+        Transferido = 4,
+        Refused = Transferido,
         Cancelado = 5,
         Canceled = Cancelado
     }

@@ -56,7 +56,7 @@ namespace Weldelia.Server
                     UsuarioId = call.Usuario.Id,
                     AssuntoId = assunto.Id,
                     Assunto = assunto.Nome,
-                    Status = StatusAtendimento.Started,
+                    Status = StatusAtendimento.Novo,
                     DataCriacao = agora,
                     DataAtualizacao = agora
                 };
