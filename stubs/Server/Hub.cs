@@ -74,7 +74,8 @@ namespace Weldelia.Server
                     Fechar(token);
                     return;
                 default:
-                    await Json(context, new { I = "0" });
+                    // "send" (a hub method invoked by the client): the app invokes none.
+                    context.Response.StatusCode = 404;
                     return;
             }
         }
