@@ -79,12 +79,6 @@ namespace Android.App
 
         public static void Destroy(Activity activity) => activity.PerformDestroy();
 
-        public static void SaveInstanceState(Activity activity, Bundle outState) => activity.PerformSaveInstanceState(outState);
-
-        public static void RestoreInstanceState(Activity activity, Bundle savedInstanceState) => activity.PerformRestoreInstanceState(savedInstanceState);
-
-        public static void ActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) => activity.PerformActivityResult(requestCode, resultCode, data);
-
         public sealed class Alarm
         {
             internal Alarm(AlarmType type, long triggerAtMillis, PendingIntent operation)
@@ -447,12 +441,6 @@ namespace Android.App
 
         internal void PerformDestroy() => OnDestroy();
 
-        internal void PerformSaveInstanceState(Bundle outState) => OnSaveInstanceState(outState);
-
-        internal void PerformRestoreInstanceState(Bundle savedInstanceState) => OnRestoreInstanceState(savedInstanceState);
-
-        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
-
         private sealed class WindowManagerImpl : Java.Lang.Object, IWindowManager
         {
             public Display DefaultDisplay { get; } = new Display();
@@ -535,7 +523,6 @@ namespace Android.App
         Immutable = 0x4000000,
         UpdateCurrent = 0x8000000,
         CancelCurrent = 0x10000000,
-        NoCreate = 0x20000000,
         OneShot = 0x40000000
     }
 
@@ -595,16 +582,11 @@ namespace Android.App
                         existing._intent.ReplaceExtras(intent);
                     return existing;
                 }
-                if ((flags & PendingIntentFlags.NoCreate) != 0)
-                    return null;
                 var created = new PendingIntent(kind, context, requestCode, new Intent(intent), (flags & PendingIntentFlags.OneShot) != 0);
                 Live.Add(created);
                 return created;
             }
         }
-
-        /// <summary>The intent this will send (a copy).</summary>
-        public Intent Intent => new Intent(_intent);
 
         internal bool SameAs(PendingIntent other)
         {

@@ -197,12 +197,6 @@ namespace Android.Content
             return this;
         }
 
-        public Intent SetData(Android.Net.Uri data)
-        {
-            Data = data;
-            return this;
-        }
-
         public Intent SetType(string type)
         {
             Type = type;
@@ -240,11 +234,7 @@ namespace Android.Content
 
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
 
-        public bool HasExtra(string name) => _extras != null && _extras.ContainsKey(name);
-
         public string GetStringExtra(string name) => _extras?.GetString(name);
-
-        public int GetIntExtra(string name, int defaultValue) => _extras == null ? defaultValue : _extras.GetInt(name, defaultValue);
 
         public IParcelable GetParcelableExtra(string name) => _extras?.GetParcelable(name);
 

@@ -165,7 +165,7 @@ namespace Android.Graphics
     }
 
     /// <summary>
-    /// Reads a picture's size from its header. Anything that starts like a JPEG, PNG, GIF, BMP or WebP
+    /// Reads a picture's size from its header. Anything that starts like a JPEG or PNG
     /// file decodes (a header without a size gives 1 x 1); anything else gives null, as on a device.
     /// </summary>
     public class BitmapFactory : Java.Lang.Object
@@ -232,10 +232,7 @@ namespace Android.Graphics
         {
             width = height = 1;
             int Be16(int i) => i + 1 < d.Length ? d[i] << 8 | d[i + 1] : 0;
-            int Le16(int i) => i + 1 < d.Length ? d[i] | d[i + 1] << 8 : 0;
             int Be32(int i) => i + 3 < d.Length ? d[i] << 24 | d[i + 1] << 16 | d[i + 2] << 8 | d[i + 3] : 0;
-            int Le32(int i) => i + 3 < d.Length ? d[i] | d[i + 1] << 8 | d[i + 2] << 16 | d[i + 3] << 24 : 0;
-            int Le24(int i) => i + 2 < d.Length ? d[i] | d[i + 1] << 8 | d[i + 2] << 16 : 0;
 
             if (d.Length >= 2 && d[0] == 0xFF && d[1] == 0xD8)
             {
@@ -269,24 +266,6 @@ namespace Android.Graphics
             {
                 width = Be32(16);
                 height = Be32(20);
-            }
-            else if (d.Length >= 6 && d[0] == 'G' && d[1] == 'I' && d[2] == 'F' && d[3] == '8')
-            {
-                width = Le16(6);
-                height = Le16(8);
-            }
-            else if (d.Length >= 2 && d[0] == 'B' && d[1] == 'M')
-            {
-                width = Le32(18);
-                height = Math.Abs(Le32(22));
-            }
-            else if (d.Length >= 12 && d[0] == 'R' && d[1] == 'I' && d[2] == 'F' && d[3] == 'F' && d[8] == 'W' && d[9] == 'E' && d[10] == 'B' && d[11] == 'P')
-            {
-                if (d.Length >= 30 && d[12] == 'V' && d[13] == 'P' && d[14] == '8' && d[15] == 'X')
-                {
-                    width = Le24(24) + 1;
-                    height = Le24(27) + 1;
-                }
             }
             else
             {

@@ -69,30 +69,9 @@ namespace Android.OS
 
         public bool IsEmpty => _values.Count == 0;
 
-        public int Size()
-        {
-            return _values.Count;
-        }
-
-        public ICollection<string> KeySet()
-        {
-            return _values.Keys.ToList();
-        }
-
         public bool ContainsKey(string key)
         {
             return key != null && _values.ContainsKey(key);
-        }
-
-        public void Remove(string key)
-        {
-            if (key != null)
-                _values.Remove(key);
-        }
-
-        public void Clear()
-        {
-            _values.Clear();
         }
 
         internal object Get(string key)
@@ -108,8 +87,6 @@ namespace Android.OS
         public void PutString(string key, string value) => Put(key, value);
 
         public void PutInt(string key, int value) => Put(key, value);
-
-        public void PutParcelable(string key, IParcelable value) => Put(key, value);
 
         /// <summary>Null when the key is missing or holds another kind of value.</summary>
         public string GetString(string key) => Get(key) as string;

@@ -389,11 +389,6 @@ namespace Facebook
             _value = value;
             return this;
         }
-
-        public byte[] GetValue()
-        {
-            return _value;
-        }
     }
 
     /// <summary>

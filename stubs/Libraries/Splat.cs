@@ -1,12 +1,11 @@
 // Stand-in for Splat's BitmapLoader (Splat.Drawing is not served by any registry here): loads a
-// bundled image by resource name, here the name alone since the images are blank placeholders.
+// bundled image by resource name; the images are blank placeholders, so the bitmap holds nothing.
 using System.Threading.Tasks;
 
 namespace Splat
 {
     public interface IBitmap
     {
-        string Name { get; }
     }
 
     public interface IBitmapLoader
@@ -18,14 +17,13 @@ namespace Splat
     {
         private sealed class Bitmap : IBitmap
         {
-            public string Name { get; set; }
         }
 
         private sealed class Loader : IBitmapLoader
         {
             public Task<IBitmap> LoadFromResource(string source, float? desiredWidth, float? desiredHeight)
             {
-                return Task.FromResult<IBitmap>(new Bitmap { Name = source });
+                return Task.FromResult<IBitmap>(new Bitmap());
             }
         }
 

@@ -24,8 +24,6 @@ namespace SQLite.Net
         }
 
         internal SQLite.TableMapping Inner { get; }
-
-        public string TableName => Inner.TableName;
     }
 
     public class SQLiteConnection : IDisposable
@@ -39,8 +37,6 @@ namespace SQLite.Net
         }
 
         public ISQLitePlatform Platform { get; } = new SQLitePlatform();
-
-        public string DatabasePath => _db.DatabasePath;
 
         /// <summary>
         /// sqlite-net reads only its own key attributes, so the SQLite.Net ones are applied to the
