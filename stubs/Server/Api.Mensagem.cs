@@ -185,7 +185,12 @@ namespace Weldelia.Server
                 var enviadas = new List<Mensagem>();
                 foreach (var item in call.Read<List<MensagemModel>>())
                 {
-                    var mensagem = Store.Mensagens.FirstOrDefault(m => m.RemetenteId == usuarioId && item.IdInterno > 0 && m.IdInterno == item.IdInterno);
+                    // A resend is the same message sent again: same local key, conversation and
+                    // content, and still kept by the sender (after a clear the local keys start over).
+                    var tipo = item.TipoConversa == TipoConversa.Grupo ? TipoConversa.Grupo : TipoConversa.Individual;
+                    var mensagem = Store.Mensagens.FirstOrDefault(m => m.RemetenteId == usuarioId && item.IdInterno > 0 && m.IdInterno == item.IdInterno
+                        && m.TipoConversa == tipo && m.DestinoId == item.ConversaId && m.AtendimentoId == item.AtendimentoId
+                        && m.Texto == item.Texto && m.AnexoId == item.AnexoId && m.Status[usuarioId] != TipoMensagemStatus.Apagada);
                     if (mensagem == null)
                     {
                         // A message that cannot be delivered (empty, unknown attachment or
@@ -198,7 +203,7 @@ namespace Weldelia.Server
                             || (item.TipoConversa != TipoConversa.Grupo && (item.ConversaId == usuarioId || (item.ConversaId != 0 && !Store.Usuarios.Any(u => u.Id == item.ConversaId)))))
                             continue;
 
-                        mensagem = Store.NovaMensagem(usuarioId, item.TipoConversa == TipoConversa.Grupo ? TipoConversa.Grupo : TipoConversa.Individual, item.ConversaId, item.AtendimentoId, item.Texto, item.AnexoId, item.IdInterno);
+                        mensagem = Store.NovaMensagem(usuarioId, tipo, item.ConversaId, item.AtendimentoId, item.Texto, item.AnexoId, item.IdInterno);
                         var destinatarios = mensagem.Status.Keys.Where(id => id != usuarioId && id != 0).ToList();
                         foreach (var destinatario in destinatarios)
                             Hub.Enviar(destinatario, "NotificarMensagem", new MensagemNotificacaoModel
