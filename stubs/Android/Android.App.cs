@@ -32,6 +32,9 @@ namespace Android.App
         /// <summary>The app's string resources by id (for Context.GetString).</summary>
         public static readonly Dictionary<int, string> Strings = new Dictionary<int, string>();
 
+        /// <summary>The app's generated Resource class, whose nested classes (Drawable, Id, Layout, ...) hold its resource ids.</summary>
+        public static Type ResourceClass;
+
         public static Action<Context, Intent> StartActivity = (context, intent) => Phone.Record("startActivity: " + intent);
 
         public static Action<Context, Intent> StartService = (context, intent) => Phone.Record("startService: " + intent);

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -407,14 +408,13 @@ namespace Android.Content.Res
     }
 
     /// <summary>
-    /// The resources of the process. Strings come from AndroidHost.Strings; identifiers looked up by
-    /// name are handed out on first use and stay the same for the run.
+    /// The resources of the process. Strings come from AndroidHost.Strings; the resources and their ids
+    /// are those of the generated Resource classes: the app's (AndroidHost.ResourceClass) and the
+    /// framework's (Android.Resource).
     /// </summary>
     public class Resources : Java.Lang.Object
     {
         internal static readonly Resources Current = new Resources();
-
-        private static readonly Dictionary<string, int> Identifiers = new Dictionary<string, int>();
 
         private readonly Android.Util.DisplayMetrics _metrics = new Android.Util.DisplayMetrics().SetToPhone();
 
@@ -424,7 +424,7 @@ namespace Android.Content.Res
 
         public Android.Util.DisplayMetrics DisplayMetrics => _metrics;
 
-        /// <summary>Accepts "name" with type and package, or "package:type/name" with nulls.</summary>
+        /// <summary>Accepts "name" with type and package, or "package:type/name" with nulls; 0 when there is no such resource.</summary>
         public virtual int GetIdentifier(string name, string defType, string defPackage)
         {
             if (string.IsNullOrEmpty(name))
@@ -443,16 +443,23 @@ namespace Android.Content.Res
                 type = name.Substring(0, slash);
                 name = name.Substring(slash + 1);
             }
-            var key = $"{package}:{type}/{name}";
-            lock (Identifiers)
-            {
-                if (!Identifiers.TryGetValue(key, out var id))
-                {
-                    id = (package == "android" ? 0x01F00000 : 0x7FF00000) + Identifiers.Count + 1;
-                    Identifiers[key] = id;
-                }
-                return id;
-            }
+            // A generated class names "search_mag_icon" SearchMagIcon (framework) and "exibirvideo" ExibirVideo (app).
+            static bool Same(string a, string b) => a != null && b != null && string.Equals(a.Replace("_", string.Empty), b.Replace("_", string.Empty), StringComparison.OrdinalIgnoreCase);
+            return All().FirstOrDefault(r => r.Package == package && Same(r.Type, type) && Same(r.Name, name)).Id;
+        }
+
+        /// <summary>The resource with the id (its type is the generated class's name: Drawable, Id, Layout, ...); all null when there is none.</summary>
+        internal static (string Package, string Type, string Name, int Id) Find(int id)
+        {
+            return All().FirstOrDefault(r => r.Id == id);
+        }
+
+        private static IEnumerable<(string Package, string Type, string Name, int Id)> All()
+        {
+            foreach (var (package, root) in new[] { ("android", typeof(Android.Resource)), (AndroidHost.PackageName, AndroidHost.ResourceClass) })
+                foreach (var type in root?.GetNestedTypes() ?? Type.EmptyTypes)
+                    foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
+                        yield return (package, type.Name, field.Name, (int)field.GetValue(null));
         }
 
         public string GetString(int id)

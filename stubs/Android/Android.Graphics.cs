@@ -200,10 +200,10 @@ namespace Android.Graphics
             return Decode(copy.ToArray(), null);
         }
 
-        /// <summary>The app's drawables are not on this phone: each one is a blank 1 x 1 picture.</summary>
+        /// <summary>The app's drawables are not on this phone: each one is a blank 1 x 1 picture; an id that is no drawable gives null.</summary>
         public static Bitmap DecodeResource(Resources res, int id)
         {
-            return new Bitmap(1, 1, Bitmap.Blank);
+            return Resources.Find(id).Type == "Drawable" ? new Bitmap(1, 1, Bitmap.Blank) : null;
         }
 
         private static Bitmap Decode(byte[] data, Options opts)

@@ -31,6 +31,15 @@ namespace Android
 
             public const int Icon = 16908294;
 
+            // The framework's own ids of a SearchView's parts: not public, found by name (GetIdentifier).
+            internal const int SearchCloseBtn = 0x01020406;
+
+            internal const int SearchMagIcon = 0x01020409;
+
+            internal const int SearchPlate = 0x0102040a;
+
+            internal const int SearchSrcText = 0x0102040b;
+
             private Id()
             {
             }

@@ -30,6 +30,7 @@ namespace Weldelia.Device
             XNamespace android = "http://schemas.android.com/apk/res/android";
             AndroidHost.PackageName = (string)manifesto.Attribute("package");
             AndroidHost.VersionName = (string)manifesto.Attribute(android + "versionName");
+            AndroidHost.ResourceClass = typeof(Resource);
             foreach (var texto in XDocument.Load(Path.Combine(AppContext.BaseDirectory, "strings.xml")).Root.Elements("string"))
             {
                 var id = typeof(Resource.String).GetField((string)texto.Attribute("name"));
