@@ -283,8 +283,8 @@ namespace Android.App
 
     /// <summary>
     /// An activity. Its content is a view tree under Window.DecorView: SetContentView(View) shows that
-    /// view, SetContentView(int) shows a layout whose views are made the first time FindViewById asks
-    /// for them. The base lifecycle methods report to the application's lifecycle callbacks.
+    /// view, SetContentView(int) the views of a layout resource (LayoutInflater). The base lifecycle
+    /// methods report to the application's lifecycle callbacks.
     /// </summary>
     public class Activity : ContextThemeWrapper
     {

@@ -1,8 +1,12 @@
 // Stand-in for the Android host: Android.Views, views that keep the state set on them (id, visibility, background, layout, children) and raise their click, long-click and focus events when performed.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Xml.Linq;
+using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -252,47 +256,21 @@ namespace Android.Views
         /// <summary>This view or a descendant with the id, or null.</summary>
         public View FindViewById(int id)
         {
-            return Find(id, typeof(View));
+            return id == NoId ? null : FindTraversal(id);
         }
 
-        /// <summary>
-        /// This view or a descendant with the id. In a layout made from a layout resource, a view that
-        /// is not there yet is made on first use (of type T) and added to the layout.
-        /// </summary>
+        /// <summary>This view or a descendant with the id, or null.</summary>
         public T FindViewById<T>(int id) where T : View
         {
-            var found = Find(id, typeof(T));
+            var found = FindViewById(id);
             if (found == null)
                 return null;
             return found as T ?? throw new InvalidCastException($"The view with id {id} is a {found.GetType().FullName}, not a {typeof(T).FullName}.");
         }
 
-        private View Find(int id, Type type)
-        {
-            if (id == NoId)
-                return null;
-            var found = FindTraversal(id);
-            if (found != null)
-                return found;
-            var layout = FindInflatedLayout();
-            if (layout == null)
-                return null;
-            found = Create(type, layout.Context ?? Context);
-            if (found == null)
-                return null;
-            found.Id = id;
-            layout.AddView(found);
-            return found;
-        }
-
         internal virtual View FindTraversal(int id)
         {
             return Id == id ? this : null;
-        }
-
-        internal virtual ViewGroup FindInflatedLayout()
-        {
-            return null;
         }
 
         /// <summary>A view of the given type made with its (Context) or parameterless constructor; null when it has neither.</summary>
@@ -364,9 +342,6 @@ namespace Android.Views
         {
         }
 
-        /// <summary>The layout resource this group was made from (LayoutInflater), 0 for a group made in code.</summary>
-        internal int LayoutResource { get; set; }
-
         public int ChildCount => _children.Count;
 
         public View GetChildAt(int index)
@@ -418,19 +393,6 @@ namespace Android.Views
             return null;
         }
 
-        internal override ViewGroup FindInflatedLayout()
-        {
-            if (LayoutResource != 0)
-                return this;
-            foreach (var child in _children)
-            {
-                var found = child.FindInflatedLayout();
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
@@ -464,7 +426,11 @@ namespace Android.Views
         }
     }
 
-    /// <summary>Makes the view group of a layout resource; its views are made when first looked up by id.</summary>
+    /// <summary>
+    /// Makes the views of a layout resource from the app's layout XML (copied beside the phone, in
+    /// layout/): each element becomes the stand-in view of its class (by the class's name; a plain
+    /// ViewGroup or View when there is none), with the id its android:id names.
+    /// </summary>
     public class LayoutInflater : Java.Lang.Object
     {
         private readonly Context _context;
@@ -477,11 +443,30 @@ namespace Android.Views
         /// <summary>Returns the layout, or root with the layout added to it when root is given.</summary>
         public virtual View Inflate(int resource, ViewGroup root)
         {
-            var layout = new ViewGroup(_context) { LayoutResource = resource == 0 ? -1 : resource };
+            var layout = Android.Content.Res.Resources.Find(resource);
+            if (layout.Type != "Layout")
+                throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + resource.ToString("x"));
+            // aapt takes only lower-case file names.
+            var view = Make(XElement.Load(Path.Combine(AppContext.BaseDirectory, "layout", layout.Name.ToLowerInvariant() + ".xml")));
             if (root == null)
-                return layout;
-            root.AddView(layout);
+                return view;
+            root.AddView(view);
             return root;
+        }
+
+        private View Make(XElement element)
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            var name = element.Name.LocalName.Substring(element.Name.LocalName.LastIndexOf('.') + 1);
+            var type = typeof(View).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(View).IsAssignableFrom(t))
+                ?? (element.HasElements ? typeof(ViewGroup) : typeof(View));
+            var view = View.Create(type, _context);
+            var id = (string)element.Attribute(android + "id");
+            if (id != null)
+                view.Id = Android.Content.Res.Resources.Current.GetIdentifier(id.TrimStart('@', '+'), null, AndroidHost.PackageName);
+            foreach (var child in element.Elements())
+                ((ViewGroup)view).AddView(Make(child));
+            return view;
         }
     }
 
