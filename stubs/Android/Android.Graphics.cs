@@ -351,7 +351,7 @@ namespace Android.Media
 
     /// <summary>
     /// A player with no decoder: it checks that a local source exists, reports itself prepared at once,
-    /// and keeps the play/pause/seek state. Video size and duration are unknown (0).
+    /// and keeps the play/pause/seek state. Once prepared, every video is 640 x 360 and lasts 10 seconds.
     /// </summary>
     public class MediaPlayer : Java.Lang.Object
     {
@@ -369,13 +369,13 @@ namespace Android.Media
 
         public int CurrentPosition { get; private set; }
 
-        public int Duration => 0;
+        public int Duration => _prepared ? 10000 : 0;
 
         public bool IsPlaying { get; private set; }
 
-        public int VideoWidth => 0;
+        public int VideoWidth => _prepared ? 640 : 0;
 
-        public int VideoHeight => 0;
+        public int VideoHeight => _prepared ? 360 : 0;
 
         public void SetDataSource(Context context, Android.Net.Uri uri)
         {
