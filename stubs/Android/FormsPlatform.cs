@@ -392,12 +392,12 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Where the user has been on a list: the rows already seen, and the item the app last
-        /// scrolled the list to.
+        /// Where the user has been on a list: the rows already seen (by their item: a list may make
+        /// new cells each time it is read), and the item the app last scrolled the list to.
         /// </summary>
         private class Rolagem
         {
-            public readonly HashSet<Cell> Vistas = new HashSet<Cell>();
+            public readonly HashSet<object> Vistas = new HashSet<object>();
 
             public object Alvo;
         }
@@ -406,8 +406,8 @@ namespace Xamarin.Forms.Platform.Android
         /// The cells of the list as the list makes them (groups with their header cell first). Each
         /// row is told it appeared once, as the user sees it: from the item the app scrolled the
         /// list to, up to the top, then the rows below it (without a scroll, from the top down). A
-        /// scroll by the app shows the list again from its item, so the rows appear again. Group
-        /// headers are not rows: they are not told.
+        /// scroll by the app or a new ItemsSource shows the list again, so the rows appear again.
+        /// Group headers are not rows: they are not told.
         /// </summary>
         public static List<Cell> Celulas(ListView lista)
         {
@@ -418,6 +418,11 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     rolagem.Alvo = ((ITemplatedItemsListScrollToRequestedEventArgs)args).Item;
                     rolagem.Vistas.Clear();
+                };
+                lista.PropertyChanged += (sender, args) =>
+                {
+                    if (args.PropertyName == ListView.ItemsSourceProperty.PropertyName)
+                        rolagem.Vistas.Clear();
                 };
             }
             var itens = ((ITemplatedItemsView<Cell>)lista).TemplatedItems;
@@ -438,7 +443,7 @@ namespace Xamarin.Forms.Platform.Android
             var ordem = alvo < 0 ? linhas : linhas.Take(alvo + 1).Reverse().Concat(linhas.Skip(alvo + 1)).ToList();
             foreach (var celula in ordem)
             {
-                if (rolagem.Vistas.Add(celula))
+                if (rolagem.Vistas.Add(celula.BindingContext ?? celula))
                     lista.SendCellAppearing(celula);
             }
             return celulas.Where(c => c != null).ToList();
