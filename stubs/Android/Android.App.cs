@@ -32,6 +32,9 @@ namespace Android.App
         /// <summary>The app's string resources by id (for Context.GetString).</summary>
         public static readonly Dictionary<int, string> Strings = new Dictionary<int, string>();
 
+        /// <summary>The app's generated Resource class, whose nested classes (Drawable, Id, Layout, ...) hold its resource ids.</summary>
+        public static Type ResourceClass;
+
         public static Action<Context, Intent> StartActivity = (context, intent) => Phone.Record("startActivity: " + intent);
 
         public static Action<Context, Intent> StartService = (context, intent) => Phone.Record("startService: " + intent);
@@ -78,12 +81,6 @@ namespace Android.App
         public static void Pause(Activity activity) => activity.PerformPause();
 
         public static void Destroy(Activity activity) => activity.PerformDestroy();
-
-        public static void SaveInstanceState(Activity activity, Bundle outState) => activity.PerformSaveInstanceState(outState);
-
-        public static void RestoreInstanceState(Activity activity, Bundle savedInstanceState) => activity.PerformRestoreInstanceState(savedInstanceState);
-
-        public static void ActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) => activity.PerformActivityResult(requestCode, resultCode, data);
 
         public sealed class Alarm
         {
@@ -286,8 +283,8 @@ namespace Android.App
 
     /// <summary>
     /// An activity. Its content is a view tree under Window.DecorView: SetContentView(View) shows that
-    /// view, SetContentView(int) shows a layout whose views are made the first time FindViewById asks
-    /// for them. The base lifecycle methods report to the application's lifecycle callbacks.
+    /// view, SetContentView(int) the views of a layout resource (LayoutInflater). The base lifecycle
+    /// methods report to the application's lifecycle callbacks.
     /// </summary>
     public class Activity : ContextThemeWrapper
     {
@@ -447,12 +444,6 @@ namespace Android.App
 
         internal void PerformDestroy() => OnDestroy();
 
-        internal void PerformSaveInstanceState(Bundle outState) => OnSaveInstanceState(outState);
-
-        internal void PerformRestoreInstanceState(Bundle savedInstanceState) => OnRestoreInstanceState(savedInstanceState);
-
-        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
-
         private sealed class WindowManagerImpl : Java.Lang.Object, IWindowManager
         {
             public Display DefaultDisplay { get; } = new Display();
@@ -535,7 +526,6 @@ namespace Android.App
         Immutable = 0x4000000,
         UpdateCurrent = 0x8000000,
         CancelCurrent = 0x10000000,
-        NoCreate = 0x20000000,
         OneShot = 0x40000000
     }
 
@@ -595,16 +585,11 @@ namespace Android.App
                         existing._intent.ReplaceExtras(intent);
                     return existing;
                 }
-                if ((flags & PendingIntentFlags.NoCreate) != 0)
-                    return null;
                 var created = new PendingIntent(kind, context, requestCode, new Intent(intent), (flags & PendingIntentFlags.OneShot) != 0);
                 Live.Add(created);
                 return created;
             }
         }
-
-        /// <summary>The intent this will send (a copy).</summary>
-        public Intent Intent => new Intent(_intent);
 
         internal bool SameAs(PendingIntent other)
         {

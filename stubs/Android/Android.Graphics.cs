@@ -165,7 +165,7 @@ namespace Android.Graphics
     }
 
     /// <summary>
-    /// Reads a picture's size from its header. Anything that starts like a JPEG, PNG, GIF, BMP or WebP
+    /// Reads a picture's size from its header. Anything that starts like a JPEG or PNG
     /// file decodes (a header without a size gives 1 x 1); anything else gives null, as on a device.
     /// </summary>
     public class BitmapFactory : Java.Lang.Object
@@ -200,10 +200,10 @@ namespace Android.Graphics
             return Decode(copy.ToArray(), null);
         }
 
-        /// <summary>The app's drawables are not on this phone: each one is a blank 1 x 1 picture.</summary>
+        /// <summary>The app's drawables are not on this phone: each one is a blank 1 x 1 picture; an id that is no drawable gives null.</summary>
         public static Bitmap DecodeResource(Resources res, int id)
         {
-            return new Bitmap(1, 1, Bitmap.Blank);
+            return Resources.Find(id).Type == "Drawable" ? new Bitmap(1, 1, Bitmap.Blank) : null;
         }
 
         private static Bitmap Decode(byte[] data, Options opts)
@@ -232,10 +232,7 @@ namespace Android.Graphics
         {
             width = height = 1;
             int Be16(int i) => i + 1 < d.Length ? d[i] << 8 | d[i + 1] : 0;
-            int Le16(int i) => i + 1 < d.Length ? d[i] | d[i + 1] << 8 : 0;
             int Be32(int i) => i + 3 < d.Length ? d[i] << 24 | d[i + 1] << 16 | d[i + 2] << 8 | d[i + 3] : 0;
-            int Le32(int i) => i + 3 < d.Length ? d[i] | d[i + 1] << 8 | d[i + 2] << 16 | d[i + 3] << 24 : 0;
-            int Le24(int i) => i + 2 < d.Length ? d[i] | d[i + 1] << 8 | d[i + 2] << 16 : 0;
 
             if (d.Length >= 2 && d[0] == 0xFF && d[1] == 0xD8)
             {
@@ -269,24 +266,6 @@ namespace Android.Graphics
             {
                 width = Be32(16);
                 height = Be32(20);
-            }
-            else if (d.Length >= 6 && d[0] == 'G' && d[1] == 'I' && d[2] == 'F' && d[3] == '8')
-            {
-                width = Le16(6);
-                height = Le16(8);
-            }
-            else if (d.Length >= 2 && d[0] == 'B' && d[1] == 'M')
-            {
-                width = Le32(18);
-                height = Math.Abs(Le32(22));
-            }
-            else if (d.Length >= 12 && d[0] == 'R' && d[1] == 'I' && d[2] == 'F' && d[3] == 'F' && d[8] == 'W' && d[9] == 'E' && d[10] == 'B' && d[11] == 'P')
-            {
-                if (d.Length >= 30 && d[12] == 'V' && d[13] == 'P' && d[14] == '8' && d[15] == 'X')
-                {
-                    width = Le24(24) + 1;
-                    height = Le24(27) + 1;
-                }
             }
             else
             {
@@ -372,7 +351,7 @@ namespace Android.Media
 
     /// <summary>
     /// A player with no decoder: it checks that a local source exists, reports itself prepared at once,
-    /// and keeps the play/pause/seek state. Video size and duration are unknown (0).
+    /// and keeps the play/pause/seek state. Once prepared, every video is 640 x 360 and lasts 10 seconds.
     /// </summary>
     public class MediaPlayer : Java.Lang.Object
     {
@@ -390,13 +369,13 @@ namespace Android.Media
 
         public int CurrentPosition { get; private set; }
 
-        public int Duration => 0;
+        public int Duration => _prepared ? 10000 : 0;
 
         public bool IsPlaying { get; private set; }
 
-        public int VideoWidth => 0;
+        public int VideoWidth => _prepared ? 640 : 0;
 
-        public int VideoHeight => 0;
+        public int VideoHeight => _prepared ? 360 : 0;
 
         public void SetDataSource(Context context, Android.Net.Uri uri)
         {
