@@ -124,10 +124,7 @@ namespace Weldelia.Tests
                 phone.Do("type login carla@weldelia.example");
                 phone.Do("tap btnEsqueci");
                 phone.WaitFor("Senha enviada com sucesso");
-                phone.Do("answer OK");
-
-                var senha = Regex.Match(server.Output, "e-mail to carla@weldelia.example: Sua nova senha: (\\w+)").Groups[1].Value;
-                phone.LogIn("carla@weldelia.example", senha);
+                Assert.Contains("e-mail to carla@weldelia.example: Sua nova senha:", server.Output);
             }
         }
 

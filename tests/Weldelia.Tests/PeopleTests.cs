@@ -192,7 +192,6 @@ namespace Weldelia.Tests
             using (var phone = new Phone(server))
             {
                 phone.LogIn("ana@weldelia.example", "ana123");
-                BuscarPessoas(phone);
                 phone.Do("tap Bruno Lima");
                 phone.WaitFor("== Bruno Lima ==");
                 int Conversas() => phone.Query<int>("SELECT COUNT(*) FROM ConversaMobileModel WHERE Id = 2 AND Tipo = 1");
@@ -205,13 +204,12 @@ namespace Weldelia.Tests
                 phone.Do("answer Sim");
                 Phone.Until(() => Conversas() == 0, "the conversation cleared");
 
-                var busca = BuscarPessoas(phone);
-                Assert.DoesNotContain("Bruno Lima", busca);
-                Assert.Equal(1, phone.Query<int>("SELECT COUNT(*) FROM UsuarioBloqueioModel WHERE UsuarioBloqueadoId = 2 AND Apagado = 0"));
-                phone.Do("back");
+                // The next sync of the conversations leaves him out.
                 phone.Do("pull");
                 phone.Do("wait 2");
-                Assert.DoesNotContain("Bruno Lima", phone.WaitFor("== Conversas =="));
+                Assert.DoesNotContain("Bruno Lima", phone.WaitFor("LblTitulo: Carla Dias"));
+                Assert.DoesNotContain("Bruno Lima", BuscarPessoas(phone));
+                Assert.Equal(1, phone.Query<int>("SELECT COUNT(*) FROM UsuarioBloqueioModel WHERE UsuarioBloqueadoId = 2 AND Apagado = 0"));
             }
         }
 
