@@ -119,14 +119,13 @@ namespace Weldelia.Device
             var abas = paginas.OfType<TabbedPage>().LastOrDefault();
             if (abas != null)
                 tela.AppendLine("tabs: " + string.Join(" | ", abas.Children.Select(c => c == abas.CurrentPage ? $"[{c.Title}]" : c.Title)));
+            var elementos = PhoneScreen.Elements();
+            var nomes = Nomes(paginas.Cast<object>().Concat(elementos));
             // An item with only an icon shows by its x:Name, the name a tap finds it by.
-            var nomesBarra = Nomes(paginas);
-            var barra = paginas.SelectMany(p => p.ToolbarItems).Select(t => string.IsNullOrEmpty(t.Text) && nomesBarra.TryGetValue(t, out var nome) ? nome : t.Text).Where(t => !string.IsNullOrEmpty(t)).ToList();
+            var barra = paginas.SelectMany(p => p.ToolbarItems).Select(t => string.IsNullOrEmpty(t.Text) && nomes.TryGetValue(t, out var nome) ? nome : t.Text).Where(t => !string.IsNullOrEmpty(t)).ToList();
             if (barra.Any())
                 tela.AppendLine("toolbar: " + string.Join(" | ", barra));
 
-            var elementos = PhoneScreen.Elements();
-            var nomes = Nomes(paginas.Cast<object>().Concat(elementos));
             foreach (var e in elementos)
             {
                 var recuo = Dentro(e, p => p is Cell) ? "  " : string.Empty;
