@@ -33,7 +33,11 @@ namespace Weldelia.Mobile.Library
 
 		public bool SelectionStyleDisabled { get; set; }
 
-		public bool Chat { get; set; }
+		public bool Chat
+		{
+			get { return (bool)GetValue(ChatProperty); }
+			set { SetValue(ChatProperty, value); }
+		}
 
 		/// <summary>
 		/// Both constructors allow selection by default; SelectionStyleDisabled and Chat start
