@@ -42,6 +42,7 @@ namespace Weldelia.Mobile.MobileModels
                     case "Id":
                     case "DataCriacao":
                         NotifyPropertyChanged(() => DataFormatada);
+                        NotifyPropertyChanged(() => HoraFormatada);
                         break;
                     case "UsuarioStatus":
                         NotifyPropertyChanged(() => HoraFormatada);
@@ -345,8 +346,8 @@ namespace Weldelia.Mobile.MobileModels
                         if (width > 256)
                         {
                             width = 256;
-                            ImageWidth = 256;
                         }
+                        ImageWidth = (int)width;
                         ImageHeigth = BitmapHelpers.CalcularNovaAltura(base.Anexo.AlturaAnexo.Value,
                             base.Anexo.LarguraAnexo.Value, width);
                     }
@@ -367,8 +368,8 @@ namespace Weldelia.Mobile.MobileModels
                         if (width > 256)
                         {
                             width = 256;
-                            ImageWidth = (int)width;
                         }
+                        ImageWidth = (int)width;
                         ImageHeigth = BitmapHelpers.CalcularNovaAltura(base.Anexo.AlturaAnexo.Value,
                             base.Anexo.LarguraAnexo.Value, ImageWidth);
                     }
