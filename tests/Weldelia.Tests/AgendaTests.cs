@@ -286,17 +286,48 @@ namespace Weldelia.Tests
         public void GuestDeclinesAnInvitationAndFindsItAmongTheDeclined()
         {
             using (var server = new Server())
-            using (var phone = new Phone(server))
             {
                 var carla = new Conta(server, "carla@weldelia.example", "carla123");
                 var id = carla.Compromisso("Visita ao cliente", Bruno);
-                Abrir(phone, "bruno@weldelia.example", "bruno123", "Visita ao cliente");
+                var almoco = carla.Compromisso("Almoço", Bruno);
+                string folder;
+                using (var phone = new Phone(server))
+                {
+                    folder = phone.Folder;
+                    phone.LogIn("bruno@weldelia.example", "bruno123", keepLoggedIn: true);
+                    AbrirAgenda(phone);
+                    phone.WaitFor("row: Almoço");
+                    phone.Do("tap Visita ao cliente");
+                    phone.WaitFor("tabs: [Compromisso]");
 
-                phone.Do("tap Recusar compromisso");
+                    phone.Do("tap Recusar compromisso");
 
-                Phone.Until(() => (int)carla.Lista("Agenda/ListarConvidados", new { Id = id }).Single(c => (long)c["UsuarioId"] == Bruno)["Status"] == 3, "Bruno's answer did not reach the server");
-                AbrirAgenda(phone);
-                phone.WaitFor("group: Compromissos recusados\nrow: Visita ao cliente");
+                    Phone.Until(() => (int)carla.Lista("Agenda/ListarConvidados", new { Id = id }).Single(c => (long)c["UsuarioId"] == Bruno)["Status"] == 3, "Bruno's answer did not reach the server");
+                    AbrirAgenda(phone);
+                    phone.WaitFor("group: Compromissos recusados\nrow: Visita ao cliente");
+                }
+
+                // Declined without network, the answer waits on the phone; the sync that sends it
+                // still brings what changed on the server since the one before.
+                using (var phone = new Phone(server, folder, network: "none"))
+                {
+                    phone.WaitFor("tabs:");
+                    AbrirAgenda(phone);
+                    phone.WaitFor("row: Almoço");
+                    phone.Do("tap Almoço");
+                    phone.WaitFor("tabs: [Compromisso]");
+                    phone.Do("tap Recusar compromisso");
+                    Phone.Until(() => phone.Query<int>("SELECT COUNT(*) FROM CompromissoMobileModel WHERE Titulo = 'Almoço' AND Status = 3 AND Sincronizado = 0") == 1, "the answer kept on the phone");
+                }
+                carla.Compromisso("Treinamento", Bruno);
+                using (var phone = new Phone(server, folder))
+                {
+                    phone.WaitFor("tabs:");
+                    AbrirAgenda(phone);
+                    phone.Do("pull");
+                    phone.WaitFor("row: Treinamento");
+                    Phone.Until(() => (int)carla.Lista("Agenda/ListarConvidados", new { Id = almoco }).Single(c => (long)c["UsuarioId"] == Bruno)["Status"] == 3, "the answer given without network did not reach the server");
+                }
             }
         }
 
@@ -349,6 +380,14 @@ namespace Weldelia.Tests
                 AbrirAgenda(phone);
                 Assert.DoesNotContain("alarm:", phone.WaitFor("Nenhum compromisso."));
                 Assert.True((bool)ana.Lista("Agenda/Listar", new { }).Single()["Apagado"]);
+
+                // Removed on another phone: the sync takes its alarm away too.
+                var almoco = (long)ana.Post("Agenda/Salvar", new { Titulo = "Almoço", CompromissoCategoriaId = 1, DataHoraInicial = Amanha.AddHours(2).ToUniversalTime(), DataHoraFinal = Amanha.AddHours(3).ToUniversalTime(), Notificar = true, Periodo = 15, TipoPeriodo = 1 })["Entity"]["Id"];
+                phone.Do("pull");
+                phone.WaitFor("alarm: ");
+                ana.Post("Agenda/Remover", new { Id = almoco });
+                phone.Do("pull");
+                Sem(phone, "alarm:");
             }
         }
 

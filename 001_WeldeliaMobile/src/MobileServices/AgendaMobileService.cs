@@ -122,16 +122,16 @@ namespace Weldelia.Mobile.MobileServices
             {
                 CompromissoMobileModel objLocal = Obter(compromisso.Id);
                 // Reminders are rescheduled only when a field that affects them changes: the start
-                // time, Notificar, Periodo or TipoPeriodo. Saving a row whose only change is its
-                // title keeps the reminder that was already scheduled.
-                if (objLocal == null || objLocal.DataHoraInicial != compromisso.DataHoraInicial || objLocal.Notificar != compromisso.Notificar || objLocal.Periodo != compromisso.Periodo || objLocal.TipoPeriodo != compromisso.TipoPeriodo)
+                // time, Notificar, Periodo, TipoPeriodo or Apagado. Saving a row whose only change
+                // is its title keeps the reminder that was already scheduled.
+                if (objLocal == null || objLocal.DataHoraInicial != compromisso.DataHoraInicial || objLocal.Notificar != compromisso.Notificar || objLocal.Periodo != compromisso.Periodo || objLocal.TipoPeriodo != compromisso.TipoPeriodo || objLocal.Apagado != compromisso.Apagado)
                 {
                     //Se a data inicial ta menor que agora, não notificar
                     if (FormatHelper.GetLocalDate(compromisso.DataHoraInicial) < DateTime.Now)
                         compromisso.Notificar = false;
 
                     var notifica = DependencyService.Get<INoticationService>();
-                    if (compromisso.Notificar)
+                    if (compromisso.Notificar && !compromisso.Apagado)
                     {
                         // If TipoPeriodo is outside the four cases, this stays at
                         // DateTime.MinValue and is passed to Schedule unchanged.
@@ -627,21 +627,22 @@ namespace Weldelia.Mobile.MobileServices
 
             try
             {
-                // Local changes are pushed before the server list is pulled, so confirmations made
-                // offline reach the server before newer server copies are saved over the local
-                // rows.
-                await AtualizarStatus();
-
                 // Only rows with EnviadoPorPush equal to 0 count toward the sync watermark, so the
                 // newest DataAtualizacao of a row that arrived by push never moves the date sent
-                // to the server.
-                var c = DbConnection.Listar<CompromissoMobileModel>("SELECT * FROM CompromissoMobileModel where EnviadoPorPush=0 ORDER BY DataAtualizacao DESC LIMIT 1");
+                // to the server. Rows still waiting to be sent are left out, and the watermark is
+                // read before they are sent.
+                var c = DbConnection.Listar<CompromissoMobileModel>("SELECT * FROM CompromissoMobileModel where EnviadoPorPush=0 AND Sincronizado=1 ORDER BY DataAtualizacao DESC LIMIT 1");
                 var obj = c.FirstOrDefault();
                 var p = new ParameterDateModel();
                 // With no local row, Date keeps its default value and the server is asked for the
                 // full list.
                 if (obj != null)
                     p.Date = obj.DataAtualizacao;
+
+                // Local changes are pushed before the server list is pulled, so confirmations made
+                // offline reach the server before newer server copies are saved over the local
+                // rows.
+                await AtualizarStatus();
 
                 var retorno = await PostApiReturn<ReturnListModel<CompromissoMobileModel>>("Agenda/Listar", TipoAutorizacao.Geral, p);
                 if (retorno.IsError)
@@ -717,6 +718,7 @@ namespace Weldelia.Mobile.MobileServices
                     {
                         // Rows are written straight to the database, so reminders are neither
                         // scheduled nor cancelled for them.
+                        item.Sincronizado = true;
                         DbConnection.Salvar(item);
                         listaNotificar.Add(item);
                     }
@@ -760,6 +762,7 @@ namespace Weldelia.Mobile.MobileServices
                     var objLocal = DbConnection.Obter<CompromissoMobileModel>(item.Id);
                     if (objLocal == null || objLocal.DataAtualizacao != item.DataAtualizacao)
                     {
+                        item.Sincronizado = true;
                         DbConnection.Salvar(item);
                         listaNotificar.Add(item);
                     }
