@@ -19,7 +19,7 @@ namespace Weldelia.Mobile.MobileServices
             // Null or zero id yields a new unsaved photo attachment; otherwise the local copy wins
             // and the backend is only asked on a local miss, blocking on the task's Result.
             return id == null || id == 0 ? new AnexoModel { TipoAnexo = TipoAnexo.FotoImagem }
-                : DbConnection.Obter<AnexoModel>(id) ?? ObterAnexoOnline(id.Value).Result;
+                : DbConnection.Obter<AnexoModel>(id) ?? Task.Run(() => ObterAnexoOnline(id.Value)).Result;
         }
 
         public async Task<AnexoModel> ObterAnexoOnline(long id)
