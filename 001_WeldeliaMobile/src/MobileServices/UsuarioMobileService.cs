@@ -503,7 +503,7 @@ namespace Weldelia.Mobile.MobileServices
         public async Task<bool> AlterarLocalizacao(AlterarLocalizacaoModel param)
         {
             var eu = DbConnection.ObterPrimeiro<UsuarioPerfilModel>();
-            if (Math.Abs(eu.Latitude - param.Latitude) < 0.00001 && Math.Abs(eu.Longitude - param.Longitude) < 0.00001)
+            if (eu == null || (Math.Abs(eu.Latitude - param.Latitude) < 0.00001 && Math.Abs(eu.Longitude - param.Longitude) < 0.00001))
             {
                 return false;
             }
