@@ -41,7 +41,8 @@ namespace Weldelia.Mobile.Views.Pages
 						model = vm;
 						Device.BeginInvokeOnMainThread(() => 
 						{
-							Schedule.DataSource = vm.Appointments;
+							if (Schedule != null)
+								Schedule.DataSource = vm.Appointments;
 						});
 					}
 				};
