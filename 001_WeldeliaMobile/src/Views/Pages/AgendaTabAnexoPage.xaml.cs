@@ -127,7 +127,7 @@ namespace Weldelia.Mobile.Views.Pages
 
                 // Resets the selection so tapping the same row again raises ItemSelected; the
                 // resulting event with no item is ignored by the null check above.
-                List.SelectedItem = false;
+                List.SelectedItem = null;
             }
             catch (System.Exception ex)
             {
