@@ -117,7 +117,7 @@ namespace Weldelia.Mobile.Views.Pages
 
                 // Clears the highlight so the same invitee can be tapped again; the re-raised
                 // event carries no item and returns early.
-                List.SelectedItem = false;
+                List.SelectedItem = null;
             }
             catch (System.Exception ex)
             {
