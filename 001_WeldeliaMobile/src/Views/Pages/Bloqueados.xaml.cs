@@ -125,6 +125,7 @@ namespace Weldelia.Mobile.Views.Pages
                     // either outcome.
                     if (!result)
                     {
+                        UserDialogs.Instance.HideLoading();
                         await DisplayAlert(FormatHelper.GetString("Erro"), FormatHelper.GetString("Erro_RemoverBloqueado"), FormatHelper.GetString("Ok"));
                         return;
                     }
