@@ -22,6 +22,7 @@ namespace Weldelia.Mobile.Views.Pages
         public long EstadoID { get; set; }    
         protected WeldeliaHeaderLoad Load { get; set; }
         protected ListView List { get; set; }
+        private bool buscandoMais;
 
         public BuscarCidades(long estadoID = 0)
         {
@@ -123,7 +124,12 @@ namespace Weldelia.Mobile.Views.Pages
 
                     using (var servico = new ConfiguracaoMobileService(App.UnitOfWork))
                     {
-                        var listaCidadesFormatada = await servico.ListarCidades(this.EstadoID, this.TxtPesquisa.Text, 0, TamanhoPagina);
+                        var texto = this.TxtPesquisa.Text;
+                        var listaCidadesFormatada = await servico.ListarCidades(this.EstadoID, texto, 0, TamanhoPagina);
+
+                        // A response for text that is no longer in the search box is discarded.
+                        if (texto != this.TxtPesquisa.Text)
+                            return;
 
                         if (!listaCidadesFormatada.Any())
                         {
@@ -197,6 +203,10 @@ namespace Weldelia.Mobile.Views.Pages
                 {
                     ErrorHelper.TratarErro(this, "ElapsedTime", ex);
                 }
+                finally
+                {
+                    this.buscandoMais = false;
+                }
             });
         }
 
@@ -252,8 +262,11 @@ namespace Weldelia.Mobile.Views.Pages
 
                 // Paging starts only when the last loaded row appears and a footer is present,
                 // since a null footer means the previous query returned less than a full page.
-                if (e.Item != null && e.Item == itens[itens.Count() - 1] && this.List.Footer != null)
+                if (e.Item != null && e.Item == itens[itens.Count() - 1] && this.List.Footer != null && !this.buscandoMais)
+                {
+                    this.buscandoMais = true;
                     BuscarMais();
+                }
             };
         }
 
