@@ -30,6 +30,8 @@ namespace Weldelia.Mobile.Views.Pages
         protected WeldeliaHeaderLoad Load { get; set; }
         protected ListView List { get; set; }
 
+        private bool buscandoMais;
+
         public BuscarUsuarios()
         {
             this.InitializeComponent();
@@ -208,6 +210,9 @@ namespace Weldelia.Mobile.Views.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (this.buscandoMais)
+                    return;
+                this.buscandoMais = true;
                 try
                 {
                     await Task.Delay(1000);
@@ -259,6 +264,10 @@ namespace Weldelia.Mobile.Views.Pages
                 catch (Exception ex)
                 {
                     ErrorHelper.TratarErro(this, "ElapsedTime", ex, false);
+                }
+                finally
+                {
+                    this.buscandoMais = false;
                 }
             });
         }
