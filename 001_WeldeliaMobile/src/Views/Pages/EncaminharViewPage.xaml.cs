@@ -294,7 +294,7 @@ namespace Weldelia.Mobile.Views.Pages
                             listConfig.Keyword = TxtPesquisa.Text.Trim();
                         }
 
-                        listConfig.FirstRecord = adapter.Count;
+                        listConfig.FirstRecord = adapter.LastOrDefault()?.Count() ?? 0;
                         listConfig.RecordsPerPage = 21;
 
                         var result = await servico.ListarUsuarios(listConfig);
