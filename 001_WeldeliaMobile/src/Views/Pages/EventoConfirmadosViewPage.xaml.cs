@@ -21,6 +21,8 @@ namespace Weldelia.Mobile.Views.Pages
     {
         protected WeldeliaHeaderLoad Load { get; set; }
 
+        private bool buscandoMais;
+
         /// <summary>
         /// Attendees page for one event; it loads in pages of 20 and appends the next page when the
         /// last row appears.
@@ -141,10 +143,17 @@ namespace Weldelia.Mobile.Views.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (buscandoMais)
+                {
+                    return;
+                }
+
+                buscandoMais = true;
+
                 try
                 {
                     // Waits 2 seconds before fetching. A second ItemAppearing on the last row
-                    // during this wait can start a duplicate fetch, since the footer is still set.
+                    // during this wait is ignored while this fetch is in progress.
                     await Task.Delay(2000);
 
                     var itens = List.ItemsSource as ObservableCollection<EventoUsuarioModel>;
@@ -191,6 +200,10 @@ namespace Weldelia.Mobile.Views.Pages
                 catch (Exception ex)
                 {
                     ErrorHelper.TratarErro(this, "BuscarMais", ex, false);
+                }
+                finally
+                {
+                    buscandoMais = false;
                 }
             });
         }
