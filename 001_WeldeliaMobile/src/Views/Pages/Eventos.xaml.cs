@@ -145,7 +145,7 @@ namespace Weldelia.Mobile.Views.Pages
                         List<EventoMobileModel> lstUpdate = new List<EventoMobileModel>();
                         using (EventoMobileService servico = new EventoMobileService(App.UnitOfWork))
                         {
-                            List<EventoMobileModel> lstAux = servico.Listar(false).Result;
+                            List<EventoMobileModel> lstAux = await servico.Listar(false);
 
                             // An empty result leaves the current rows unchanged.
                             if (lstAux.Count == 0)
