@@ -264,6 +264,7 @@ namespace Weldelia.Mobile.Views.Pages
                                 return;
 
                             // Não havia cabeçalho. Escreve nesta tela que não há favoritos
+                            List.ItemsSource = null;
                             List.Header = new WeldeliaHeaderEmpty("SemFavoritos");
 
                             return;
