@@ -488,7 +488,7 @@ namespace Weldelia.Mobile.Views.Pages
         {
             // Updates for other groups are ignored. Only the group this page shows replaces Status
             // and repaints the screen.
-            if (item.Id != Status.Id)
+            if (Status == null || item.Id != Status.Id)
                 return;
 
             Status = item;
@@ -500,7 +500,7 @@ namespace Weldelia.Mobile.Views.Pages
         {
             // In a batch update, only the entry matching the shown group is used. If the group is
             // absent, the page is left as it is.
-            var grupo = lista.FirstOrDefault(p => p.Id == Status.Id);
+            var grupo = lista.FirstOrDefault(p => Status != null && p.Id == Status.Id);
 
             if (grupo == null)
                 return;
