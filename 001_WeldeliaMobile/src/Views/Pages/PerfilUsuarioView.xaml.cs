@@ -25,6 +25,7 @@ namespace Weldelia.Mobile.Views.Pages
 
 		#region Global Properties
         private string FotoAtual { get; set; }
+        private bool BuscandoGostei { get; set; }
 		#endregion
 
         #region Constructors
@@ -282,6 +283,11 @@ namespace Weldelia.Mobile.Views.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (BuscandoGostei)
+                {
+                    return;
+                }
+                BuscandoGostei = true;
                 try
                 {
                     // Waits one second before querying, after being marshalled to the main thread,
@@ -342,6 +348,10 @@ namespace Weldelia.Mobile.Views.Pages
                 catch (Exception exception)
                 {
                     ErrorHelper.TratarErro(this, "BuscarMaisGostei", exception, showMessageError: false);
+                }
+                finally
+                {
+                    BuscandoGostei = false;
                 }
             });
         }
