@@ -23,6 +23,7 @@ namespace Weldelia.Mobile.Views.Pages
     {
         //VARIAVEIS
         protected WeldeliaHeaderLoad Load { get; set; }
+        private bool Buscando { get; set; }
 
         //Metodos de Inicio
 
@@ -152,6 +153,11 @@ namespace Weldelia.Mobile.Views.Pages
 
         private void BuscarMais()
         {
+            if (Buscando)
+            {
+                return;
+            }
+            Buscando = true;
             // The fetch and the list changes run on the main thread because they modify List and
             // its ItemsSource.
             Device.BeginInvokeOnMainThread(async () =>{
@@ -212,6 +218,10 @@ namespace Weldelia.Mobile.Views.Pages
                 catch (Exception ex)
                 {
                     ErrorHelper.TratarErro(this, "BuscarMais", ex, false);
+                }
+                finally
+                {
+                    Buscando = false;
                 }
             });
         }
