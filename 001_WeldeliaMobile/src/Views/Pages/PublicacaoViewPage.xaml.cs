@@ -42,7 +42,7 @@ namespace Weldelia.Mobile.Views.Pages
                 ImgPlay.GestureRecognizers.Add(tapGS);
 
                 //Apagar comentário
-                MessagingCenter.Subscribe<PublicacaoComentarioCell>(this, "Apagar", async send =>
+                apagarComentario = async send =>
                 {
                     try
                     {
@@ -84,7 +84,7 @@ namespace Weldelia.Mobile.Views.Pages
                     {
                         ErrorHelper.TratarErro(this, "Apagar", exc, false);
                     }
-                });
+                };
             }
             catch (Exception ex)
             {
@@ -109,8 +109,21 @@ namespace Weldelia.Mobile.Views.Pages
             }
         }
 
+        private Action<PublicacaoComentarioCell> apagarComentario;
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Subscribed once while the page shows and removed in OnDisappearing, so a page left
+            // behind no longer handles deletions from other pages' cells.
+            MessagingCenter.Unsubscribe<PublicacaoComentarioCell>(this, "Apagar");
+            if (apagarComentario != null)
+                MessagingCenter.Subscribe<PublicacaoComentarioCell>(this, "Apagar", apagarComentario);
+        }
+
         protected override void OnDisappearing()
         {
+            MessagingCenter.Unsubscribe<PublicacaoComentarioCell>(this, "Apagar");
         }
 
         protected override bool OnBackButtonPressed()
@@ -238,6 +251,8 @@ namespace Weldelia.Mobile.Views.Pages
                 using (var servico = new PublicacaoMobileService(App.UnitOfWork))
                 {
                     var pub = await servico.Obter(Convert.ToInt64((BindingContext as PageItem).Codigo));
+                    if (pub.Anexo == null && pub.AnexoId.HasValue)
+                        pub.Anexo = new AnexoMobileService(App.UnitOfWork).ObterAnexo(pub.AnexoId.Value);
                     switch (pub.Anexo.TipoAnexo)
                     {
                         case TipoAnexo.Image:
@@ -313,11 +328,12 @@ namespace Weldelia.Mobile.Views.Pages
                     }
                 }
                 // Runs only when nothing throws before it; an exception jumps to the catch, which
-                // does not hide the loading dialog.
+                // hides the loading dialog there.
                 UserDialogs.Instance.HideLoading();
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 ErrorHelper.TratarErro(this, "EnviarClicked", ex, false);
             }
         }
