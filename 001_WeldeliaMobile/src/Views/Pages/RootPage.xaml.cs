@@ -145,10 +145,11 @@ namespace Weldelia.Mobile.Views.Pages
                         {
                             UserDialogs.Instance.HideLoading();
                         }
+
+                        return;
                     }
 
-                    // Login has no return, so after logout the checks below still run against the
-                    // same target and end in the generic push.
+                    // Login returns above, so the checks below never run for the logout target.
                     if (itemMenu.Target == typeof(TabbedHome))
                     {
                         // Detail is the navigation page, never TabbedHome itself, so this pop runs
