@@ -117,6 +117,7 @@ namespace Weldelia.Mobile.Views.ViewContent
                         {
                             MessagingCenter.Send<ConversaCell>(this, "Menu");
                         };
+                        this.ContextActions.Add(opcoesMenuItem);
 
                         // Perfil de Usuario ou Info. do Grupo.
                         var perfilMenuItem = new MenuItem
