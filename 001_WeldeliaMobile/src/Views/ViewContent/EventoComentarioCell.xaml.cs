@@ -92,8 +92,8 @@ namespace Weldelia.Mobile.Views.ViewContent
         {
             try
             {
-                // With no photo name there is nothing to download, and the image is left as it is.
-                if (string.IsNullOrEmpty(item.Foto)) return;
+                // With no photo name there is nothing to download, and any previous image is cleared.
+                if (string.IsNullOrEmpty(item.Foto)) { ImgFoto.Source = null; return; }
 
                 GC.Collect(GC.MaxGeneration, GCCollectionMode.Optimized);
 
@@ -134,6 +134,7 @@ namespace Weldelia.Mobile.Views.ViewContent
                                 {
                                     try
                                     {
+                                        if (!ReferenceEquals(BindingContext, item)) return;
                                         var stream = ImageSource.FromFile(download.Uri.AbsolutePath);
                                         if (stream != null) ImgFoto.Source = stream;
 
