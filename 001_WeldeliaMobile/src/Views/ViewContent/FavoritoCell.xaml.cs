@@ -121,7 +121,7 @@ namespace Weldelia.Mobile.Views.ViewContent
                                 ImageSource source = ImageSource.FromFile(download.Uri.AbsolutePath);
                                 // The same file is already shown, so reassigning the source, which
                                 // would reload the image, is skipped.
-                                if (this.ImgFoto.Source.Equals(source))
+                                if (this.ImgFoto.Source != null && this.ImgFoto.Source.Equals(source))
                                 {
                                     return;
                                 }
