@@ -121,8 +121,8 @@ namespace Weldelia.Mobile.Views.ViewContent
                     if (string.IsNullOrEmpty(item.Foto))
                     {
                         ImgFoto.Source = ImageSource.FromFile("SemFoto_original");
-                        // Returning here leaves FotoAtual unchanged, so a later photo value still
-                        // triggers a load.
+                        // FotoAtual is cleared here, so a later photo value still triggers a load.
+                        FotoAtual = null;
                         return;
                     }
 
@@ -166,7 +166,7 @@ namespace Weldelia.Mobile.Views.ViewContent
 
                             // Skips reassigning when the current source already equals the new
                             // one.
-                            if (ImgFoto.Source.Equals(image)) return;
+                            if (ImgFoto.Source != null && ImgFoto.Source.Equals(image)) return;
 
                             if (image != null)
                             {
