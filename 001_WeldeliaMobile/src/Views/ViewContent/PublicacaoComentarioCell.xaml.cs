@@ -12,6 +12,8 @@ namespace Weldelia.Mobile.Views.ViewContent
     public partial class PublicacaoComentarioCell : NoSelectedViewCell
     {
         readonly long _meuId;
+        Progress<DownloadBytesProgress> _progresso;
+        EventHandler<DownloadBytesProgress> _handlerProgresso;
 
         public PublicacaoComentarioCell()
         {
@@ -124,9 +126,11 @@ namespace Weldelia.Mobile.Views.ViewContent
         {
             try
             {
-                // With no photo name, the image from a previously bound comment is left in place.
+                SoltarProgresso();
+                // With no photo name, the image from a previously bound comment is cleared.
                 if (string.IsNullOrEmpty(item.Foto))
                 {
+                    ImgFoto.Source = null;
                     return;
                 }
 
@@ -171,15 +175,21 @@ namespace Weldelia.Mobile.Views.ViewContent
                     var progress = download.ProgressReporter as Progress<DownloadBytesProgress>;
                     if (progress != null)
                     {
-                        progress.ProgressChanged += (sender, args) =>
+                        EventHandler<DownloadBytesProgress> handler = null;
+                        handler = (sender, args) =>
                         {
                             if (args.IsFinished)
                             {
+                                progress.ProgressChanged -= handler;
                                 Device.BeginInvokeOnMainThread(
                                     () =>
                                     {
                                         try
                                         {
+                                            if (BindingContext != item)
+                                            {
+                                                return;
+                                            }
                                             var source = ImageSource.FromFile(download.Uri.AbsolutePath);
                                             if (source != null)
                                             {
@@ -200,6 +210,9 @@ namespace Weldelia.Mobile.Views.ViewContent
                                     });
                             }
                         };
+                        _progresso = progress;
+                        _handlerProgresso = handler;
+                        progress.ProgressChanged += handler;
                     }
                     // This avoids starting a second download of a file that is already in
                     // progress. The progress handler above is still attached in that case.
@@ -213,6 +226,16 @@ namespace Weldelia.Mobile.Views.ViewContent
             {
                 ErrorHelper.TratarErro(this, "CarregarFoto", ex);
             }
+        }
+
+        void SoltarProgresso()
+        {
+            if (_progresso != null && _handlerProgresso != null)
+            {
+                _progresso.ProgressChanged -= _handlerProgresso;
+            }
+            _progresso = null;
+            _handlerProgresso = null;
         }
     }
 }
