@@ -10,6 +10,9 @@ namespace Weldelia.Mobile.Views.ViewContent
 {
     public partial class PublicacaoGosteiCell : NoSelectedViewCell
     {
+        private Progress<DownloadBytesProgress> progressAtual;
+        private EventHandler<DownloadBytesProgress> handlerAtual;
+
         public PublicacaoGosteiCell()
         {
             InitializeComponent();
@@ -75,6 +78,12 @@ namespace Weldelia.Mobile.Views.ViewContent
             {
                 ImageSource imagemSource;
 
+                if (progressAtual != null)
+                {
+                    progressAtual.ProgressChanged -= handlerAtual;
+                    progressAtual = null;
+                }
+
                 if (string.IsNullOrEmpty(item.Foto))
                     return;          
                                                    
@@ -114,8 +123,9 @@ namespace Weldelia.Mobile.Views.ViewContent
                     // Only a Progress<DownloadBytesProgress> reporter gets a handler; with any
                     // other reporter the placeholder stays.
                     var progress = download.ProgressReporter as Progress<DownloadBytesProgress>;
+                    progressAtual = progress;
                     if (progress != null)
-                        progress.ProgressChanged += (object sender, DownloadBytesProgress args) =>
+                        progress.ProgressChanged += handlerAtual = (object sender, DownloadBytesProgress args) =>
                         {
                             if (args.IsFinished)
                             {
@@ -125,6 +135,8 @@ namespace Weldelia.Mobile.Views.ViewContent
                                 {
                                     try
                                     {
+                                        if (BindingContext != item)
+                                            return;
                                         imagemSource = ImageSource.FromFile(download.Uri.AbsolutePath);
                                         if (imagemSource != null)
                                             this.ImgFoto.Source = imagemSource;
