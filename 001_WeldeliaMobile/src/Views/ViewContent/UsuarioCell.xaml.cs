@@ -13,6 +13,7 @@ using Weldelia.Mobile.Views.Base;
 using Weldelia.Models;
 using Weldelia.Mobile.Views.Pages;
 using System.Runtime.CompilerServices;
+using System.Collections.Generic;
 
 namespace Weldelia.Mobile.Views.ViewContent {
 	using System;
@@ -28,6 +29,8 @@ namespace Weldelia.Mobile.Views.ViewContent {
 	public partial class UsuarioCell : ViewCell
 	{
 		private string FotoAtual { get; set; }
+
+		private List<View> VistasOriginais;
 				
 		public UsuarioCell()
 		{
@@ -83,9 +86,19 @@ namespace Weldelia.Mobile.Views.ViewContent {
 			            Text = item.Nome
 			        };
 
+			        if (VistasOriginais == null)
+			            VistasOriginais = new List<View>(PnlCell.Children);
 			        PnlCell.Children.Clear();
 			        PnlCell.Children.Add(lblCabecalho);
 			        return;
+			    }
+
+			    if (VistasOriginais != null)
+			    {
+			        PnlCell.Children.Clear();
+			        foreach (var vista in VistasOriginais)
+			            PnlCell.Children.Add(vista);
+			        VistasOriginais = null;
 			    }
 
 				// PopularCell runs again on every BindingContext change, so the menu is cleared
@@ -156,6 +169,7 @@ namespace Weldelia.Mobile.Views.ViewContent {
 				if (string.IsNullOrEmpty(item.Foto))
 				{
 				    ImgFoto.Source = ImageSource.FromFile("SemFoto_original");
+				    FotoAtual = null;
 				}
 				else if (item.Foto != FotoAtual)
 				{
