@@ -100,6 +100,9 @@ namespace Weldelia.Mobile.Views.ViewContent {
                             if (args.IsFinished) {
                                 Device.BeginInvokeOnMainThread(() => {
                                     try {
+                                        if (!ReferenceEquals(BindingContext, item)) {
+                                            return;
+                                        }
                                         foto = ImageSource.FromFile(download.Uri.AbsolutePath);
                                         if (foto != null) {
                                             ImgFoto.Source = foto;
