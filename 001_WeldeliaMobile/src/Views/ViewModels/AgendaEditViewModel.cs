@@ -53,6 +53,8 @@ namespace Weldelia.Mobile.Views.ViewModels
                 // false once both dates are equal.
                 if (DataFinal < DataInicial)
                     DataFinal = DataInicial;
+                if (DataInicial == DataFinal && HoraFinal < HoraInicial)
+                    HoraFinal = HoraInicial;
             }
         }
 
@@ -64,6 +66,8 @@ namespace Weldelia.Mobile.Views.ViewModels
                 SetField(value);
                 if (DataFinal < DataInicial)
                     DataInicial = DataFinal;
+                if (DataInicial == DataFinal && HoraFinal < HoraInicial)
+                    HoraFinal = HoraInicial;
             }
         }
 
