@@ -397,8 +397,14 @@ namespace Weldelia.Mobile.Views.ViewModels
                     case TargetPlatform.iOS:
                         //Converte o arquivo .mov para .mp4 com compressão
                         Acr.UserDialogs.UserDialogs.Instance.ShowLoading(FormatHelper.GetString("ConverteVideo"));
-                        fileinfo = await srvPath.ConvertoMovToMp4(file.Path);
-                        Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                        try
+                        {
+                            fileinfo = await srvPath.ConvertoMovToMp4(file.Path);
+                        }
+                        finally
+                        {
+                            Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                        }
 
                         await Task.Delay(200);
                         break;
@@ -549,27 +555,30 @@ namespace Weldelia.Mobile.Views.ViewModels
                 if (item.CompromissoId != Compromisso.Id)
                     return;
 
-                if (item.Apagado)
+                lock (Anexos)
                 {
-                    // When no attachment matches, FirstOrDefault returns null and Remove changes
-                    // nothing.
-                    Anexos.Remove(Anexos.FirstOrDefault(p => p.Id == item.Id));
-                }
-                else
-                {
-                    var itemBase = Anexos.FirstOrDefault(p => p.Id == item.Id);
-                    if (itemBase != null)
-                        BaseMobileService.CopiarPropriedades(item, itemBase);
+                    if (item.Apagado)
+                    {
+                        // When no attachment matches, FirstOrDefault returns null and Remove changes
+                        // nothing.
+                        Anexos.Remove(Anexos.FirstOrDefault(p => p.Id == item.Id));
+                    }
                     else
                     {
-                        var lista = Anexos.ToList();
-                        lista.Add(item);
-                        // The position comes from sorting a copy that holds the new item by Nome.
-                        // The live collection stays in name order only if it was already sorted by
-                        // Nome.
-                        var index = lista.OrderBy(p => p.Nome).IndexOf(item);
+                        var itemBase = Anexos.FirstOrDefault(p => p.Id == item.Id);
+                        if (itemBase != null)
+                            BaseMobileService.CopiarPropriedades(item, itemBase);
+                        else
+                        {
+                            var lista = Anexos.ToList();
+                            lista.Add(item);
+                            // The position comes from sorting a copy that holds the new item by Nome.
+                            // The live collection stays in name order only if it was already sorted by
+                            // Nome.
+                            var index = lista.OrderBy(p => p.Nome).IndexOf(item);
 
-                        Anexos.Insert(index, item);
+                            Anexos.Insert(index, item);
+                        }
                     }
                 }
 
