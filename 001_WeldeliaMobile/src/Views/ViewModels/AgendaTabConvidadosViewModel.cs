@@ -327,17 +327,24 @@ namespace Weldelia.Mobile.Views.ViewModels
 
         async void IniciarConversa(CompromissoUsuarioMobileModel item)
         {
-            using (var servico = new MensagemMobileService(App.UnitOfWork))
+            try
             {
-                // An existing private conversation is reused, and one is created only when none is
-                // found.
-                var conversa = servico.ObterConversa(TipoConversa.Privada, item.UsuarioId);
-                if (conversa == null)
-                    conversa = await servico.CriarConversa(item);
+                using (var servico = new MensagemMobileService(App.UnitOfWork))
+                {
+                    // An existing private conversation is reused, and one is created only when none is
+                    // found.
+                    var conversa = servico.ObterConversa(TipoConversa.Privada, item.UsuarioId);
+                    if (conversa == null)
+                        conversa = await servico.CriarConversa(item);
 
-                PageFactory.GetPageAsNewInstance<ConversaPageViewModel>()
-                           .PushModalPage(true)
-                           .SendActionToPageModel(v => { v.Init(conversa); });
+                    PageFactory.GetPageAsNewInstance<ConversaPageViewModel>()
+                               .PushModalPage(true)
+                               .SendActionToPageModel(v => { v.Init(conversa); });
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.TratarErro(this, "IniciarConversa", ex, true);
             }
         }
 
@@ -411,22 +418,26 @@ namespace Weldelia.Mobile.Views.ViewModels
 
                 // A deleted item that is not in the list makes FirstOrDefault return null, and the
                 // removal does nothing.
-                if (item.Apagado)
-                    Convidados.Remove(Convidados.FirstOrDefault(p => p.Id == item.Id));
-                else
+                var convidadosAtuais = Convidados;
+                lock (convidadosAtuais)
                 {
-                    var convidado = Convidados.FirstOrDefault(p => p.Id == item.Id);
-                    if (convidado != null)
-                        BaseMobileService.CopiarPropriedades(item, convidado);
+                    if (item.Apagado)
+                        convidadosAtuais.Remove(convidadosAtuais.FirstOrDefault(p => p.Id == item.Id));
                     else
                     {
-                        var lista = Convidados.ToList();
-                        lista.Add(item);
+                        var convidado = convidadosAtuais.FirstOrDefault(p => p.Id == item.Id);
+                        if (convidado != null)
+                            BaseMobileService.CopiarPropriedades(item, convidado);
+                        else
+                        {
+                            var lista = convidadosAtuais.ToList();
+                            lista.Add(item);
 
-                        // The insert position is found by sorting a copy that includes the new
-                        // item, so the list stays ordered by Nome. For example, adding "Bia" to
-                        // [Ana, Caio] gives index 1.
-                        Convidados.Insert(lista.OrderBy(p => p.Nome).IndexOf(item), item);
+                            // The insert position is found by sorting a copy that includes the new
+                            // item, so the list stays ordered by Nome. For example, adding "Bia" to
+                            // [Ana, Caio] gives index 1.
+                            convidadosAtuais.Insert(lista.OrderBy(p => p.Nome).IndexOf(item), item);
+                        }
                     }
                 }
 
