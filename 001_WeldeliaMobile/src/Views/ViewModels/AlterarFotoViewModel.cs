@@ -123,7 +123,7 @@ namespace Weldelia.Mobile.Views.ViewModels
 
                 // The source is cleared and then set back so that bindings see a change and the
                 // image is drawn again with the new transformations.
-                Device.OnPlatform(() =>
+                Device.OnPlatform(Default: () =>
                 {
                     ImageTmp = null;
                     ImageTmp = current;
