@@ -1316,7 +1316,7 @@ namespace Weldelia.Mobile.Views.ViewModels
         public void UpdateItem(GrupoStatusModel item)
         {
             // Group status updates apply only when this screen shows that group.
-            if (Conversa.Tipo != TipoConversa.Grupo || Conversa.Id != item.Id)
+            if (Conversa == null || Conversa.Tipo != TipoConversa.Grupo || Conversa.Id != item.Id)
                 return;
 
             try
