@@ -368,6 +368,7 @@ namespace Weldelia.Mobile.Views.ViewModels
             if (item.Tipo != this.TipoConversa)
                 return;
 
+            lock (this.Items)
             try
             {
                 var itemExistente = this.Items.FirstOrDefault(p => p.Id == item.Id);
@@ -390,15 +391,17 @@ namespace Weldelia.Mobile.Views.ViewModels
                             // Read before the properties are copied so the Move below takes the
                             // row from where it sits now.
                             var indexDestino = this.Items.IndexOf(itemExistente);
-                            // Finds the first row, in newest-first order, whose last message is
-                            // strictly newer than the incoming one, and takes its current position
-                            // as the target. With no newer row the target stays 0, so the
+                            // Finds the last row, in newest-first order, whose last message is
+                            // strictly newer than the incoming one, and targets the slot just
+                            // below it. With no newer row the target stays 0, so the
                             // conversation moves to the top. Rows with no last message compare as
                             // not newer and never become the target.
-                            var proximo = this.Items.OrderByDescending(p => p.UltimaMensagem?.DataCriacao).ThenByDescending(p => p.DataAtualizacao).FirstOrDefault(p => p.UltimaMensagem?.DataCriacao > item.UltimaMensagem.DataCriacao);
+                            var proximo = this.Items.OrderByDescending(p => p.UltimaMensagem?.DataCriacao).ThenByDescending(p => p.DataAtualizacao).LastOrDefault(p => p.UltimaMensagem?.DataCriacao > item.UltimaMensagem.DataCriacao);
                             if (proximo != null)
                             {
                                 index = this.Items.IndexOf(proximo);
+                                if (index < indexDestino)
+                                    index++;
                             }
 
                             // The existing instance is updated rather than replaced, so bindings
@@ -423,10 +426,10 @@ namespace Weldelia.Mobile.Views.ViewModels
                     {
                         // A new conversation is placed the same way as a moved one. Without a last
                         // message it goes to index 0.
-                        var proximo = this.Items.OrderByDescending(p => p.UltimaMensagem?.DataCriacao).ThenByDescending(p => p.DataAtualizacao).FirstOrDefault(p => p.UltimaMensagem?.DataCriacao > item.UltimaMensagem.DataCriacao);
+                        var proximo = this.Items.OrderByDescending(p => p.UltimaMensagem?.DataCriacao).ThenByDescending(p => p.DataAtualizacao).LastOrDefault(p => p.UltimaMensagem?.DataCriacao > item.UltimaMensagem.DataCriacao);
                         if (proximo != null)
                         {
-                            index = this.Items.IndexOf(proximo);
+                            index = this.Items.IndexOf(proximo) + 1;
                         }
                     }
 
