@@ -292,6 +292,8 @@ namespace Weldelia.Mobile.Views.ViewModels
                             //Caso contrário, adiciona o item no início da lista
                             Items.Insert(0, item);
 
+                        ConfiguraHeader();
+
                     }
                 }
             }
