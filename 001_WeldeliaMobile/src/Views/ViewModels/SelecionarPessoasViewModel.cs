@@ -331,7 +331,10 @@ namespace Weldelia.Mobile.Views.ViewModels
                     Config.FirstRecord = 0;
                     Config.RecordsPerPage = 25;
 
+                    var ListaAtual = Items;
                     var ResponseMoreUsuarios = await servico.ListarUsuarios(Config);
+                    if (ListaAtual == null || !ReferenceEquals(ListaAtual, Items))
+                        return;
                     var MoreUsuarios = ResponseMoreUsuarios.
                                     Where(c => !UsuariosJaConvidados.Any(x => x.UsuarioId == c.Id)).
                                     ToList();
@@ -339,7 +342,7 @@ namespace Weldelia.Mobile.Views.ViewModels
                     Footer = null;
                     if (MoreUsuarios.Any())
                         foreach (UsuarioMobileModel pessoa in MoreUsuarios)
-                            Items?.Last().Add(pessoa);
+                            ListaAtual.Last().Add(pessoa);
                     else
                         if (Items?.Count == 1)
                     {
