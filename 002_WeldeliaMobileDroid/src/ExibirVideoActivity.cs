@@ -156,6 +156,8 @@ namespace Weldelia.Mobile.Droid
                     {
                         // A file that fails to prepare is deleted and downloaded once more. The
                         // true flag stops that retry from repeating.
+                        mPlayer.Release();
+                        mPlayer = null;
                         download = new DownloadHelper();
                         download.DeleteVideo(_nomeVideo);
                         Toast.MakeText(this, e.Message, ToastLength.Long).Show();

@@ -417,6 +417,14 @@ namespace Android.Media
             CurrentPosition = 0;
         }
 
+        public void Release()
+        {
+            Reset();
+            _onPrepared = null;
+            _onBufferingUpdate = null;
+            _onCompletion = null;
+        }
+
         public void SetDisplay(ISurfaceHolder sh)
         {
         }
