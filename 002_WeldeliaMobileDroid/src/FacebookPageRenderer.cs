@@ -138,7 +138,8 @@ namespace Weldelia.Mobile.Droid
                 }
                 else
                 {
-                    LoginSucceded(string.Empty);
+                    Toast.MakeText(_parentActivity, "Login não concluído", ToastLength.Long).Show();
+                    await _formsPage.Fechar();
                 }
             }
 
