@@ -62,6 +62,7 @@ namespace Weldelia.Mobile.Droid.Helpers
                 {
                     var uiIntent = new Intent(Application.Context, typeof(MainActivity));
                     uiIntent.PutExtra("objeto", intent.Extras.GetString("objeto"));
+                    uiIntent.AddFlags(ActivityFlags.NewTask);
                     StartActivity(uiIntent);
                 }
 
