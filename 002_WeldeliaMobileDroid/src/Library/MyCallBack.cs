@@ -7,14 +7,12 @@ namespace Weldelia.Mobile.Droid.Library
     /// <summary>
     /// Action mode callback that accepts every event and adds no menu items.
     /// </summary>
-    public class myCallBack : ActionMode.ICallback
+    public class myCallBack : Java.Lang.Object, ActionMode.ICallback
     {
         public void Dispose()
         {
 
         }
-
-        public IntPtr Handle { get; }
 
         public bool OnActionItemClicked(ActionMode mode, IMenuItem item)
         {
