@@ -364,6 +364,10 @@ namespace Java.Util
             Country = (country ?? string.Empty).ToUpperInvariant();
         }
 
+        public Locale(string language) : this(language, string.Empty)
+        {
+        }
+
         /// <summary>The phone's locale: the host's current culture, en_US when it has none.</summary>
         public static Locale Default
         {

@@ -12,12 +12,12 @@ namespace Weldelia.Mobile.Droid.Library
         {
             base.OnElementChanged(e);
 
-            // The locale is split at "-", so it must look like "pt-BR"; a value with no dash fails
-            // on v[1].
+            // The locale is split at "-", e.g. "pt-BR"; a value with no dash uses the language
+            // alone.
             if (e.NewElement == null || Control == null) return;
 
             var v = e.NewElement.Locale.Split(Convert.ToChar("-"));
-            Control.Locale = new Locale(v[0], v[1]); //Android apenas
+            Control.Locale = v.Length > 1 ? new Locale(v[0], v[1]) : new Locale(v[0]); //Android apenas
 
         }
     }
