@@ -43,7 +43,6 @@ namespace Weldelia.Mobile.Droid.Library
                         };
                     }
                 }
-                base.OnElementChanged(e);
             }
             catch (Exception e2)
             {
