@@ -141,14 +141,14 @@ namespace Weldelia.Mobile.Droid.Library
                     // been visited, so extra badges are ignored.
                     foreach (var badge in tabbedPage.Badges)
                     {
-                        var txtBadge = _myTabLayout.GetTabAt(i).CustomView.FindViewById<TextView>(Resource.Id.badge_text);
+                        var txtBadge = _myTabLayout.GetTabAt(i)?.CustomView?.FindViewById<TextView>(Resource.Id.badge_text);
                         // A null or empty badge hides the counter; any other text shows it as
                         // given.
-                        if (string.IsNullOrEmpty(badge))
+                        if (txtBadge != null && string.IsNullOrEmpty(badge))
                         {
                             txtBadge.Visibility = ViewStates.Gone;
                         }
-                        else
+                        else if (txtBadge != null)
                         {
                             txtBadge.Visibility = ViewStates.Visible;
                             txtBadge.Text = badge;
