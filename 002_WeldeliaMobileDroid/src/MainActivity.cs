@@ -86,13 +86,12 @@ namespace Weldelia.Mobile.Droid
                 // For a share, the file comes in ExtraStream, not in the intent data.
                 var uri = (Android.Net.Uri)Intent.GetParcelableExtra(Android.Content.Intent.ExtraStream);
 
-                // Checking for "http" also covers "https"; the second test never decides the
-                // result on its own.
-                if (uri.Path.StartsWith("http") || uri.Path.StartsWith("https"))
+                // A web URI, by its scheme, is downloaded; anything else is treated as a local path.
+                if (uri?.Scheme == "http" || uri?.Scheme == "https")
                 {
-                    DownloadFile(uri.Path);
+                    DownloadFile(uri.ToString());
                 }
-                else if (!IsPrivatePath(uri.Path))
+                else if (uri != null && !IsPrivatePath(uri.Path))
                 {
                     new UploadService().EnviarAnexo(uri.Path);
                 }
@@ -291,11 +290,11 @@ namespace Weldelia.Mobile.Droid
                 else if (Intent.Action == Android.Content.Intent.ActionSend)
                 {
                     var uri = (Android.Net.Uri)Intent.GetParcelableExtra(Android.Content.Intent.ExtraStream);
-                    if (uri.Path.StartsWith("http") || uri.Path.StartsWith("https"))
+                    if (uri?.Scheme == "http" || uri?.Scheme == "https")
                     {
-                        DownloadFile(uri.Path);
+                        DownloadFile(uri.ToString());
                     }
-                    else if (!IsPrivatePath(uri.Path))
+                    else if (uri != null && !IsPrivatePath(uri.Path))
                     {
                         new UploadService().EnviarAnexo(uri.Path);
                     }
