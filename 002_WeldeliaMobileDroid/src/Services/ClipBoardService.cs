@@ -18,7 +18,9 @@ namespace Weldelia.Mobile.Droid.Services
         {
             ClipboardManager clipbd = (ClipboardManager)Forms.Context.GetSystemService(Context.ClipboardService);
             // Reads the first item only. With an empty clipboard, PrimaryClip is null and this
-            // throws.
+            // returns empty text.
+            if (clipbd.PrimaryClip == null)
+                return string.Empty;
             var texto = clipbd.PrimaryClip.GetItemAt(0).Text;
             return texto;
             
