@@ -320,6 +320,22 @@ namespace Weldelia.Mobile.Droid.Services
         public async void Reset()
         {
             DesconfiguraHub();
+            try
+            {
+                if (_hub != null)
+                {
+                    timerReconnect?.Stop();
+                    timerKeepAlive?.Stop();
+                    timerReconnect?.Dispose();
+                    timerKeepAlive?.Dispose();
+                    _hub.Stop();
+                    _hub.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.TratarErro(this, "Reset", ex);
+            }
             ConfigurarHub();
             await Conectar();
         }
