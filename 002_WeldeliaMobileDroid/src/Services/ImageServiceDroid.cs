@@ -36,6 +36,10 @@ namespace Weldelia.Mobile.Droid.Services
             if(maxHeight > 0 || maxWidth>0)
             {
                 Bitmap temp = BitmapFactory.DecodeFile(path);
+                if (temp == null)
+                {
+                    return null;
+                }
                 // Both sides must be strictly below the limits, so a limit of 0 on one side always
                 // sends the image to the scaling branch.
                 if(temp.Height < maxHeight && temp.Width < maxWidth)
