@@ -390,5 +390,11 @@ namespace Java.Util
         {
             return Country.Length == 0 ? Language : Language + "_" + Country;
         }
+
+        /// <summary>"pt-BR", or "pt" without a country.</summary>
+        public string ToLanguageTag()
+        {
+            return Country.Length == 0 ? Language : Language + "-" + Country;
+        }
     }
 }

@@ -18,9 +18,9 @@ namespace Weldelia.Mobile.Droid.Services
         /// </summary>
         public CultureInfo GetCurrentCultureInfo()
         {
-            // Java locales use underscores, for example "pt_BR", while .NET expects "pt-BR". A
-            // locale with no .NET culture throws CultureNotFoundException.
-            return new CultureInfo(Locale.Default.ToString().Replace("_", "-"));
+            // The BCP-47 language tag, for example "pt-BR" or "zh-Hant-TW", is the form .NET
+            // expects. A locale with no .NET culture throws CultureNotFoundException.
+            return new CultureInfo(Locale.Default.ToLanguageTag());
         }
         #endregion
     }
