@@ -127,6 +127,12 @@ namespace Weldelia.Tests
                 phone.WaitFor("LblTexto: Treinamento de segurança");
                 var bruno = server.LogIn("bruno@weldelia.example", "bruno123");
                 Phone.Until(() => Mensagens(server, bruno, 1).Any(m => (string)m["Texto"] == "Treinamento de segurança" && (int)m["Anexo"]?["TipoAnexo"] == 11 && (string)m["Anexo"]["Path"] == "https://www.youtube.com/watch?v=Kx8mV2pQ7aE"), "YouTube attachment");
+
+                // A short link names the video in its path.
+                phone.Do("type TxtMensagem https://youtu.be/wlx2dY8vGxk");
+                phone.Do("tap BtnEnviar");
+                phone.WaitFor("LblTexto: Apresentação da Weldelia");
+                Phone.Until(() => Mensagens(server, bruno, 1).Any(m => (string)m["Texto"] == "Apresentação da Weldelia" && (string)m["Anexo"]?["Path"] == "https://www.youtube.com/watch?v=wlx2dY8vGxk"), "YouTube attachment from a short link");
             }
         }
 

@@ -21,10 +21,13 @@ namespace Weldelia.Mobile.Droid.Services
         }
 
         /// <summary>
-        /// Reads the "v" query value, so short youtu.be links without a query give an empty string.
+        /// Reads the id from the path of short youtu.be or shorts links, otherwise the "v" query value.
         /// </summary>
         public string GetIdVideo(string url)
         {
+            var shortLink = Regex.Match(url, @"(youtu\.be\/|youtube\.com\/shorts\/)([^?&#\/]+)", RegexOptions.IgnoreCase);
+            if (shortLink.Success)
+                return shortLink.Groups[2].Value;
             return GetArgs(url, "v", '?');
         }
 
