@@ -28,7 +28,7 @@ namespace Weldelia.Models.Configuracao
 
         public override string ToString()
         {
-            return string.Format("ConfiguracaoModel: S3Path: {0}, S3Key: {1}, S3Secret: {2}, TempoSessao: {3}, Versao: {4}, ", S3Path, S3Key, S3Secret, TempoSessao, Versao);
+            return string.Format("ConfiguracaoModel: S3Path: {0}, S3Key: {1}, S3Secret: {2}, TempoSessao: {3}, Versao: {4}, ", S3Path, "***", "***", TempoSessao, Versao);
         }
     }
 }
