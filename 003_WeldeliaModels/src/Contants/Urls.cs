@@ -40,9 +40,9 @@ namespace Weldelia.Models.Contants
 
         public const string UrlApiProducao = "https://service.appserver.example/api/";
 
-        public const string UrlSignalRProducao = "http://service.appserver.example/SignalR/Hubs/";
+        public const string UrlSignalRProducao = "https://service.appserver.example/SignalR/Hubs/";
 
-        public const string UrlWebSiteProducao = "http://backoffice.appserver.example/";
+        public const string UrlWebSiteProducao = "https://backoffice.appserver.example/";
 
         #endregion
 
