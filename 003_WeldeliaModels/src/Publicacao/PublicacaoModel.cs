@@ -205,15 +205,14 @@ namespace Weldelia.Models.Publicacao
         }
 
         /// <summary>
-        /// PadLeft(30) pads Texto on the left to at least 30 characters and does not cut longer
-        /// text; a null Texto throws here.
+        /// Texto is cut to at most 30 characters; a null Texto is shown empty.
         /// </summary>
         public override string ToString()
         {
             return
                 string.Format(
                     "PublicacaoModel: Id: {0}, AnexoId: {1}, Texto: {2}, ExibicaoTexto: {3}, PermiteComentario: {4}, PermiteGostar: {5}, PermiteNaoGostar: {6}, DataPublicacao: {7}, TipoPublicacao: {8}, TipoAcao: {9}, Acao: {10}, Destaque: {11}, DestaqueOrdem: {12}, TotalComentarios: {13}, TotalGostei: {14}, TotalNaoGostei: {15}, Novo: {16}, Apagado: {17}, DataAtualizacao: {18}",
-                    Id, AnexoId, Texto.PadLeft(30), ExibicaoTexto, PermiteComentario, PermiteGostar, PermiteNaoGostar, DataPublicacao, TipoPublicacao, TipoAcao, Acao, Destaque, DestaqueOrdem, TotalComentarios, TotalGostei, TotalNaoGostei, Novo, Apagado, DataAtualizacao );
+                    Id, AnexoId, Texto == null ? string.Empty : Texto.Substring(0, Math.Min(30, Texto.Length)), ExibicaoTexto, PermiteComentario, PermiteGostar, PermiteNaoGostar, DataPublicacao, TipoPublicacao, TipoAcao, Acao, Destaque, DestaqueOrdem, TotalComentarios, TotalGostei, TotalNaoGostei, Novo, Apagado, DataAtualizacao );
         }
     }
 }
