@@ -65,7 +65,8 @@ namespace Weldelia.Mobile.Views.Pages
 
 						Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
 						{
-							Schedule.DataSource = item.Appointments;
+							if (Schedule != null)
+								Schedule.DataSource = item.Appointments;
 						});
 					}
 				};
