@@ -204,7 +204,7 @@ namespace Weldelia.Mobile.Views.ViewContent {
 						try
 						{
 							var novafoto = ImageSource.FromFile(dependency.Uri.AbsolutePath);
-							if (ImgFoto.Source.Equals(novafoto))
+							if (ImgFoto.Source != null && ImgFoto.Source.Equals(novafoto))
 								return;
 
 							if (novafoto != null)
