@@ -25,6 +25,7 @@ namespace Weldelia.Mobile.Views.Pages
         protected WeldeliaHeaderLoad Load { get; set; }
         protected ListView List { get; set; }
         private MensagemMobileModel Mensagem { get; set; }
+        private bool BuscandoMais { get; set; }
 
         public EncaminharViewPage(MensagemMobileModel msg)
         {
@@ -272,6 +273,9 @@ namespace Weldelia.Mobile.Views.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (BuscandoMais)
+                    return;
+                BuscandoMais = true;
                 try
                 {
                     //Aguarda agumas milessegundos para encostar no final
@@ -328,6 +332,10 @@ namespace Weldelia.Mobile.Views.Pages
                 catch (Exception ex)
                 {
                     ErrorHelper.TratarErro(this, "BuscarMais", ex);
+                }
+                finally
+                {
+                    BuscandoMais = false;
                 }
             });
         }

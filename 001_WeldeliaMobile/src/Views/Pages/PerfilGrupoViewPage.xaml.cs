@@ -24,6 +24,7 @@ namespace Weldelia.Mobile.Views.Pages
     {
         private GrupoStatusModel Status { get; set; }
         private string FotoAtual { get; set; }
+        private bool BuscandoMais { get; set; }
 
         public PerfilGrupoViewPage()
         {
@@ -298,6 +299,9 @@ namespace Weldelia.Mobile.Views.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (BuscandoMais)
+                    return;
+                BuscandoMais = true;
                 try
                 {
                     // Paging waits one second before querying, which keeps the "more results"
@@ -350,6 +354,10 @@ namespace Weldelia.Mobile.Views.Pages
                 catch (Exception ex)
                 {
                     ErrorHelper.TratarErro(this, "BuscarMaisUsuarios", ex, false);
+                }
+                finally
+                {
+                    BuscandoMais = false;
                 }
 
             });
