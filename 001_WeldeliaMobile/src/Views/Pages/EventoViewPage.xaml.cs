@@ -426,12 +426,13 @@ namespace Weldelia.Mobile.Views.Pages
                         ListComentario.ScrollTo(lastItem, ScrollToPosition.End, true);
                     }
                 }
-                // Reached only on the normal path; if an exception is thrown, the loading dialog
-                // is left to ErrorHelper.
+                // Reached only on the normal path; if an exception is thrown, the catch hides the
+                // loading dialog.
                 UserDialogs.Instance.HideLoading();
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 ErrorHelper.TratarErro(this, "EnviarClicked", ex, false);
             }
         }
