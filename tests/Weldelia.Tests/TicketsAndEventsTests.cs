@@ -28,7 +28,6 @@ namespace Weldelia.Tests
             return phone.WaitFor("label LblNome: Festa de fim de ano");
         }
 
-        // J35
         [Fact]
         public void UserSeesHisTicketsNewestFirstWithTheirStatus()
         {
@@ -44,7 +43,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J36
         [Fact]
         public void UserOpensATicketWithASubjectAndAText()
         {
@@ -64,7 +62,7 @@ namespace Weldelia.Tests
             }
         }
 
-        // J36: both fields are required
+        // Both fields are required
         [Fact]
         public void NewTicketNeedsASubjectAndAText()
         {
@@ -84,7 +82,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J37 (needs the Mensagem/* endpoints: EnviarPorLista and ListarMensagensAtendimento)
         [Fact]
         public void UserSendsAMessageInATicketAndFindsItThereOnAnotherPhone()
         {
@@ -110,7 +107,7 @@ namespace Weldelia.Tests
             }
         }
 
-        // J37: a finished or cancelled ticket takes no input
+        // A finished or cancelled ticket takes no input
         [Fact]
         public void FinishedTicketTakesNoNewMessage()
         {
@@ -125,7 +122,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J38
         [Fact]
         public void UserCancelsATicket()
         {
@@ -167,7 +163,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J39
         [Fact]
         public void UserSeesTheComingEventsInDateOrder()
         {
@@ -183,7 +178,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J40
         [Fact]
         public void UserViewsAnEventWithItsLatestComments()
         {
@@ -203,7 +197,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J41
         [Fact]
         public void UserCommentsOnAnEvent()
         {
@@ -221,7 +214,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J42
         [Fact]
         public void UserDeletesHisCommentOnAnEvent()
         {
@@ -244,7 +236,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J43
         [Fact]
         public void UserConfirmsAttendanceWithTwoGuestsAndThenCancelsIt()
         {
@@ -267,7 +258,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J44
         [Fact]
         public void UserSeesWhoConfirmedAnEvent()
         {
@@ -289,7 +279,6 @@ namespace Weldelia.Tests
             }
         }
 
-        // J45
         [Fact]
         public void UserSeesAllCommentsOfAnEvent()
         {
