@@ -364,6 +364,10 @@ namespace Java.Util
             Country = (country ?? string.Empty).ToUpperInvariant();
         }
 
+        public Locale(string language) : this(language, string.Empty)
+        {
+        }
+
         /// <summary>The phone's locale: the host's current culture, en_US when it has none.</summary>
         public static Locale Default
         {
@@ -385,6 +389,12 @@ namespace Java.Util
         public override string ToString()
         {
             return Country.Length == 0 ? Language : Language + "_" + Country;
+        }
+
+        /// <summary>"pt-BR", or "pt" without a country.</summary>
+        public string ToLanguageTag()
+        {
+            return Country.Length == 0 ? Language : Language + "-" + Country;
         }
     }
 }

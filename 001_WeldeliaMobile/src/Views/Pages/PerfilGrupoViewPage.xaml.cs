@@ -24,6 +24,7 @@ namespace Weldelia.Mobile.Views.Pages
     {
         private GrupoStatusModel Status { get; set; }
         private string FotoAtual { get; set; }
+        private bool BuscandoMais { get; set; }
 
         public PerfilGrupoViewPage()
         {
@@ -298,6 +299,9 @@ namespace Weldelia.Mobile.Views.Pages
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (BuscandoMais)
+                    return;
+                BuscandoMais = true;
                 try
                 {
                     // Paging waits one second before querying, which keeps the "more results"
@@ -350,6 +354,10 @@ namespace Weldelia.Mobile.Views.Pages
                 catch (Exception ex)
                 {
                     ErrorHelper.TratarErro(this, "BuscarMaisUsuarios", ex, false);
+                }
+                finally
+                {
+                    BuscandoMais = false;
                 }
 
             });
@@ -488,7 +496,7 @@ namespace Weldelia.Mobile.Views.Pages
         {
             // Updates for other groups are ignored. Only the group this page shows replaces Status
             // and repaints the screen.
-            if (item.Id != Status.Id)
+            if (Status == null || item.Id != Status.Id)
                 return;
 
             Status = item;
@@ -500,7 +508,7 @@ namespace Weldelia.Mobile.Views.Pages
         {
             // In a batch update, only the entry matching the shown group is used. If the group is
             // absent, the page is left as it is.
-            var grupo = lista.FirstOrDefault(p => p.Id == Status.Id);
+            var grupo = lista.FirstOrDefault(p => Status != null && p.Id == Status.Id);
 
             if (grupo == null)
                 return;
