@@ -165,9 +165,9 @@ namespace Weldelia.Mobile.Views.Pages
 							case TipoCampo.Lista:
 								var index = CamposIndex.FirstOrDefault(x => x.Key == campo.Id).Value;
 								// The stored index maps straight into Itens because the
-								// placeholder was inserted at position 0; with nothing chosen this
-								// sends the placeholder text as the value.
-								campoUsuario.Valor = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId.Value).Itens[index].Valor;
+								// placeholder was inserted at position 0; with nothing chosen an
+								// empty value is sent.
+								campoUsuario.Valor = index > 0 ? CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId).Itens[index].Valor : string.Empty;
 								break;
 						}
 
@@ -526,15 +526,16 @@ namespace Weldelia.Mobile.Views.Pages
 							() => picker.FontSize = 16
 						);
 
-						var cadastroAdicional = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId.Value);
+						var cadastroAdicional = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId);
 
 						if (cadastroAdicional != null && cadastroAdicional.Itens != null)
 						{
 							// The "Selecione" placeholder is inserted at index 0 of the shared
 							// item list, so item positions match picker positions and index 0
-							// means nothing chosen; the list is changed in place, so each call on
-							// the same list adds another placeholder.
-							cadastroAdicional.Itens.Insert(0, new CadastroAdicionalItemModel { Id = 0, Valor = FormatHelper.GetString("Selecione") });
+							// means nothing chosen; the list is changed in place, so a second
+							// field on the same list finds the placeholder already there.
+							if (!cadastroAdicional.Itens.Any(x => x.Id == 0))
+								cadastroAdicional.Itens.Insert(0, new CadastroAdicionalItemModel { Id = 0, Valor = FormatHelper.GetString("Selecione") });
 
 							foreach (var item in cadastroAdicional.Itens)
 							{
