@@ -361,7 +361,9 @@ namespace Weldelia.Mobile.Views.Pages
                                             // includes the placeholder at 0. CamposIndex is
                                             // updated to match because Salvar reads from there,
                                             // not from the picker.
-                                            var indexValorValido = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId).Itens.FindIndex(x => x.Valor == campoAdicionalUsuario.Valor);
+                                            // A value no longer among the items, or a list not
+                                            // found, selects the placeholder.
+                                            var indexValorValido = Math.Max(0, CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId)?.Itens.FindIndex(x => x.Valor == campoAdicionalUsuario.Valor) ?? 0);
 
                                             ((WeldeliaPicker)objCampo).SelectedIndex = indexValorValido;
 
@@ -552,15 +554,15 @@ namespace Weldelia.Mobile.Views.Pages
                             case TipoCampo.Cadastro:
                                 var index = CamposIndex.FirstOrDefault(x => x.Key == campo.Id).Value;
                                 // CamposIndex holds a position in Itens, placeholder included.
-                                // Index 0 therefore saves the placeholder's text.
-                                campoAdicionalUsuario.Valor = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId.Value).Itens[index].Valor;
+                                // Index 0, the placeholder, saves an empty value.
+                                campoAdicionalUsuario.Valor = index > 0 ? CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId).Itens[index].Valor : string.Empty;
 
                                 break;
                         }
 
-                        // Id 0 marks a value created just now, which is added to the list.
-                        // Existing values were changed in place.
-                        if (campoAdicionalUsuario.Id == 0)
+                        // A value created just now is added to the list once, even when an
+                        // earlier save failed. Existing values were changed in place.
+                        if (!objPerfil.CamposAdicionais.Contains(campoAdicionalUsuario))
                             objPerfil.CamposAdicionais.Add(campoAdicionalUsuario);
                     }
 
@@ -737,11 +739,15 @@ namespace Weldelia.Mobile.Views.Pages
                              Android: () => { picker.FontSize = 14; },
                              WinPhone: () => { picker.FontSize = 16; });
 
-                        var tabelaCadastro = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId.Value);
+                        var tabelaCadastro = CadastrosAdicionais.FirstOrDefault(x => x.Id == campo.CadastroAdicionalId);
                         if (tabelaCadastro != null && tabelaCadastro.Itens != null)
-                            tabelaCadastro.Itens.Insert(0, new CadastroAdicionalItemModel() { Id = 0, Valor = FormatHelper.GetString("Selecione") });
-                        foreach (var item in tabelaCadastro.Itens)
-                            picker.Items.Add(item.Valor);
+                        {
+                            // A second field on the same list finds the placeholder already there.
+                            if (!tabelaCadastro.Itens.Any(x => x.Id == 0))
+                                tabelaCadastro.Itens.Insert(0, new CadastroAdicionalItemModel() { Id = 0, Valor = FormatHelper.GetString("Selecione") });
+                            foreach (var item in tabelaCadastro.Itens)
+                                picker.Items.Add(item.Valor);
+                        }
 
                         picker.SelectedIndex = 0;
 
