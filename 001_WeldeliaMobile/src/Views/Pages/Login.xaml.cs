@@ -73,6 +73,8 @@ namespace Weldelia.Mobile.Views.Pages
                 btnEsqueci.IsEnabled = true;
                 btncriarC.IsEnabled = true;
                 btnStatusRede.IsEnabled = true;
+                // Cleared first, so enabling twice still leaves one login button.
+                this.ToolbarItems.Clear();
                 this.ToolbarItems.Add(new ToolbarItem(FormatHelper.GetString("Entrar"), "accept", () =>
                 {
                     login_Clicked(btnLogar, new Xamarin.Forms.BackButtonPressedEventArgs());
