@@ -62,9 +62,8 @@ namespace Weldelia.Mobile.MobileServices
                     {
                         foreach (var cadastro in dbRetorno.CadastrosAdicionais)
                         {
-                            // Each list's items are taken from a fresh query matched by Id. If no
-                            // row matches, FirstOrDefault returns null and reading Itens throws.
-                            cadastro.Itens = DbConnection.Listar<CadastroAdicionalModel>().FirstOrDefault(x => x.Id == cadastro.Id).Itens;
+                            // Each list's items are read from the items table by their list's Id.
+                            cadastro.Itens = DbConnection.Listar<CadastroAdicionalItemModel>(x => x.CadastroAdicionalId == cadastro.Id);
                         }
                     }
                 }
@@ -83,7 +82,7 @@ namespace Weldelia.Mobile.MobileServices
                     {
                         foreach (var cadastro in dbRetorno.CadastrosAdicionais)
                         {
-                            cadastro.Itens = DbConnection.Listar<CadastroAdicionalModel>().FirstOrDefault(x => x.Id == cadastro.Id).Itens;
+                            cadastro.Itens = DbConnection.Listar<CadastroAdicionalItemModel>(x => x.CadastroAdicionalId == cadastro.Id);
                         }
                     }
 
