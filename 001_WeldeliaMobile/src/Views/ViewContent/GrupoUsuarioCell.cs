@@ -4,6 +4,8 @@ using Weldelia.Mobile.MobileModels;
 using Weldelia.Mobile.Views.Base;
 using Weldelia.Mobile.Views.Pages;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Splat;
 using Xamarin.Forms;
 using Acr.UserDialogs;
@@ -43,6 +45,7 @@ namespace Weldelia.Mobile.Views.ViewContent
                     ContextActions.Add(menuItem);
                 });
 		        
+                Acoes = ContextActions.ToList();
             }
             catch (Exception ex)
 		    {
@@ -51,6 +54,11 @@ namespace Weldelia.Mobile.Views.ViewContent
 		}
 
         private string FotoAtual { get; set; }
+
+        /// <summary>
+        /// The member row's actions, given back when a recycled header cell shows a member again.
+        /// </summary>
+        private List<MenuItem> Acoes { get; set; }
 
         /// <summary>
         /// Rebinding is caught through the "BindingContext" property name rather than
@@ -81,9 +89,8 @@ namespace Weldelia.Mobile.Views.ViewContent
                 if (item == null) return;
 
                 // A negative Id marks a section header: the row's controls are replaced by a
-                // single button showing the name and all actions are removed. PnlCell is cleared,
-                // so a recycled header cell no longer holds the labels and image the user branch
-                // writes to.
+                // single button showing the name and all actions are removed. PnlCell is cleared;
+                // the user branch puts the row and its actions back when the cell is recycled.
                 if (item.Id < 0)
                 {
                     ContextActions.Clear();
@@ -103,6 +110,14 @@ namespace Weldelia.Mobile.Views.ViewContent
                 }
                 else
                 {
+                    // A cell that showed a header gets its row and actions back.
+                    if (!PnlCell.Children.Contains(PnlPrincipal))
+                    {
+                        PnlCell.Children.Clear();
+                        PnlCell.Children.Add(PnlPrincipal);
+                        Acoes.ForEach(ContextActions.Add);
+                    }
+
                     LblNome.Text = item.Nome;
                     LblLocalizacao.Text = FormatHelper.TraduzirMensagem(item.Localizacao);
 
