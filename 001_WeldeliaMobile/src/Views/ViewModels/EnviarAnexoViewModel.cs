@@ -79,9 +79,9 @@ namespace Weldelia.Mobile.Views.ViewModels
             set
             {
                 SetField(value);
-                // Sending is enabled only while a message is typed, but Init turns it on even
-                // before that.
-                SendEnable = !string.IsNullOrEmpty(Mensagem);
+                // Sending is enabled only while a message is typed and no upload runs, but Init
+                // turns it on even before that.
+                SendEnable = !IsBusy && !string.IsNullOrEmpty(Mensagem);
             }
         }
 
@@ -370,34 +370,43 @@ namespace Weldelia.Mobile.Views.ViewModels
 
         async void EnviarMensagem()
         {
-            using (var servico = new MensagemMobileService(App.UnitOfWork))
+            try
             {
-                // A null result from the server resets the busy state so the user can try again.
-                Anexo = await servico.EnviarAnexo(Anexo);
+                using (var servico = new MensagemMobileService(App.UnitOfWork))
+                {
+                    // A null result from the server resets the busy state so the user can try
+                    // again, with Anexo kept for that retry.
+                    var enviado = await servico.EnviarAnexo(Anexo);
 
-                if (Anexo == null)
-                {
-                    await UserDialogs.Instance.AlertAsync("Erro ao enviar anexo", "Erro", "Ok");
-                    SendEnable = true;
-                    IsBusy = false;
-                    return;
-                }
-                else
-                {
-                    // Support tickets post the message by ticket id. Every other module posts it
-                    // by conversation type and id.
-                    if (Modulo == ModuloSistema.Atendimento)
+                    if (enviado == null)
                     {
-                        await servico.EnviarMensagem(Atendimento.Id, Mensagem, Anexo.Id);
+                        await UserDialogs.Instance.AlertAsync("Erro ao enviar anexo", "Erro", "Ok");
+                        SendEnable = true;
+                        IsBusy = false;
+                        return;
                     }
                     else
                     {
-                        await servico.EnviarMensagem(Conversa.Tipo, Conversa.Id, Mensagem, Anexo.Id);
+                        Anexo = enviado;
+                        // Support tickets post the message by ticket id. Every other module posts
+                        // it by conversation type and id.
+                        if (Modulo == ModuloSistema.Atendimento)
+                        {
+                            await servico.EnviarMensagem(Atendimento.Id, Mensagem, Anexo.Id);
+                        }
+                        else
+                        {
+                            await servico.EnviarMensagem(Conversa.Tipo, Conversa.Id, Mensagem, Anexo.Id);
+                        }
                     }
                 }
-            }
 
-            await PageFactory.PopModalPageAsync(true);
+                await PageFactory.PopModalPageAsync(true);
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.TratarErro(this, "EnviarMensagem", ex, true);
+            }
         }
 
         async void EnviarCompromissoAnexo()
@@ -408,9 +417,11 @@ namespace Weldelia.Mobile.Views.ViewModels
                 if (Compromisso == null)
                     return;
 
+                AnexoModel enviado;
                 using (var servico = new MensagemMobileService(App.UnitOfWork))
                 {
-                    Anexo = await servico.EnviarAnexo(Anexo);
+                    // Kept apart from Anexo, so a null answer leaves the attachment for a retry.
+                    enviado = await servico.EnviarAnexo(Anexo);
                 }
 
                 using (var servico = new AgendaMobileService(App.UnitOfWork))
@@ -418,7 +429,7 @@ namespace Weldelia.Mobile.Views.ViewModels
                     CompromissoAnexoMobileModel novoanexo = new Mobile.MobileModels.CompromissoAnexoMobileModel()
                     {
                         CompromissoId = Compromisso.Id,
-                        AnexoId = Anexo.Id,
+                        AnexoId = enviado.Id,
                         UsuarioId = servico.Sessao.UserId
                     };
                     // Closes this modal before pushing the attachment editor, so the editor opens
