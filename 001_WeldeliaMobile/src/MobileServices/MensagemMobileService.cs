@@ -241,14 +241,22 @@ namespace Weldelia.Mobile.MobileServices
         }
 
         public static bool EnviandoMensagens = false;
+        private static readonly object EnviandoMensagensLock = new object();
         private async Task<bool> EnviarMensagens()
         {
             var now = DateTime.UtcNow;
-            // The static flag lets one send run at a time. A caller polls every 200 ms and, after
-            // 10 seconds, clears the flag and gives up with false. The flag is always cleared in
-            // finally.
-            while (EnviandoMensagens)
+            // The static flag lets one send run at a time: it is checked and set under a lock, so
+            // two threads cannot both take it. A caller polls every 200 ms and, after 10 seconds,
+            // clears the flag and gives up with false. The flag is always cleared in finally.
+            while (true)
             {
+                lock (EnviandoMensagensLock)
+                    if (!EnviandoMensagens)
+                    {
+                        EnviandoMensagens = true;
+                        break;
+                    }
+
                 if (now.AddSeconds(10) <= DateTime.UtcNow)
                 {
                     EnviandoMensagens = false;
@@ -257,8 +265,6 @@ namespace Weldelia.Mobile.MobileServices
 
                 await Task.Delay(200);
             }
-
-            EnviandoMensagens = true;
 
             try
             {
@@ -917,11 +923,11 @@ namespace Weldelia.Mobile.MobileServices
 
             SincronizandoGrupo = true;
 
-            if (!await UnitOfWork.IsOnline())
-                return false;
-
             try
             {
+                if (!await UnitOfWork.IsOnline())
+                    return false;
+
                 if (!await AtualizarStatus())
                     return false;
 
@@ -1240,7 +1246,7 @@ namespace Weldelia.Mobile.MobileServices
 
         public async Task<ConversaMobileModel> CriarConversa(UsuarioFavoritoModel favorito)
         {
-            var model = ObterConversa(TipoConversa.Suporte, favorito.UsuarioId);
+            var model = ObterConversa(TipoConversa.Suporte, favorito.UsuarioFavoritoId);
 
             if (model == null)
             {
