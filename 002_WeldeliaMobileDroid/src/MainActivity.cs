@@ -169,6 +169,8 @@ namespace Weldelia.Mobile.Droid
         {
             try
             {
+                // A new activity on a surviving App takes the connection service of the one before.
+                this.ConnectService = current?.ConnectService;
                 // Set first so Current is available while the rest of startup runs.
                 current = this;
 
