@@ -87,9 +87,11 @@ namespace Weldelia.Mobile.Droid.Services
                         if (task.IsFaulted)
                         {
                             ProgressReporter.Report(new UploadBytesProgress(fileName, task.Exception.Message));
+                            // A failed upload goes on to the catch below, which returns no name.
+                            task.GetAwaiter().GetResult();
                         }
 
-                        if (task.IsCompleted)
+                        if (task.Status == TaskStatus.RanToCompletion)
                         {
                             ProgressReporter.Report(new UploadBytesProgress(fileName, true));
                         }
@@ -153,9 +155,11 @@ namespace Weldelia.Mobile.Droid.Services
                         if (task.IsFaulted)
                         {
                             ProgressReporter.Report(new UploadBytesProgress(fileName, task.Exception.Message));
+                            // A failed upload goes on to the catch below, which returns no name.
+                            task.GetAwaiter().GetResult();
                         }
 
-                        if (task.IsCompleted)
+                        if (task.Status == TaskStatus.RanToCompletion)
                         {
                             ProgressReporter.Report(new UploadBytesProgress(fileName, true));
                         }
@@ -177,6 +181,8 @@ namespace Weldelia.Mobile.Droid.Services
         public void CancelUpload()
         {
             cancel.Cancel();
+            // A later upload on this service gets a token of its own.
+            cancel = new CancellationTokenSource();
         }
 
         public async Task RemoveArquivo(TipoRepositorio repostorio, string nomeImagem)
