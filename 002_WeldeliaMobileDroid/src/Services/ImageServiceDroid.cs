@@ -20,7 +20,7 @@ namespace Weldelia.Mobile.Droid.Services
     {
         /// <summary>
         /// Returns null when the file is missing or cannot be decoded. A zero limit means no bound
-        /// on that side, but only when both are zero.
+        /// on that side.
         /// </summary>
         public ImageMobileModel OpenImage(string path, int maxHeight = 0, int maxWidth = 0)
         {
@@ -57,15 +57,14 @@ namespace Weldelia.Mobile.Droid.Services
                     float imgHeight = temp.Height;
                     float imgWidth = temp.Width;
 
-                    //Verify image larger side
-                    if(imgHeight > imgWidth)
+                    //Verify image larger side; with one limit 0, the side that has a limit is used
+                    if(maxWidth <= 0 || (maxHeight > 0 && imgHeight > imgWidth))
                     {
                         newImgHeight = newHeight;
                         //if height larger than width, retrieve factor
                         float factor = (imgHeight / newHeight);
                         // Keeps the aspect ratio. A 3000x4000 image with maxHeight 800 gives
-                        // factor 5 and a width of 600. If maxHeight is 0, the factor is infinite
-                        // and the width becomes 0.
+                        // factor 5 and a width of 600.
                         newImgWidth = imgWidth / factor;
                     }
                     else
