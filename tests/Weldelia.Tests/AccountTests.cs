@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -31,6 +32,11 @@ namespace Weldelia.Tests
             using (var phone = new Phone(server))
             {
                 phone.WaitFor("entry login");
+                phone.Do("tap btnLogar");
+                phone.WaitFor("dialog:  | Informe o seu e-mail.");
+                phone.Do("answer OK");
+                Assert.DoesNotContain("Entrar | Entrar", phone.WaitFor("toolbar: Entrar"));
+
                 phone.Do("type login ana@weldelia.example");
                 phone.Do("type senha errada");
                 phone.Do("tap btnLogar");
@@ -107,6 +113,22 @@ namespace Weldelia.Tests
 
                 var perfil = phone.WaitFor("entry: Soldador");
                 Assert.Contains("picker: Engenharia", perfil);
+
+                // A second user leaves the optional list untouched: it is sent empty.
+                phone.Do("tap menu");
+                phone.Do("tap Sair");
+                phone.WaitFor("button btncriarC");
+                phone.Do("tap btncriarC");
+                phone.WaitFor("label: Cargo:");
+                phone.Do("type txtNomeReal Eva Rocha");
+                phone.Do("type txtEmail eva@weldelia.example");
+                phone.Do("type txtSenha eva123");
+                phone.Do("type txtConfSenha eva123");
+                phone.Do("type Cargo Pintora");
+                phone.Do("tap btnCadastrar");
+                phone.WaitFor("tabs:");
+                var campos = server.Call("Usuario/ObterPerfil", new { }, server.LogIn("eva@weldelia.example", "eva123"))["Entity"]["CamposAdicionais"];
+                Assert.Equal("", (string)campos.AsArray().Single(c => (int)c["CampoAdicionalId"] == 2)["Valor"]);
             }
         }
 
@@ -199,8 +221,8 @@ namespace Weldelia.Tests
             using (var server = new Server())
             using (var phone = new Phone(server))
             {
-                // Registered with no nickname and no birth date.
-                server.Call("Usuario/Cadastrar", new { Nome = "Davi Lima", Email = "davi@weldelia.example", Senha = "davi123" });
+                // Registered with no nickname, no birth date and an area no longer on the list.
+                server.Call("Usuario/Cadastrar", new { Nome = "Davi Lima", Email = "davi@weldelia.example", Senha = "davi123", CamposAdicionais = new[] { new { CampoAdicionalId = 2, Valor = "Vendas" } } });
                 phone.LogIn("davi@weldelia.example", "davi123");
                 phone.Do("tap menu");
                 phone.Do("tap Meu perfil");
@@ -229,6 +251,8 @@ namespace Weldelia.Tests
                 Assert.Contains("entry txtTelefone: (11) 98888-7777", perfil);
                 Assert.Contains("picker cboStatus: Ocupado", perfil);
                 Assert.Contains("entry: Engenheira", perfil);
+                Assert.Contains("picker: Selecione", perfil);
+                Assert.Equal("", phone.Query<string>("select Valor from CampoAdicionalUsuarioModel where CampoAdicionalId = 2"));
             }
         }
 
