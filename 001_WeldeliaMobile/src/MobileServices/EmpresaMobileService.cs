@@ -300,28 +300,33 @@ namespace Weldelia.Mobile.MobileServices
                     DbConnection.Salvar(retorno.Entity);
                 }
 
-                //Sincroniza os módulos.
-                if (retorno.Entity.Modulos != null && retorno.Entity.Modulos.Any())
+                // The tables are replaced under the connection's lock, so a screen built meanwhile
+                // on another thread (the menu, at start) never reads them empty.
+                lock (DbConnection.Lock)
                 {
-                    DbConnection.RemoverTodos<ModuloEmpresaMobileModel>();
-                    DbConnection.SalvarLista(retorno.Entity.Modulos);
-                }
-
-                if (retorno.Entity.CamposAdicionais != null && retorno.Entity.CamposAdicionais.Any())
-                {
-                    DbConnection.RemoverTodos<CampoAdicionalModel>();
-                    DbConnection.SalvarLista(retorno.Entity.CamposAdicionais);
-                }
-
-                if (retorno.Entity.CadastrosAdicionais != null && retorno.Entity.CadastrosAdicionais.Any())
-                {
-                    DbConnection.RemoverTodos<CadastroAdicionalModel>();
-                    DbConnection.RemoverTodos<CadastroAdicionalItemModel>();
-
-                    foreach (var cadastro in retorno.Entity.CadastrosAdicionais)
+                    //Sincroniza os módulos.
+                    if (retorno.Entity.Modulos != null && retorno.Entity.Modulos.Any())
                     {
-                        DbConnection.Salvar(cadastro);
-                        DbConnection.SalvarLista(cadastro.Itens);
+                        DbConnection.RemoverTodos<ModuloEmpresaMobileModel>();
+                        DbConnection.SalvarLista(retorno.Entity.Modulos);
+                    }
+
+                    if (retorno.Entity.CamposAdicionais != null && retorno.Entity.CamposAdicionais.Any())
+                    {
+                        DbConnection.RemoverTodos<CampoAdicionalModel>();
+                        DbConnection.SalvarLista(retorno.Entity.CamposAdicionais);
+                    }
+
+                    if (retorno.Entity.CadastrosAdicionais != null && retorno.Entity.CadastrosAdicionais.Any())
+                    {
+                        DbConnection.RemoverTodos<CadastroAdicionalModel>();
+                        DbConnection.RemoverTodos<CadastroAdicionalItemModel>();
+
+                        foreach (var cadastro in retorno.Entity.CadastrosAdicionais)
+                        {
+                            DbConnection.Salvar(cadastro);
+                            DbConnection.SalvarLista(cadastro.Itens);
+                        }
                     }
                 }
             }

@@ -18,6 +18,11 @@ namespace Weldelia.Mobile.MobileServices.Base
 
         public ISQLitePlatform Platform { get { return _conn.Platform; } }
 
+        /// <summary>
+        /// The lock every call takes; a caller holding it keeps several calls together.
+        /// </summary>
+        public object Lock { get { return _lock; } }
+
         public WeldeliaSQLiteConnection(SQLiteConnection conn)
         {
             // Only the first connection passed in is kept; later ones are ignored.
