@@ -205,9 +205,10 @@ namespace Weldelia.Mobile.Droid.Services
 
         public async void EnviarAnexo(string path)
         {
+            // Declared before the try, so the catch can hide the dialog once it is shown.
+            Acr.UserDialogs.IProgressDialog progressDialog = null;
             try
             {
-                Acr.UserDialogs.IProgressDialog progressDialog;
                 PathService pathService = new PathService();
                 FileInfo infoArquivo = new FileInfo(path);
 
@@ -256,6 +257,7 @@ namespace Weldelia.Mobile.Droid.Services
                 {
                     if (progress.IsCancel)
                     {
+                        progressDialog.Hide();
                         UserDialogs.Instance.AlertAsync("Upload Cancelado");
                         return;
                     }
@@ -291,6 +293,7 @@ namespace Weldelia.Mobile.Droid.Services
             }
             catch (Exception ex)
             {
+                progressDialog?.Hide();
                 ErrorHelper.TratarErro(this, "EnviarAnexo", ex, false);
             }
             

@@ -289,9 +289,9 @@ namespace Weldelia.Mobile.Views.Pages
 						case TipoCampo.Data:
 						case TipoCampo.Hora:
 						case TipoCampo.DataHora:
-							// Pickers start at DateTime.Today, so this only fires if the date is
-							// reset to MinValue.
-							if ((objetoView as WeldeliaDatePicker).Date == DateTime.MinValue)
+							// A required date's picker starts at MinValue, which it holds as
+							// MinimumDate, so this fires while the date is left untouched.
+							if ((objetoView as WeldeliaDatePicker).Date == (objetoView as WeldeliaDatePicker).MinimumDate)
 							{
 								msg = FormatHelper.GetString("CampoObrigatorio", campo.Label);
 								(objetoView as WeldeliaDatePicker).Focus();
@@ -463,7 +463,8 @@ namespace Weldelia.Mobile.Views.Pages
 						{
 							HeightRequest = 35,
 							Format = FormatHelper.DataHora_DataSimples,
-							Date = DateTime.Today
+							// A required date starts with no date, so ValidarCampos can tell it was left untouched.
+							Date = campo.Obrigatorio ? DateTime.MinValue : DateTime.Today
 						};
 						// The date picker font is 16 on iOS and Windows Phone and 14 on Android.
 						Device.OnPlatform(() => dataPicker.FontSize = 16

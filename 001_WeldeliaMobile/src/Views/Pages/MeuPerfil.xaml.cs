@@ -430,8 +430,9 @@ namespace Weldelia.Mobile.Views.Pages
                     case TipoCampo.DataHora:
                     case TipoCampo.Hora:
                         var valor = ((WeldeliaDatePicker)objCampo).Date;
-                        // MinValue is the "no date" value, the same one PopulaTela uses.
-                        if (((WeldeliaDatePicker)objCampo).Date == DateTime.MinValue)
+                        // MinimumDate is the "no date" value (the picker holds MinValue as
+                        // MinimumDate), where a required date starts, as the birth date does.
+                        if (((WeldeliaDatePicker)objCampo).Date == ((WeldeliaDatePicker)objCampo).MinimumDate)
                         {
                             UserDialogs.Instance.ShowError(FormatHelper.GetString("CampoObrigatorio", campo.Label), 2000);
                             ((WeldeliaDatePicker)objCampo).Focus();
@@ -687,7 +688,8 @@ namespace Weldelia.Mobile.Views.Pages
                         {
                             HeightRequest = 35,
                             Format = FormatHelper.DataHora_DataSimples,
-                            Date = DateTime.Today
+                            // A required date starts with no date, so ValidarCampos can tell it was left untouched.
+                            Date = campo.Obrigatorio ? DateTime.MinValue : DateTime.Today
                         };
                         Device.OnPlatform(
                             iOS: () => { datapicker.FontSize = 16f; },
