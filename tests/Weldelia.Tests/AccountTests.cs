@@ -101,6 +101,7 @@ namespace Weldelia.Tests
                 phone.Do("type txtEmail davi@weldelia.example");
                 phone.Do("type txtSenha davi123");
                 phone.Do("type txtConfSenha davi123");
+                phone.Do("type Admissão 2019-05-06");
                 phone.Do("tap btnCadastrar");
                 phone.WaitFor("toast: O campo Cargo é obrigatório.");
 
@@ -114,7 +115,8 @@ namespace Weldelia.Tests
                 var perfil = phone.WaitFor("entry: Soldador");
                 Assert.Contains("picker: Engenharia", perfil);
 
-                // A second user leaves the optional list untouched: it is sent empty.
+                // A second user leaves the optional list untouched: it is sent empty. The required
+                // date left untouched is refused.
                 phone.Do("tap menu");
                 phone.Do("tap Sair");
                 phone.WaitFor("button btncriarC");
@@ -125,6 +127,9 @@ namespace Weldelia.Tests
                 phone.Do("type txtSenha eva123");
                 phone.Do("type txtConfSenha eva123");
                 phone.Do("type Cargo Pintora");
+                phone.Do("tap btnCadastrar");
+                phone.WaitFor("toast: O campo Admissão é obrigatório.");
+                phone.Do("type Admissão 2020-03-02");
                 phone.Do("tap btnCadastrar");
                 phone.WaitFor("tabs:");
                 var campos = server.Call("Usuario/ObterPerfil", new { }, server.LogIn("eva@weldelia.example", "eva123"))["Entity"]["CamposAdicionais"];
@@ -228,6 +233,9 @@ namespace Weldelia.Tests
                 phone.Do("tap Meu perfil");
                 phone.WaitFor("entry txtNome: Davi Lima");
                 phone.Do("tap Salvar");
+                phone.WaitFor("toast: O campo Admissão é obrigatório.");
+                phone.Do("type Admissão 2021-04-05");
+                phone.Do("tap Salvar");
                 phone.WaitFor("toast: O campo Cargo é obrigatório.");
 
                 phone.Do("type txtTelefone (11) 98888-7777");
@@ -251,6 +259,7 @@ namespace Weldelia.Tests
                 Assert.Contains("entry txtTelefone: (11) 98888-7777", perfil);
                 Assert.Contains("picker cboStatus: Ocupado", perfil);
                 Assert.Contains("entry: Engenheira", perfil);
+                Assert.Contains("date: 2021-04-05", perfil);
                 Assert.Contains("picker: Selecione", perfil);
                 Assert.Equal("", phone.Query<string>("select Valor from CampoAdicionalUsuarioModel where CampoAdicionalId = 2"));
             }

@@ -208,6 +208,12 @@ namespace Weldelia.Tests
                 Assert.Equal(File.ReadAllText(arquivo), File.ReadAllText(aberto));
                 phone.Do("tap Compartilhar");
                 Assert.Contains("android.intent.extra.STREAM=file://" + aberto, phone.WaitFor("act=android.intent.action.SEND"));
+
+                // Shared while the server is down, the file is not sent and its progress dialog closes.
+                server.Stop();
+                phone.Do("share " + arquivo);
+                phone.WaitFor("loading: Lendo arquivo");
+                Phone.Until(() => !phone.Screen().Contains("loading:"), "the progress dialog closed");
             }
         }
 

@@ -16,7 +16,7 @@ namespace Weldelia.Tests
                 using (var db = phone.Database())
                 {
                     Assert.Equal("weldelia", db.ExecuteScalar<string>("SELECT S3Key FROM ConfiguracaoModel"));
-                    Assert.Equal(2, db.ExecuteScalar<int>("SELECT COUNT(*) FROM CampoAdicionalModel"));
+                    Assert.Equal(3, db.ExecuteScalar<int>("SELECT COUNT(*) FROM CampoAdicionalModel"));
                 }
             }
         }
